@@ -1,0 +1,46 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.Serialization;
+using System.Xml.Linq;
+using MiroNor.Authorization.API.Common.Principals;
+using MiroNor.Authorization.API.Common.Providers;
+using MiroNor.Authorization.Common.Model;
+
+namespace MiroNor.Authorization.API.Common.AuthenticationProviderPrincipals
+{
+    /// <summary>
+    /// Authentication provider principal info
+    /// </summary>
+    [DataContract(Namespace = "")]
+    [SuppressMessage("ReSharper", "InconsistentNaming")]
+    public class AuthenticationProviderPrincipalInfo : IAuthenticationProviderPrincipalInfo
+    {
+        /// <summary>
+        /// Database id.
+        /// </summary>
+        public Guid Id { get; set; }
+
+        /// <summary>
+        /// The Domain referenced
+        /// </summary>
+        public Guid DomainId { get; set; }
+
+        /// <summary>
+        /// The referenced Authentication Provider
+        /// </summary>
+        public ProviderDetails Provider { get; set; }
+
+        /// <summary>
+        /// The referenced Principal
+        /// </summary>
+        public PrincipalDetails Principal { get; set; }
+
+        /// <summary>
+        /// The default login user id of an AD/LDAP.
+        /// </summary>
+        public XElement ProviderData { get; set; }
+
+        IPrincipalDetails IAuthenticationProviderPrincipalInfo.Principal => Principal;
+        IProviderDetails IAuthenticationProviderPrincipalInfo.Provider => Provider;
+    }
+}

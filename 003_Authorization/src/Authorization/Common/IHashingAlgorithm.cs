@@ -1,0 +1,9 @@
+using Guards;
+
+namespace MiroNor.Authorization.Common {
+    public interface IHashingAlgorithm {
+        bool IsValidHash(string input);
+
+        string ComputeHash(string input);
+    }
+}

@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+using Guards;
+using MiroNor.Common;
+
+namespace MiroNor.Authorization.Common {
+    public interface IPasswordAuthentication {
+        Hashing.Algorithms PasswordHashingAlgorithm { get; }
+
+        Task<IAuthenticationPrincipal> AuthenticateAsync(string username, string password, string domain);
+    }
+}

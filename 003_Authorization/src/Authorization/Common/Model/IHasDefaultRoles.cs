@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+using Guards;
+using MiroNor.Common.Persistance;
+
+namespace MiroNor.Authorization.Common.Model {
+    public interface IHasDefaultRoles {
+        IEnumerable<IRoleInfo> DefaultRoles { get; }
+    }
+}

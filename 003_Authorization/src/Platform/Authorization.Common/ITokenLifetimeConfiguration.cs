@@ -1,0 +1,9 @@
+using System;
+
+namespace MiroNor.Authorization.Common {
+    public interface ITokenLifetimeConfiguration {
+        TimeSpan AccessTokenLifetime { get; }
+
+        TimeSpan RefreshTokenLifetime { get; }
+    }
+}

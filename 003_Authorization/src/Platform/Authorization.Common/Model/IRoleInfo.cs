@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using Guards;
+using MiroNor.Common;
+using MiroNor.Common.Persistance;
+
+namespace MiroNor.Authorization.Common.Model {
+    public interface IRoleInfo: IRole {
+        RoleScope Usage { get; }
+        IEnumerable<IRoleInfo> ImplicitRoles { get; }
+    }
+
+    [DataContract]
+    public enum RoleScope {
+        [EnumMember]
+        Internal = 0,
+
+        [EnumMember]
+        Profile = 1,
+    }
+}

@@ -1,0 +1,4 @@
+namespace MiroNor.Authorization.Portable
+{
+    public delegate void SignedInEventHandler(SignedInEventArgs e);
+}

@@ -1,0 +1,17 @@
+using MiroNor.Authorization.Portable.Exceptions;
+using MiroNor.Common.Annotations;
+using MiroNor.Common.Application.Policies;
+
+namespace MiroNor.Authorization.Portable.Guard
+{
+    public enum GuardType
+    {
+        PinCode = 1
+    }
+
+    public interface IPinCodeGuard
+    {
+        bool CanActivate();
+        bool CanDeactivate(string pinCode);
+    }
+}

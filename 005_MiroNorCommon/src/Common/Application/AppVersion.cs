@@ -1,0 +1,12 @@
+namespace MiroNor.Common.Application
+{
+    public class AppVersion : IAppVersion
+    {
+        public AppVersion(string version)
+        {
+            Version = version;
+        }
+
+        public string Version { get; }
+    }
+}

@@ -1,0 +1,73 @@
+using System;
+using System.Diagnostics;
+
+namespace MiroNor.Common.Timing
+{
+    public sealed class HighResTickSource : ITickSource
+    {
+        private readonly TimeSpan _tickDuration;
+
+        private ITimer _ticksChangedTimer;
+
+        public HighResTickSource(int ticksChangedUpdateInterval = 10)
+        {
+            TicksChangedUpdateInterval = TimeSpan.FromMilliseconds(ticksChangedUpdateInterval);
+            _tickDuration= TimeSpan.FromTicks(TimeSpan.TicksPerSecond / Stopwatch.Frequency);
+        }
+
+        public HighResTickSource(TimeSpan tickDuration, int ticksChangedUpdateInterval = 10)
+        {
+            TicksChangedUpdateInterval = TimeSpan.FromMilliseconds(ticksChangedUpdateInterval);
+            _tickDuration= TimeSpan.FromTicks(TimeSpan.TicksPerSecond / Stopwatch.Frequency);
+            _tickDuration = tickDuration;
+        }
+
+        public TimeSpan TicksChangedUpdateInterval { get; private set; }
+
+        public TimeSpan TickDuration
+        {
+            get { return _tickDuration; }
+        }
+
+        public uint Frequency
+        {
+            get { return (uint)Stopwatch.Frequency; }
+        }
+
+        public uint Ticks
+        {
+            get { return (uint) Stopwatch.GetTimestamp(); }
+        }
+
+        private event EventHandler InternalTicksChanged;
+        
+        public event EventHandler TicksChanged
+        {
+            add
+            {
+                InternalTicksChanged += value;
+                if (_ticksChangedTimer == null)
+                    _ticksChangedTimer = Clock.CreateTimer(Clock.Default, RaiseTicksChanged, TicksChangedUpdateInterval);
+            }
+            remove
+            {
+                InternalTicksChanged -= value;
+                if (InternalTicksChanged == null && _ticksChangedTimer != null)
+                {
+                    _ticksChangedTimer.Dispose();
+                    _ticksChangedTimer = null;
+                }
+            }
+        }
+
+        private void RaiseTicksChanged()
+        {
+            var handler = InternalTicksChanged;
+            if (handler != null)
+            {
+                handler(this, EventArgs.Empty);
+                _ticksChangedTimer.Change(TicksChangedUpdateInterval);
+            }
+        }
+    }
+}

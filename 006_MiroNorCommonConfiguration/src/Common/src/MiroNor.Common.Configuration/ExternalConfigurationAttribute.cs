@@ -1,0 +1,11 @@
+using System;
+
+namespace MiroNor.Common.Configuration
+{
+    public class ExternalConfigurationAttribute : Attribute
+    {
+        public ExternalConfigurationAttribute()
+        {
+        }
+    }
+}

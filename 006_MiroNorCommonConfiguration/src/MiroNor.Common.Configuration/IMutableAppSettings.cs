@@ -1,0 +1,7 @@
+using System.Threading.Tasks;
+
+namespace MiroNor.Common.Configuration {
+  public interface IMutableAppSettings {
+    Task Persist();
+  }
+}

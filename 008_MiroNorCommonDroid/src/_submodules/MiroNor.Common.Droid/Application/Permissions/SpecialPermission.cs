@@ -1,0 +1,28 @@
+using System;
+using Android.Content;
+using MiroNor.Common.Annotations;
+
+namespace MiroNor.Common.Droid.Application.Permissions
+{
+    public class SpecialPermission : NormalPermission
+    {
+        private readonly Func<Context, Intent> _getIntent;
+        private readonly Func<Context, bool> _isGrnated;
+
+        internal SpecialPermission([NotNull] string id, [NotNull] string name, [NotNull] Func<Context, Intent> getIntent, [NotNull] Func<Context, bool> isGrnated) : base(id, name)
+        {
+            _getIntent = getIntent ?? throw new ArgumentNullException(nameof(getIntent));
+            _isGrnated = isGrnated ?? throw new ArgumentNullException(nameof(isGrnated));
+        }
+
+        public Intent GetIntent(Context context)
+        {
+            return _getIntent(context);
+        }
+
+        public bool IsGranted(Context context)
+        {
+            return _isGrnated(context);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace MiroNor.Common.Event
+{
+    public interface IEventDispatcher : IDisposable
+    {
+        void Dispatch(Mailing mailing);
+    }
+}

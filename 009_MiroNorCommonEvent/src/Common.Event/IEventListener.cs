@@ -1,0 +1,10 @@
+using System.ServiceModel;
+
+namespace MiroNor.Common.Event
+{
+    public interface IEventListener
+    {
+        [OperationContract(IsOneWay = true)]
+        void OnEvent(Event message);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace MiroNor.Common.Event
+{
+    public interface IEventServer
+    {
+        IEnumerable<IEventServerClient> Clients { get; }
+    }
+}

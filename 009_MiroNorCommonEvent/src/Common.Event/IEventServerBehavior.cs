@@ -1,0 +1,9 @@
+using System;
+
+namespace MiroNor.Common.Event
+{
+    public interface IEventServerBehavior : IDisposable
+    {
+        IEventServerClientBehavior ForClient(IEventServerClient client);
+    }
+}

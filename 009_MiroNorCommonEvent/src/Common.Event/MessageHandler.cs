@@ -1,0 +1,6 @@
+using System.Xml;
+
+namespace MiroNor.Common.Event
+{
+    internal delegate void MessageHandler(Header header, XmlReader bodyReader);
+}

@@ -1,0 +1,10 @@
+namespace MiroNor.Common.Event
+{
+    public static class EventDispatcher
+    {
+        public static IEventDispatcher Default
+        {
+            get { return new BackgroundThreadEventDispatcher(); }
+        }
+    }
+}

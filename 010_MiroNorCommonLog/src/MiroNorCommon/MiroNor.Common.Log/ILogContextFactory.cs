@@ -1,0 +1,7 @@
+namespace MiroNor.Common.Log
+{
+  public interface ILogContextFactory
+  {
+    ILogContext Create(string module, string title);
+  }
+}

@@ -1,0 +1,13 @@
+namespace MiroNor.Common.Log
+{
+  public enum MessageType
+  {
+    Diagnostic,
+
+    Error,
+
+    Warning,
+
+    Event
+  }
+}

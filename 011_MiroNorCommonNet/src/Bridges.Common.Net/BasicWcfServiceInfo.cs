@@ -1,0 +1,7 @@
+namespace MiroNor.Common.Net
+{
+    public interface IHasBasicWcfServiceInfo
+    {
+        BasicWcfServiceInfo ServiceInfo { get; }
+    }
+}

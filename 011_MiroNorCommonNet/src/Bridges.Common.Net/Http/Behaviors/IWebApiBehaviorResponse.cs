@@ -1,0 +1,7 @@
+namespace MiroNor.Common.Net.Http.Behaviors
+{
+    public interface IWebApiBehaviorResponse
+    {
+        HttpResponse Result { get; }
+    }
+}

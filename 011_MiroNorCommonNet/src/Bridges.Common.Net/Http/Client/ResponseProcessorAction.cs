@@ -1,0 +1,9 @@
+namespace MiroNor.Common.Net.Http.Client
+{
+    public enum ResponseProcessorAction
+    {
+        None,
+        Retry,
+        Break
+    }
+}

@@ -1,0 +1,9 @@
+namespace MiroNor.Common.Net.Http.Exceptions
+{
+    public enum ConnectionExceptionReason
+    {
+        None,
+        NoDataConnection,
+        ServerIsNotReachable
+    }
+}

@@ -1,0 +1,11 @@
+namespace MiroNor.Common.Net.Http
+{
+    public enum MediaType
+    {
+        Unspecified = default,
+        ApplicationJson,
+        ApplicationXml,
+        ApplicationOctetStream,
+        ApplicationFormUrlEncoded
+    }
+}

@@ -1,0 +1,19 @@
+using MiroNor.Common.Annotations;
+using MiroNor.Common.Net.Http;
+
+namespace MiroNor.Common.Net
+{
+  public static class OptionalArgumentsRequestOptionsExtensions
+  {
+    [CanBeNull]
+    public static RequestOptions ToRequestOptions([CanBeNull] this OptionalArguments @this, [CanBeNull] RequestOptions current = null)
+    {
+      if (@this == null)
+        return current;
+
+      var options = current ?? new RequestOptions();
+      @this.Write(options.AdditionalQueryArguments);
+      return options;
+    }
+  }
+}

@@ -1,0 +1,7 @@
+namespace MiroNor.Common.Net.WebSocket
+{
+    public interface IWebSocketConnectionParameters
+    {
+        bool AreValid();
+    }
+}

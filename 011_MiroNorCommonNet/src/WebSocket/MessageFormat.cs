@@ -1,0 +1,8 @@
+namespace MiroNor.Common.Net.WebSocket
+{
+    public enum MessageFormat
+    {
+        Xml,
+        Json
+    }
+}

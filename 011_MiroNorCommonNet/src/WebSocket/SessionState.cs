@@ -1,0 +1,7 @@
+namespace MiroNor.Common.Net.WebSocket
+{
+    public enum SessionState
+    {
+        None, New, ReConnected, Reseted
+    }
+}

@@ -1,0 +1,8 @@
+namespace System.ServiceModel.Web
+{
+  public enum WebMessageFormat
+  {
+    Json,
+    Xml,
+  }
+}

@@ -1,0 +1,8 @@
+namespace MiroNor.Common.Application.Permissions
+{
+    public interface IPermission
+    {
+        string Id { get; }
+        string Name { get; }
+    }
+}

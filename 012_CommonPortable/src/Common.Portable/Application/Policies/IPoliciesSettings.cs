@@ -1,0 +1,8 @@
+namespace MiroNor.Common.Application.Policies
+{
+    public interface IPoliciesSettings
+    {
+        string Policies { get; }
+        string PoliciesMetadata { get; }
+    }
+}

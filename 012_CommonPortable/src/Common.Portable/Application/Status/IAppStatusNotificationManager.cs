@@ -1,0 +1,7 @@
+namespace MiroNor.Common.Application.Status
+{
+    public interface IAppStatusNotificationManager
+    {
+        void UpdateNow();
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace MiroNor.Common.Application.Threading
+{
+    public interface IUIThread
+    {
+        void Run(Action action);
+    }
+}

@@ -1,0 +1,9 @@
+namespace MiroNor.Common.Device.Enums
+{
+    public enum WifiState
+    {
+        Unknown,
+        Disconnected,
+        Connected
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace MiroNor.Common.Diagnostic
+{
+    public interface ISettingsUploader
+    {
+        Task SendSettingsAsync();
+    }
+}

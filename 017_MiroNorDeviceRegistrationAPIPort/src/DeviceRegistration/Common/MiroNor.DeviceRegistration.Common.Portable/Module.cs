@@ -1,0 +1,17 @@
+namespace MiroNor.DeviceRegistration.Common
+{
+    public static class Module
+    {
+        public const string ModuleName = "Device Registration";
+        public const string ModuleKey = "dr";
+
+        public static class Roles
+        {
+            public const string SystemAdministrator = ModuleKey + ".SystemAdministrator";
+            public const string Administrator = ModuleKey + ".Administrator";
+            public const string Contributor = ModuleKey + ".Contributor";
+            public const string Reader = ModuleKey + ".Reader";
+            public const string Access = ModuleKey + ".Access";
+        }
+    }
+}

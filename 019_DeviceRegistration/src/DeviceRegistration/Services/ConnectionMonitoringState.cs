@@ -1,0 +1,8 @@
+namespace MiroNor.DeviceRegistration.Portable
+{
+	public enum ConnectionMonitoringState
+	{
+		Lost,
+		Active,
+	}
+}

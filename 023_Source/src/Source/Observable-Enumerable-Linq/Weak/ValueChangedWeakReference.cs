@@ -1,0 +1,65 @@
+using System;
+
+namespace MiroNor.Linq
+{
+	internal sealed class ValueChangedWeakReference : IDisposable
+	{
+		private readonly EventHandler<ValueChangedEventArgs> _vceh;
+		private readonly Registration _registration;
+
+		public ValueChangedWeakReference(IObservableValue value, EventHandler<ValueChangedEventArgs> vceh)
+		{
+			if (value == null)
+			{
+				throw new ArgumentNullException(nameof(value));
+			}
+
+			if (vceh == null)
+			{
+				throw new ArgumentNullException(nameof(vceh));
+			}
+
+			_vceh = vceh;
+
+			_registration = new Registration(this, value);
+		}
+
+		public void Dispose()
+		{
+			GC.SuppressFinalize(this);
+
+			_registration.Deregister();
+		}
+
+		~ValueChangedWeakReference()
+		{
+			if (!Environment.HasShutdownStarted)
+			{
+				_registration.Deregister();
+			}
+		}
+
+		private sealed class Registration
+		{
+			private readonly WeakReference _this;
+
+			private readonly IObservableValue _value;
+
+			private void RaiseValueChanged(object sender, ValueChangedEventArgs e)
+			{
+				var target = (ValueChangedWeakReference)_this.Target;
+				if (target == null)
+				{
+					Deregister();
+					return;
+				}
+				target._vceh(sender, e);
+			}
+
+			public void Deregister()
+			{
+				_value.ValueChanged -= RaiseValueChanged;
+			}
+		}
+	}
+}

@@ -1,0 +1,14 @@
+namespace MiroNor.UI.Common.Dialog
+{
+    public enum DialogResult
+    {
+        None,
+        OK,
+        Cancel,
+        Abort,
+        Retry,
+        Ignore,
+        Yes,
+        No
+    }
+}

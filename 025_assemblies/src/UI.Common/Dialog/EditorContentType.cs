@@ -1,0 +1,15 @@
+namespace MiroNor.UI.Common.Dialog
+{
+    public enum EditorContentType
+    {
+        Unspecified,
+        PlainText,
+        Markdown,
+        RegEx,
+        Json,
+        Xml,
+        Expression,
+        JavaScript,
+        CSharp
+    }
+}

@@ -1,0 +1,7 @@
+namespace MiroNor.UI.Common.Drawing
+{
+    public interface INamedGeometry : IGeometry
+    {
+        string GeometryId { get; }
+    }
+}

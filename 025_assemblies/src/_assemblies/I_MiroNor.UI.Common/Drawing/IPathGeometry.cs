@@ -1,0 +1,7 @@
+namespace MiroNor.UI.Common.Drawing
+{
+    public interface IPathGeometry : IGeometry
+    {
+        string PathData { get; }
+    }
+}

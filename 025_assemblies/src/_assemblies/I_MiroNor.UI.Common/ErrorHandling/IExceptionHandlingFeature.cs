@@ -1,0 +1,11 @@
+using System;
+
+namespace MiroNor.UI.Common.ErrorHandling
+{
+    public interface IExceptionHandlingFeature
+    {
+        void ReportFatalException(Exception exception);
+
+        void ReportNonFatalException(Exception exception);
+    }
+}

@@ -1,0 +1,11 @@
+using MiroNor.Common.Text;
+
+namespace MiroNor.UI.Common.Theming
+{
+    public interface ITheme
+    {
+        string Name { get; }
+
+        MultiLingualText DisplayName { get; }
+    }
+}

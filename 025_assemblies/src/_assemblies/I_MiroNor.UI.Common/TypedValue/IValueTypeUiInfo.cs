@@ -1,0 +1,17 @@
+using MiroNor.Common.Parameters;
+using MiroNor.Common.Text;
+using MiroNor.UI.Common.Dialog;
+
+namespace MiroNor.UI.Common.TypedValue
+{
+    public interface IValueTypeUiInfo
+    {
+        IValueTypeInfo ValueTypeInfo { get; }
+
+        MultiLingualText DisplayName { get; }
+
+        IDialog CreateInputDialog(MiroNor.Common.Parameters.TypedValue value);
+
+        string GetDisplayValue(object value);
+    }
+}

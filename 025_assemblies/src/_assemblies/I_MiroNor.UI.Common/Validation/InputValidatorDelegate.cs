@@ -1,0 +1,4 @@
+namespace MiroNor.UI.Common.Validation
+{
+    public delegate IInputValidationResult InputValidatorDelegate(string value);
+}

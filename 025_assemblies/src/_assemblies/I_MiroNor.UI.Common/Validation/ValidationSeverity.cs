@@ -1,0 +1,11 @@
+namespace MiroNor.UI.Common.Validation
+{
+    public enum ValidationSeverity
+    {
+        Informational,
+
+        Warning,
+
+        Error
+    }
+}

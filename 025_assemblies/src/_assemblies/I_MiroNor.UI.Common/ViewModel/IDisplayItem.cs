@@ -1,0 +1,10 @@
+using MiroNor.Common.Annotations;
+
+namespace MiroNor.UI.Common.ViewModel
+{
+    public interface IDisplayItem : IDisplayInfo
+    {
+        [CanBeNull]
+        object Value { get; }
+    }
+}

@@ -11,7 +11,6 @@ namespace MiroNor.Common.Text
     using System.Xml.Linq;
     using Annotations;
     using Extensions;
-    using General;
     using Newtonsoft.Json;
     using Utils;
 
@@ -288,7 +287,7 @@ namespace MiroNor.Common.Text
             var translation = Reformat(child.Value);
             if (string.IsNullOrEmpty(translation))
                 return Maybe.Nothing;
-            return KeyValuePair.New(culture, translation);
+            return MiroNor.Common.KeyValuePair.New(culture, translation);
         }
 
         public MultiLingualText Clone() => new MultiLingualText(_translations);

@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using MiroNor.Common.Extensions;
-using MiroNor.Common.Reflection.ObjectBuilder;
+using static MiroNor.Common.Reflection.ObjectBuilder;
 
 namespace MiroNor.Common.Config
 {

@@ -48,7 +48,7 @@ namespace MiroNor.Common.Extensions
             return res;
         }
 
-        public static Stream AsStream(string s)
+        public static Stream AsStream(this string s)
         {
             var stream = new MemoryStream();
             var wr = new StreamWriter(stream);

@@ -44,7 +44,7 @@ namespace MiroNor.Common.Log
         throw new ArgumentNullException(nameof(logServices));
       }
 
-      var services = logServices.ToHashSet();
+      var services = EnumerableExtensions.ToHashSet(logServices);
       services.Remove(Null);
 
       switch (services.Count)
@@ -138,7 +138,7 @@ namespace MiroNor.Common.Log
       System.Diagnostics.Trace.TraceWarning(message);
     }
 
-    private static readonly WeakReference<ILogService> Instance = new WeakReference<ILogService>();
+    private static readonly Common.WeakReference<ILogService> Instance = new Common.WeakReference<ILogService>();
 
     private sealed class NullLogService : ILogService
     {

@@ -166,23 +166,23 @@ namespace MiroNor.Common.Application
                     var ip = info?.IPv4;
                     if (!string.IsNullOrWhiteSpace(ip))
                         yield return new KeyValuePair<string, Parameters.ITypedValue>("LocalIpAddress"
-                            , new Parameters.SimpleTypedValue(Parameters.ValueTypes.IPADDRESS, ip));
+                            , new Parameters.SimpleTypedValue(Parameters.ValueTypes.IpV4Address, ip));
 
                     yield return new KeyValuePair<string, Parameters.ITypedValue>("BatteryLevel"
-                        , Parameters.TypedValue.New<decimal>(Parameters.ValueTypes.DECIMAL, (decimal)_powerManager.GetBatteryLevel()));
+                        , Parameters.TypedValue.New<decimal>(Parameters.ValueTypes.Decimal, (decimal)_powerManager.GetBatteryLevel()));
 
                     yield return new KeyValuePair<string, Parameters.ITypedValue>("IsChargerConnected"
-                        , new Parameters.SimpleTypedValue(Parameters.ValueTypes.BOOLEAN, _powerManager.IsPlugged()));
+                        , new Parameters.SimpleTypedValue(Parameters.ValueTypes.Boolean, _powerManager.IsPlugged()));
 
                     yield return new KeyValuePair<string, Parameters.ITypedValue>("Language"
-                        , new Parameters.SimpleTypedValue(Parameters.ValueTypes.STRING, CultureInfo.CurrentCulture.Name));
+                        , new Parameters.SimpleTypedValue(Parameters.ValueTypes.String, CultureInfo.CurrentCulture.Name));
                     yield return new KeyValuePair<string, Parameters.ITypedValue>("OperatingSystemVersion"
-                        , new Parameters.SimpleTypedValue(Parameters.ValueTypes.STRING, Xamarin.Essentials.DeviceInfo.Version.ToString()));
+                        , new Parameters.SimpleTypedValue(Parameters.ValueTypes.String, Xamarin.Essentials.DeviceInfo.Version.ToString()));
                     yield return new KeyValuePair<string, Parameters.ITypedValue>("Network"
-                        , new Parameters.SimpleTypedValue(Parameters.ValueTypes.STRING, string.Join("|", Xamarin.Essentials.Connectivity.ConnectionProfiles)));
+                        , new Parameters.SimpleTypedValue(Parameters.ValueTypes.String, string.Join("|", Xamarin.Essentials.Connectivity.ConnectionProfiles)));
 
                     yield return new KeyValuePair<string, Parameters.ITypedValue>("IsPaused"
-                        , new Parameters.SimpleTypedValue(Parameters.ValueTypes.BOOLEAN, _appControl.IsPaused));
+                        , new Parameters.SimpleTypedValue(Parameters.ValueTypes.Boolean, _appControl.IsPaused));
                 }
             }
 

@@ -1,5 +1,4 @@
 using MiroNor.Collections;
-using MiroNor.Collections.Observable;
 using MiroNor.Linq;
 using System;
 using System.Collections.Generic;

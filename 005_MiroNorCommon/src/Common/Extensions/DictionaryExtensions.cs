@@ -48,6 +48,12 @@ namespace MiroNor.Common.Extensions
             return new ReadOnlyDictionary<TKey, TValue>(dictionary);
         }
 
+        // more specific than System.Collections.Generic.CollectionExtensions.AsReadOnly(IDictionary), which would be ambiguous with the one above
+        public static ReadOnlyDictionary<TKey, TValue> AsReadOnly<TKey, TValue>(this Dictionary<TKey, TValue> dictionary)
+        {
+            return new ReadOnlyDictionary<TKey, TValue>(dictionary);
+        }
+
         public static Dictionary<TKey, TValue> Clone<TKey, TValue>(this IDictionary<TKey, TValue> dictionary)
         {
             if (dictionary == null)

@@ -8,7 +8,7 @@ namespace MiroNor.Common.Extensions
     {
         #region Static functions
 
-        public static TimeZoneInfo GetTimeZoneInfo(string timezone, Action<string, object[]> functionalLog = null, Action<string, object[]> verboseLog = null)
+        public static TimeZoneInfo GetTimeZoneInfo(this string timezone, Action<string, object[]> functionalLog = null, Action<string, object[]> verboseLog = null)
         {
             if (string.IsNullOrWhiteSpace(timezone)) return TimeZoneInfo.Utc;
 

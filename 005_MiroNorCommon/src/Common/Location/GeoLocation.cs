@@ -27,6 +27,13 @@ namespace MiroNor.Common.Location
 			Accuracy = Fields[0].Get<decimal?>("acc", -1);
 		}
 
+		public GeoLocation(decimal latitude, decimal longitude)
+			: base(LocationType.Geo, DateTime.UtcNow, new[] { LocationField.Create(latitude), LocationField.Create(longitude) })
+		{
+			Latitude = latitude;
+			Longitude = longitude;
+		}
+
 		private static LocationField Parse(string name, string value, int index)
 		{
 			return index > 1

@@ -390,7 +390,7 @@ namespace MiroNor.Common.Reflection
 
           if (input is IEnumerable<KeyValuePair<string, object>> result)
           {
-            return result;
+            return (object)result;
           }
 
           return ConvertException(input, dictionaryType);
@@ -694,7 +694,7 @@ namespace MiroNor.Common.Reflection
 
           if (input is IEnumerable<object> result)
           {
-            return result;
+            return (object)result;
           }
 
           return ConvertException(input, listType);

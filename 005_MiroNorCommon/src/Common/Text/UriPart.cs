@@ -4,7 +4,7 @@ using System.Linq;
 namespace MiroNor.Common.Text
 {
     [Flags]
-    enum UriParts
+    public enum UriParts
     {
         None = 0,
         Scheme = 1,

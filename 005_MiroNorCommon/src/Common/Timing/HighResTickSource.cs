@@ -5,6 +5,9 @@ namespace MiroNor.Common.Timing
 {
     public sealed class HighResTickSource : ITickSource
     {
+        // Stopwatch ticks per own tick: a tick must last at least one TimeSpan tick (Stopwatch.Frequency is 1e9 on Linux)
+        private static readonly long Divisor = Math.Max(1, Stopwatch.Frequency / TimeSpan.TicksPerSecond);
+
         private readonly TimeSpan _tickDuration;
 
         private ITimer _ticksChangedTimer;
@@ -12,13 +15,13 @@ namespace MiroNor.Common.Timing
         public HighResTickSource(int ticksChangedUpdateInterval = 10)
         {
             TicksChangedUpdateInterval = TimeSpan.FromMilliseconds(ticksChangedUpdateInterval);
-            _tickDuration= TimeSpan.FromTicks(TimeSpan.TicksPerSecond / Stopwatch.Frequency);
+            _tickDuration= TimeSpan.FromTicks(TimeSpan.TicksPerSecond * Divisor / Stopwatch.Frequency);
         }
 
         public HighResTickSource(TimeSpan tickDuration, int ticksChangedUpdateInterval = 10)
         {
             TicksChangedUpdateInterval = TimeSpan.FromMilliseconds(ticksChangedUpdateInterval);
-            _tickDuration= TimeSpan.FromTicks(TimeSpan.TicksPerSecond / Stopwatch.Frequency);
+            _tickDuration= TimeSpan.FromTicks(TimeSpan.TicksPerSecond * Divisor / Stopwatch.Frequency);
             _tickDuration = tickDuration;
         }
 
@@ -31,12 +34,12 @@ namespace MiroNor.Common.Timing
 
         public uint Frequency
         {
-            get { return (uint)Stopwatch.Frequency; }
+            get { return (uint)(Stopwatch.Frequency / Divisor); }
         }
 
         public uint Ticks
         {
-            get { return (uint) Stopwatch.GetTimestamp(); }
+            get { return (uint) (Stopwatch.GetTimestamp() / Divisor); }
         }
 
         private event EventHandler InternalTicksChanged;

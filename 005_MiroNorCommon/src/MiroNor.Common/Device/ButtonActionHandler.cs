@@ -38,7 +38,7 @@ namespace MiroNor.Common.Device
             return;
           }
 
-          OnAction(null);
+          OnAction((Action)null);
         })
         .Touch();
     }

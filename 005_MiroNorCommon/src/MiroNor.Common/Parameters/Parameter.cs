@@ -333,7 +333,7 @@ namespace MiroNor.Common.Parameters
         internal override object ObjectValue
         {
             get => Value;
-            set => Value = (T) Convert.ChangeType(value, typeof(T));
+            set => Value = value is T typed ? typed : (T) Convert.ChangeType(value, typeof(T));
         }
 
         public override ITypedValueImpl Clone()

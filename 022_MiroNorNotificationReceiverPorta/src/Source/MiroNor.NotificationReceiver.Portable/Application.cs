@@ -462,7 +462,7 @@ namespace MiroNor.NotificationReceiver.Portable
 					yield return new KeyValuePair<string, ITypedValue>(
 						MessageCentreParameters.AvailableReceivers,
 						new SimpleTypedValue(
-							ValueTypes.Enum32,
+							ValueTypes.Enum,
 							(int)_settings.AllowedReceivers));
 
 					var socketReceiver = GetSocketReceiver();
@@ -471,7 +471,7 @@ namespace MiroNor.NotificationReceiver.Portable
 					yield return new KeyValuePair<string, ITypedValue>(
 						MessageCentreParameters.CommunicationPort,
 						new SimpleTypedValue(
-							ValueTypes.Int16,
+							ValueTypes.Int32,
 							socketReceiver.Port));
 
 					var isCommunicationPortAvailable = (socketReceiver.State == SocketState.Closed || socketReceiver.State == SocketState.Open);

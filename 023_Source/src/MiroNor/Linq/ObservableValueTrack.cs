@@ -12,7 +12,7 @@ namespace MiroNor.Linq
 			: base(NeverEqualsEqualityComparer<T>.Instance)
 		{
 			_sourceChangedRegistration = NotifyPropertyChanged.RegisterValueChangedWeak(source, OnValueChanged);
-			_trackRegistration = NotifyPropertyChanged.RegisterValueChangedWeak(propertyChain, OnValueChanged);
+			_trackRegistration = NotifyPropertyChanged.RegisterValueChangedWeak(propertyChain, (s, e) => ResetValue(Value));
 			ResetValue(source.Value);
 		}
 

@@ -66,7 +66,7 @@ namespace MiroNor.Linq
 
         protected override void Initialize()
         {
-            AddRange(Source.Reverse().ToList());
+            AddRange(Source.AsEnumerable().Reverse().ToList());
         }
     }
 }

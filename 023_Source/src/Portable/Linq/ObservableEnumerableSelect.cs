@@ -92,7 +92,7 @@ namespace MiroNor.Linq
 
         protected override void Initialize()
         {
-            AddRange(Source.Select(_selector).ToList());
+            AddRange(Source.AsEnumerable().Select(_selector).ToList());
         }
     }
 }

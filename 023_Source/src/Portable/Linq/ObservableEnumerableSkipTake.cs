@@ -113,7 +113,7 @@ namespace MiroNor.Linq
 
         protected override void Initialize()
         {
-            AddRange(Source.Skip(_skip).Take(_take).ToList());
+            AddRange(Source.AsEnumerable().Skip(_skip).Take(_take).ToList());
         }
     }
 }

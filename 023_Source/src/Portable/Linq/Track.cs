@@ -38,7 +38,7 @@ namespace MiroNor.Linq
 			_propertyChangedRegistration = _source.RegisterPropertyChangedWeak(OnPropertyChanged);
 		}
 
-		public event NotifyCollectionChangedEventHandler CollectionChanged;
+		public event System.Collections.Specialized.NotifyCollectionChangedEventHandler CollectionChanged;
 		public event PropertyChangedEventHandler PropertyChanged;
 		
 		public T this[int index]

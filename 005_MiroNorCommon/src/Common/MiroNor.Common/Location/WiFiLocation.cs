@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using MiroNor.Common.Annotations;
@@ -19,6 +20,17 @@ namespace MiroNor.Common.Location
             if (Fields.Length == 0 || Fields.Any(f=>f == null || f.Length < 2))
                 throw new InvalidOperationException("Missing mandatory fields.");
 
+            Spots = Fields
+                .Select(f => new WiFiSpot(f.Get(null, 0), f.Get(null, 1),
+                    f.Get<decimal?>("signal"), f.Get<string>("ipv4"), f.Get<string>("ipv6")))
+                .OrderByDescending(b => b.SignalStrength)
+                .ToArray();
+        }
+
+        public WiFiLocation(IEnumerable<WiFiSpot> spots)
+            : base(LocationType.WiFi, DateTime.UtcNow, spots.Select(s => new[] { LocationField.Create(s.Ssid), LocationField.Create(s.Bssid),
+                LocationField.Create("signal", s.SignalStrength), LocationField.Create("ipv4", s.Ipv4Address), LocationField.Create("ipv6", s.Ipv6Address) }).ToArray())
+        {
             Spots = Fields
                 .Select(f => new WiFiSpot(f.Get(null, 0), f.Get(null, 1),
                     f.Get<decimal?>("signal"), f.Get<string>("ipv4"), f.Get<string>("ipv6")))

@@ -56,6 +56,12 @@ namespace MiroNor.Common.Parameters
 			ItemType = itemType;
 		}
 
+		internal Collection(Collection source)
+		{
+			ItemType = source.ItemType;
+			_items = source._items.Select(i => ItemTypeInfo.Clone(i)).ToList();
+		}
+
 		/// <summary>
 		/// Convenience method. Adds the given value and raises the event.
 		/// </summary>

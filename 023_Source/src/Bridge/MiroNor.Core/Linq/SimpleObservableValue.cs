@@ -18,8 +18,8 @@ namespace MiroNor.Linq
 			remove { }
 		}
 
-		event System.EventHandler<MiroNor.Linq.ValueChangedEventArgs>
-			MiroNor.Linq.IObservableValue.ValueChanged
+		event System.EventHandler<MiroNor.ValueChangedEventArgs>
+			MiroNor.IObservableValue.ValueChanged
 		{
 			add { }
 			remove { }

@@ -2,7 +2,7 @@ using System;
 
 namespace MiroNor.Linq
 {
-	internal sealed class ValueChangedWeakReference : IDisposable
+	internal sealed partial class ValueChangedWeakReference : IDisposable
 	{
 		private readonly EventHandler<ValueChangedEventArgs> _vceh;
 		private readonly Registration _registration;
@@ -39,7 +39,7 @@ namespace MiroNor.Linq
 			}
 		}
 
-		private sealed class Registration
+		private sealed partial class Registration
 		{
 			private readonly WeakReference _this;
 

@@ -15,7 +15,7 @@ namespace MiroNor.Common.Scripting.Expressions
         }
         internal FunctionExpression(LambdaExpression source):base(source)
         {
-            ThrowIfInvalidReturnType(typeof(TRet),Parameters.ValueTypeInfo.For(source.ValueType).StorageType);
+            ThrowIfInvalidReturnType(typeof(TRet),MiroNor.Common.Parameters.ValueTypeInfo.For(source.ValueType).StorageType);
             ThrowIfInvalidParameterTypes(typeof(T1));
         }
     }
@@ -34,7 +34,7 @@ namespace MiroNor.Common.Scripting.Expressions
         }
         internal FunctionExpression(LambdaExpression source):base(source)
         {
-            ThrowIfInvalidReturnType(typeof(TRet),Parameters.ValueTypeInfo.For(source.ValueType).StorageType);
+            ThrowIfInvalidReturnType(typeof(TRet),MiroNor.Common.Parameters.ValueTypeInfo.For(source.ValueType).StorageType);
             ThrowIfInvalidParameterTypes(typeof(T1));
         }
     }
@@ -53,7 +53,7 @@ namespace MiroNor.Common.Scripting.Expressions
         }
         internal FunctionExpression(LambdaExpression source):base(source)
         {
-            ThrowIfInvalidReturnType(typeof(TRet),Parameters.ValueTypeInfo.For(source.ValueType).StorageType);
+            ThrowIfInvalidReturnType(typeof(TRet),MiroNor.Common.Parameters.ValueTypeInfo.For(source.ValueType).StorageType);
             ThrowIfInvalidParameterTypes(typeof(T1));
         }
     }

@@ -1,6 +1,5 @@
 using System;
 
-using MiroNor.Encodings;
 
 namespace MiroNor.Common.Parameters {
     internal class ValueTypeInfoGuid : ValueTypeInfoBase {

@@ -398,7 +398,7 @@ public class Application : IAppDefinition
 			if (!string.IsNullOrWhiteSpace(pnsRegistrationToken))
 			{
 				yield return new KeyValuePair<string, ITypedValue>(PnsRegistrationTokenKey,
-					new SimpleTypedValue(ValueTypes.Str, pnsRegistrationToken));
+					new SimpleTypedValue(ValueTypes.String, pnsRegistrationToken));
 			}
 		}
 

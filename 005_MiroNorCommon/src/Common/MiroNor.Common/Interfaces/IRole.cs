@@ -1,0 +1,10 @@
+namespace MiroNor.Common.Interfaces
+{
+    /// <summary>
+    /// A role granted to a user.
+    /// </summary>
+    public interface IRole
+    {
+        string Name { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace MiroNor.Common.Device
+{
+  /// <summary>
+  /// Something done with a button.
+  /// </summary>
+  public interface IButtonAction
+  {
+    ButtonType Button { get; }
+  }
+}

@@ -1,7 +1,7 @@
 namespace MiroNor.Common.Net.Http.Client.Behaviors
 {
     using System.Threading.Tasks;
-    using Extensions;
+    using MiroNor.Common.Extensions;
     using Config;
 
     public class ClientPropertyRequestBehavior<TValue> : IRequestProcessor

@@ -4,7 +4,7 @@ namespace MiroNor.Common.Net.Http.Client.Behaviors
     using System.Collections.Generic;
     using System.Net.Http.Headers;
     using System.Threading.Tasks;
-    using Extensions;
+    using MiroNor.Common.Extensions;
 
     public sealed class DefaultHeadersRequestBehavior : IRequestProcessor
     {

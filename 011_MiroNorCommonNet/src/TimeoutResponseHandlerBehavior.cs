@@ -2,7 +2,7 @@ namespace MiroNor.Common.Net.Http.Client.Behaviors
 {
     using System;
     using System.Threading.Tasks;
-    using Extensions;
+    using MiroNor.Common.Extensions;
 
     public sealed class TimeoutRequestBehavior : IRequestProcessor
     {

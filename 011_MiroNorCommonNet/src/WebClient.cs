@@ -9,7 +9,7 @@ namespace MiroNor.Common.Net.Http.Client
     using System.Threading;
     using System.Threading.Tasks;
     using Collections;
-    using Extensions;
+    using MiroNor.Common.Extensions;
     using Fault;
     using Formatting;
 

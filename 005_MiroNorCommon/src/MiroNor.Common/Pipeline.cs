@@ -42,6 +42,7 @@ namespace MiroNor.Common
             if (IsComplete)
             {
                 OnAdded.Raise();
+                _hasItem.Set(); // wake consumers waiting in TryTake; they then end on the disposed event
                 _hasItem.Dispose();
                 OnAdded = null;
             }

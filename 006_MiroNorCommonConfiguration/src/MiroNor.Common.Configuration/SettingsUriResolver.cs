@@ -4,7 +4,6 @@ using System.Linq;
 using MiroNor.Common.Annotations;
 using MiroNor.Common.Configuration.Resources;
 using MiroNor.Common.Net.Utility;
-using MiroNor.Utility;
 
 namespace MiroNor.Common.Configuration {
   /// <summary>

@@ -356,7 +356,7 @@ namespace MiroNor.Common.Event.WebSocket
             public Event ToEvent()
             {
                 var val = ToDictionary(Data);
-                return new Event(Id, Name, ClientId, IssuedAt, val.AsReadOnly(), null);
+                return new Event(Id, Name, ClientId, IssuedAt, DictionaryExtensions.AsReadOnly(val), null);
             }
         }
     }

@@ -63,14 +63,14 @@ namespace MiroNor.Common.Log
     {
       if (Instance.TryGet(out var value))
       {
-        return value;
+        return value.DontClose();
       }
 
       lock (Instance)
       {
         if (Instance.TryGet(out value))
         {
-          return value;
+          return value.DontClose();
         }
       }
 
@@ -93,7 +93,7 @@ namespace MiroNor.Common.Log
           return false;
         }
 
-        Instance.Target = logService.DontClose();
+        Instance.Target = logService;
         return true;
       }
     }

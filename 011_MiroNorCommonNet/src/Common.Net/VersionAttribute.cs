@@ -25,7 +25,7 @@ namespace MiroNor.Common.Net
         /// <param name="majorVersion"></param>
         /// <param name="minorVersion"></param>
         
-        public VersionAttribute(int majorVersion, int minorVersion = 0)
+        public VersionAttribute(int majorVersion = 1, int minorVersion = 0)
         {
             Version = new Version(majorVersion, minorVersion);
         }

@@ -12,6 +12,7 @@ using MiroNor.Common.Net.Http;
 using MiroNor.Common.Notifiers;
 using MiroNor.Common.SQLite;
 using MiroNor.Common.SQLite.Async;
+using ISQLiteConnection = MiroNor.Common.SQLite.Async.ISQLiteConnection;
 using MiroNor.Common.Timing;
 using MiroNor.Configuration.API.Runtime;
 using SettingsConfiguration = MiroNor.Common.Configuration.Configuration;

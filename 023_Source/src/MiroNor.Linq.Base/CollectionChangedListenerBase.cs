@@ -163,8 +163,8 @@ namespace MiroNor.Linq
 
         protected virtual void OnSourceReplace(int sourceIndex, T newSourceValue)
         {
+            OnSourceRemove(sourceIndex);
             OnSourceAdd(sourceIndex, newSourceValue);
-            OnSourceRemove(sourceIndex + 1);
         }
 
         protected virtual void OnSourceMove(int oldSourceIndex, int newSourceIndex, IEnumerable<T> values, int count)
@@ -174,7 +174,7 @@ namespace MiroNor.Linq
 
             if (newSourceIndex > oldSourceIndex)
             {
-                int insertSourceIndex = newSourceIndex + count;
+                int insertSourceIndex = newSourceIndex + count - 1;
                 foreach (var value in values)
                     OnSourceMove(oldSourceIndex, insertSourceIndex, value);
             }
@@ -191,10 +191,8 @@ namespace MiroNor.Linq
 
         protected virtual void OnSourceMove(int oldSourceIndex, int newSourceIndex, T sourceValue)
         {
-            if (newSourceIndex <= oldSourceIndex)
-                ++oldSourceIndex;
-            OnSourceAdd(newSourceIndex, sourceValue);
             OnSourceRemove(oldSourceIndex);
+            OnSourceAdd(newSourceIndex, sourceValue);
         }
 
         public virtual void Dispose()

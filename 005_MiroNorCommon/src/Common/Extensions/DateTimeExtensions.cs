@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace MiroNor.Common.Extensions
 {
-    public static class DateTimeExtensions
+    public static partial class DateTimeExtensions
     {
         static readonly DateTime UnixEpochDateTime = new DateTime(1970, 1, 1);
 

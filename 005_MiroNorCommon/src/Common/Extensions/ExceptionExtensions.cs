@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Text;
 using MiroNor.Common.Annotations;
+using MiroNor.Common.Interfaces;
 
 namespace MiroNor.Common.Extensions
 {
@@ -43,7 +44,8 @@ namespace MiroNor.Common.Extensions
 
         /// <summary>
         /// Returns the message to show to a user: that of the exception that caused the failure, looking through
-        /// wrappers (<see cref="AggregateException"/> with one inner exception, <see cref="TargetInvocationException"/>).
+        /// wrappers (<see cref="AggregateException"/> with one inner exception, <see cref="TargetInvocationException"/>);
+        /// the <see cref="IHasDisplayMessage.Message"/> of one that carries a message for the user.
         /// </summary>
         [NotNull]
         public static string GetDisplayMessage([CanBeNull] this Exception exception)
@@ -60,6 +62,8 @@ namespace MiroNor.Common.Extensions
                     case TargetInvocationException invocation when invocation.InnerException != null:
                         exception = invocation.InnerException;
                         continue;
+                    case IHasDisplayMessage withDisplayMessage:
+                        return withDisplayMessage.Message;
                     default:
                         return exception.Message;
                 }

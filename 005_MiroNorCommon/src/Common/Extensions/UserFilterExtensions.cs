@@ -76,10 +76,10 @@ namespace MiroNor.Common.Extensions
             if (userFilter.UserNameFilter != null)
                 userFilterElement.Add(new XElement(XElementUserUserNameFilter, expressionSerializer(userFilter.UserNameFilter)));
 
-            userFilterElement.Add(new XElement(XElementUserParameters, userFilter.ParameterFilters.Select(x =>
+            userFilterElement.Add(new XElement(XElementUserParameters, userFilter.ParameterFilters?.Select(x =>
                     new XElement(XElementUserParameter, new XAttribute(XAttributeKey, x.Key), expressionSerializer(x.Value)))));
 
-            userFilterElement.Add(new XElement(XElementUserAddresses, userFilter.AddressFilters.Select(x =>
+            userFilterElement.Add(new XElement(XElementUserAddresses, userFilter.AddressFilters?.Select(x =>
                     new XElement(XElementUserAddress, new XAttribute(XAttributeKey, x.Key), expressionSerializer(x.Value)))));
 
             return userFilterElement;

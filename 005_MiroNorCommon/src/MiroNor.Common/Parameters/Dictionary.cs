@@ -10,6 +10,7 @@ using Newtonsoft.Json.Linq;
 
 namespace MiroNor.Common.Parameters
 {
+    [DataContract(Namespace = "")]
     [JsonConverter(typeof(DictionaryJsonConverter))]
     [KnownType(typeof(Collection))]
     [KnownType(typeof(Parameter))]

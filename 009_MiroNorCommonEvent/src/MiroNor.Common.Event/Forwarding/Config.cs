@@ -4,7 +4,7 @@ using MiroNor.Common.Annotations;
 using MiroNor.Common.Extensions;
 using MiroNor.Common.Log;
 using MiroNor.Common.Net;
-using MiroNor.Common.Reflection.ObjectBuilder;
+using static MiroNor.Common.Reflection.ObjectBuilder;
 using MiroNor.Common.Utils;
 
 namespace MiroNor.Common.Event.Forwarding

@@ -86,12 +86,12 @@ namespace MiroNor.Common.Event
 
         public void Start(string endpointConfigurationName)
         {
-            ReplaceChannelPool(new ChannelFactory<TChannel>(endpointConfigurationName));
+            ReplaceChannelPool(CreateChannelFactory(endpointConfigurationName));
         }
 
         public void Start(string endpointConfigurationName, EndpointAddress remoteAddress)
         {
-            ReplaceChannelPool(new ChannelFactory<TChannel>(endpointConfigurationName, remoteAddress));
+            ReplaceChannelPool(CreateChannelFactory(endpointConfigurationName, remoteAddress));
         }
 
         public void Start(Binding binding, EndpointAddress remoteAddress)

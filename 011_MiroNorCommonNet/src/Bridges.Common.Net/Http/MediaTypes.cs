@@ -6,6 +6,11 @@ namespace MiroNor.Common.Net.Http
         ApplicationJson,
         ApplicationXml,
         ApplicationOctetStream,
-        ApplicationFormUrlEncoded
+        ApplicationFormUrlEncoded,
+
+        // Short names some callers use.
+        Json = ApplicationJson,
+        Binary = ApplicationOctetStream,
+        FormUrlEncoded = ApplicationFormUrlEncoded
     }
 }

@@ -24,7 +24,7 @@ namespace MiroNor.Common.Net.Http
 			if (template.IndexOf('{') == -1)
 			{
 				result = template;
-				unusedArguments = arguments.AsReadOnly();
+				unusedArguments = DictionaryExtensions.AsReadOnly(arguments);
 				return;
 			}
 

@@ -22,7 +22,7 @@ namespace MiroNor.Common.Net
     public WcfChannelLifetime(
       [NotNull] string endpointConfigurationName,
       [CanBeNull] Action<TServiceContract> onCreate = null)
-      : this(new ChannelFactory<TServiceContract>(endpointConfigurationName), onCreate)
+      : this(CreateChannelFactory(endpointConfigurationName), onCreate)
     {
     }
 
@@ -30,7 +30,7 @@ namespace MiroNor.Common.Net
       [NotNull] string endpointConfigurationName,
       [NotNull] EndpointAddress address,
       [CanBeNull] Action<TServiceContract> onCreate = null)
-      : this(new ChannelFactory<TServiceContract>(endpointConfigurationName, address), onCreate)
+      : this(CreateChannelFactory(endpointConfigurationName), onCreate)
     {
     }
 
@@ -40,6 +40,14 @@ namespace MiroNor.Common.Net
       [CanBeNull] Action<TServiceContract> onCreate = null)
       : this(new ChannelFactory<TServiceContract>(binding, address), onCreate)
     {
+    }
+
+    // ChannelFactory<T>(endpointConfigurationName[, address]) read the endpoint from the application configuration on
+    // .NET Framework; WCF on .NET reads no configuration, so a name cannot be resolved there.
+    private static ChannelFactory<TServiceContract> CreateChannelFactory(string endpointConfigurationName)
+    {
+      throw new PlatformNotSupportedException(
+        $"WCF on .NET reads no endpoint configuration ('{endpointConfigurationName}'); use a Binding and an EndpointAddress.");
     }
 
     public TServiceContract CreateNew()

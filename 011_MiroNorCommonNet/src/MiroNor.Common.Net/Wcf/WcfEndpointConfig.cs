@@ -2,7 +2,7 @@ using System;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using MiroNor.Common.Reflection;
-using MiroNor.Common.Reflection.ObjectBuilder;
+using static MiroNor.Common.Reflection.ObjectBuilder;
 
 namespace MiroNor.Common.Net
 {

@@ -169,7 +169,7 @@ namespace MiroNor.Common.Net.WebSocket
 
         protected internal async Task InternalConnect([NotNull] IChannel channel, [NotNull] Func<IMessage, Task> callback, bool reset = false)
         {
-            var state = _pipeline == null ? SessionState.New : !reset ? SessionState.Resumed : SessionState.Reset;
+            var state = _pipeline == null ? SessionState.New : !reset ? SessionState.ReConnected : SessionState.Reseted;
 
             lock (_lockObject)
             {

@@ -4,7 +4,7 @@ using MiroNor.Common.Timing;
 
 namespace MiroNor.Common.Extensions
 {
-    public static class DateTimeExtensions
+    public static partial class DateTimeExtensions
     {
         private const string ShortFormat = "HH:mm:ss";
         private const string FullFormat = "dd-MM-yyyy HH:mm:ss";

@@ -11,7 +11,7 @@ namespace MiroNor.Common.SQLite
 
         public SQLiteConnection([NotNull] ISQLiteProvider provider) => _connection = new global::SQLite.SQLiteConnection(provider.GetDatabasePath());
 
-        public int CreateTable<T>() where T : class, new() => _connection.CreateTable<T>();
+        public int CreateTable<T>() where T : class, new() => (int)_connection.CreateTable<T>();
 
         public int DropTable<T>() where T : class, new() => _connection.DropTable<T>();
 

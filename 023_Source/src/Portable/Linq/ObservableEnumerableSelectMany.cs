@@ -62,13 +62,10 @@ namespace MiroNor.Linq
 
         protected override void OnSourceMove(int oldSourceIndex, int newSourceIndex, TSource sourceValue)
         {
-            if (newSourceIndex > oldSourceIndex)
-                newSourceIndex--;
-
             SourceToResultIndex.ResultInfo resultInfo = _sourceToResultIndex[oldSourceIndex];
             _sourceToResultIndex.Remove(oldSourceIndex);
             Chunk chunk = _chunks.RemoveAt(oldSourceIndex).Value;
-            var index = GetResultIndex(newSourceIndex);
+            var index = newSourceIndex == _sourceToResultIndex.Count ? Count - resultInfo.Count : GetResultIndex(newSourceIndex);
             _sourceToResultIndex.Insert(newSourceIndex, resultInfo.Count);
             chunk.Node = _chunks.Insert(newSourceIndex, chunk);
             MoveRange(resultInfo.Index, index, resultInfo.Count);

@@ -83,11 +83,6 @@ namespace MiroNor.Linq
 
 		protected override void OnSourceMove(int oldSourceIndex, int newSourceIndex, T sourceValue)
 		{
-			if (newSourceIndex > oldSourceIndex)
-			{
-				newSourceIndex--;
-			}
-
 			var resultInfo = _sourceToResultIndex[oldSourceIndex];
 			_sourceToResultIndex.Remove(oldSourceIndex);
 
@@ -98,7 +93,7 @@ namespace MiroNor.Linq
 			}
 
 			var newResultIndex = newSourceIndex == Source.Count - 1
-				? Count
+				? Count - 1
 				: _sourceToResultIndex[newSourceIndex].Index;
 
 			_sourceToResultIndex.Insert(newSourceIndex, 1);

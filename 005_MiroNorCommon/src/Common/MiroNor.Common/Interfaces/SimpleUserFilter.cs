@@ -109,7 +109,8 @@ namespace MiroNor.Common.Interfaces
 
         FunctionExpression<string, bool> BuildLambda(Expression<Func<string, bool>> predicate)
         {
-            return new FunctionExpression<string, bool>(predicate.Compile(), ValueTypes.Boolean, "");
+            // Invoke: a compiled lambda's own method has an unnamed Closure parameter first, which FunctionExpression cannot bind
+            return new FunctionExpression<string, bool>(predicate.Compile().Invoke, ValueTypes.Boolean, "");
         }
 
         FunctionExpression<object, bool> BuildLambda<T>(Expression<Func<T, bool>> predicate, ValueTypes valueType)

@@ -51,7 +51,10 @@ namespace MiroNor.Common.Dependencies
             TService service;
             _services.TryRemove(out service);
             if (service != null)
+            {
+                _serviceFactories.TryRemove(typeof(TService), out _); // a resolved instance has the earlier extensions already
                 RegisterFactory<TService>(locator => service);
+            }
 
             ServiceFactory serviceFactory;
             if (_serviceFactories.TryGet(typeof(TService), out serviceFactory))

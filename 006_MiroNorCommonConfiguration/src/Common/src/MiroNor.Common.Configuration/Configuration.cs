@@ -16,7 +16,11 @@ namespace MiroNor.Common.Configuration
         {
             Factory,
             Policy,
-            User
+            User,
+
+            First = Factory,
+            Second = Policy,
+            Third = User
         }
 
         private readonly List<Lazy<ISettingsLoader>> _factoryLoaders = new List<Lazy<ISettingsLoader>>();

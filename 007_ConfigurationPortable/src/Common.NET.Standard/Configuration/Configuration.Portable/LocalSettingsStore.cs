@@ -11,11 +11,10 @@ using MiroNor.Common.Collections;
 using MiroNor.Common.Configuration.Extensions;
 using MiroNor.Common.Device;
 using MiroNor.Common.Extensions;
-using KeyValuePair = MiroNor.Common.Extensions.KeyValuePair;
 
 namespace MiroNor.Common.Configuration
 {
-    public sealed class LocalSettingsStore : ISettingsLoader, ISettingsPersistor, ISettingsStore, IMergePolicy
+    public sealed class LocalSettingsStore : ISettingsLoader, ISettingsPersistor, ISettingsStore, IMutableSettingsStore, IMergePolicy
     {
         private readonly IDataStore _dataStore;
         private readonly List<Tuple<Type, IDictionary<String, Object>>> _pendingUpdates = new List<Tuple<Type, IDictionary<String, Object>>>();

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using MiroNor.Common.Annotations;
 using MiroNor.Common.Extensions;
 using MiroNor.Common.SQLite.Async;
+using ISQLiteConnection = MiroNor.Common.SQLite.Async.ISQLiteConnection;
 using MiroNor.Common.Timing;
 using Newtonsoft.Json;
 using SQLite;

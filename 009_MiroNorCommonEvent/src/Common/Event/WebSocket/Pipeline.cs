@@ -1,6 +1,8 @@
 using System;
 using System.Threading.Tasks;
+using MiroNor.Common.Annotations;
 using MiroNor.Common.Net.WebSocket;
+using MiroNor.Common.Timing;
 
 namespace MiroNor.Common.Event.WebSocket
 {
@@ -18,6 +20,28 @@ namespace MiroNor.Common.Event.WebSocket
 
         private EventFilter EventFilter { get; set; }
 
+        /// <summary>
+        /// Creates the server side of an event WebSocket session: events of <paramref name="eventService"/> matching
+        /// the options' name filter are queued for the client; events the client sends are published when the options
+        /// are bidirectional.
+        /// </summary>
+        public Pipeline(
+            [NotNull] IEventService eventService,
+            [NotNull] IEventWebSocketOptions options,
+            Guid sessionId,
+            [NotNull] IClock clock,
+            [NotNull] IWebSocketConfig config)
+            : base(options, sessionId, clock, config)
+        {
+            EventService = eventService ?? throw new ArgumentNullException(nameof(eventService));
+            _stats = new EventStatistics();
+            _deliveryStats = new EventStatistics();
+
+            _eventFilter = options.NameFilter;
+            EventFilter = EventFilter.ForName(_eventFilter);
+            EventService.Register(EventFilter, Add);
+            MessageReceived += OnMessageReceived;
+        }
 
         public IEventService EventService { get; }
 
@@ -42,6 +66,25 @@ namespace MiroNor.Common.Event.WebSocket
             // The 'add' is to avoid a race condition below.
             Volatile.Update(ref _stats, stats => stats.Add(1, 0));
             base.Add(message);
+        }
+
+        public override void Dispose()
+        {
+            MessageReceived -= OnMessageReceived;
+            EventService.Deregister(EventFilter, Add);
+            base.Dispose();
+        }
+
+        private Task OnMessageReceived(IPipeline pipeline, Event message)
+        {
+            if (Options.Bidirectional)
+            {
+                Volatile.Update(ref _stats, stats => stats.Add(0, 1));
+                message.SetSource(this);
+                EventService.SendEvent(message);
+            }
+
+            return Task.CompletedTask;
         }
 
         protected override TaskCompletionSource<bool> CreateSendTaskCompletionSource()

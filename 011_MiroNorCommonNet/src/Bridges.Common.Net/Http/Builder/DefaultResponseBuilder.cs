@@ -99,7 +99,7 @@ namespace MiroNor.Common.Net.Http.Builder
                 await formatter.SerializeAsync(errorInfo));
 
             responseMsg.Content.Headers.ContentType = new MediaTypeHeaderValue(responseContentType.AsMediaTypeString());
-            responseMsg.StatusCode = Utils.GetStatusCode(error);
+            responseMsg.StatusCode = Fault.Utils.GetStatusCode(error);
 
             return responseMsg;
         }

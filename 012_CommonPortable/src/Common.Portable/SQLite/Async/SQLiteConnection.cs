@@ -15,7 +15,7 @@ namespace MiroNor.Common.SQLite.Async
 
         public SQLiteConnection([NotNull] ISQLiteProvider provider, [NotNull] IBackgroundThread backgroundThread) : base(backgroundThread) => _connection = new global::SQLite.SQLiteConnection(provider.GetDatabasePath());
 
-        public Task<int> CreateTableAsync<T>(CancellationToken token) where T : class, new() => MakeAsync(() => _connection.CreateTable<T>(), token);
+        public Task<int> CreateTableAsync<T>(CancellationToken token) where T : class, new() => MakeAsync(() => (int)_connection.CreateTable<T>(), token);
 
         public Task<int> DropTableAsync<T>(CancellationToken token) where T : class, new() => MakeAsync(() => _connection.DropTable<T>(), token);
 

@@ -16,7 +16,7 @@ namespace MiroNor.Common.Scripting.Expressions
         internal FunctionExpression(LambdaExpression source):base(source)
         {
             ThrowIfInvalidReturnType(typeof(TRet),MiroNor.Common.Parameters.ValueTypeInfo.For(source.ValueType).StorageType);
-            ThrowIfInvalidParameterTypes(typeof(T1));
+            ThrowIfInvalidParameterTypes(typeof(T1), typeof(T2));
         }
     }
 
@@ -35,7 +35,7 @@ namespace MiroNor.Common.Scripting.Expressions
         internal FunctionExpression(LambdaExpression source):base(source)
         {
             ThrowIfInvalidReturnType(typeof(TRet),MiroNor.Common.Parameters.ValueTypeInfo.For(source.ValueType).StorageType);
-            ThrowIfInvalidParameterTypes(typeof(T1));
+            ThrowIfInvalidParameterTypes(typeof(T1), typeof(T2), typeof(T3));
         }
     }
     
@@ -54,7 +54,7 @@ namespace MiroNor.Common.Scripting.Expressions
         internal FunctionExpression(LambdaExpression source):base(source)
         {
             ThrowIfInvalidReturnType(typeof(TRet),MiroNor.Common.Parameters.ValueTypeInfo.For(source.ValueType).StorageType);
-            ThrowIfInvalidParameterTypes(typeof(T1));
+            ThrowIfInvalidParameterTypes(typeof(T1), typeof(T2), typeof(T3), typeof(T4));
         }
     }
 }

@@ -113,7 +113,7 @@ namespace MiroNor.Common.Event
         public Event AsReadOnly()
         {
             if(Data is ReadOnlyDictionary<string, object>) { return this; }            
-            return new Event(Id, Name, ClientId, IssuedAt, Data.AsReadOnly(), Properties);
+            return new Event(Id, Name, ClientId, IssuedAt, DictionaryExtensions.AsReadOnly(Data), Properties);
         }
 
         // New immutable event where data is a copy of this one

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using MiroNor.Common.Annotations;
 using MiroNor.Common.Extensions;
-using MiroNor.Common.Helpers;
 using MiroNor.Common.Reflection;
 
 namespace MiroNor.Common.Event

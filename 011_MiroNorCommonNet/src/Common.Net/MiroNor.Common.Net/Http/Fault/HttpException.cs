@@ -6,7 +6,7 @@ namespace MiroNor.Common.Net.Http.Fault
     using System.Net;
     using System.Net.Http;
     using System.Net.Http.Headers;
-    using Extensions;
+    using MiroNor.Common.Extensions;
 
     /// <summary>
     ///     Represents an exception happened during a <see cref="HttpClient" /> operation.

@@ -16,7 +16,7 @@ namespace MiroNor.Common.Net.Http.Formatting
     using System.Xml.Linq;
     using Annotations;
     using Descriptors;
-    using Extensions;
+    using MiroNor.Common.Extensions;
     using MiroNor.Common;
 
     /// <summary>

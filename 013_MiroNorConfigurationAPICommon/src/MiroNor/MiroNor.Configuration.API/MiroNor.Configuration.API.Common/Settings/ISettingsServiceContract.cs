@@ -3,8 +3,6 @@ using System.ServiceModel.Web;
 using System.Threading.Tasks;
 using MiroNor.Common.Device;
 using MiroNor.Common.Net;
-using Summary = MiroNor.Common.Net.SummaryAttribute;
-using MinorVersion = MiroNor.Common.Net.MinorVersionAttribute;
 
 namespace MiroNor.Configuration.API.Common.Settings
 {

@@ -4,8 +4,6 @@ using System.ServiceModel.Web;
 using System.Threading.Tasks;
 using MiroNor.Authorization.Common;
 using MiroNor.Common.Net;
-using Summary = MiroNor.Common.Net.SummaryAttribute;
-using MinorVersion = MiroNor.Common.Net.MinorVersionAttribute;
 
 namespace MiroNor.Configuration.API.Common.Company
 {

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace MiroNor.Common.Notifiers
+{
+    public interface INotifier
+    {
+        Task Notify(string message);
+    }
+}

@@ -449,7 +449,10 @@ namespace MiroNor.Common.Net.Http
         {
             if (typeof(T) == typeof(string))
             {
-                return (T)(object)await httpContent.ReadAsStringAsync();
+                var text = await httpContent.ReadAsStringAsync();
+                if (httpContent.Headers.ContentType?.MediaType?.AsMediaType() == MediaType.ApplicationJson && text.StartsWith("\""))
+                    text = JsonConvert.DeserializeObject<string>(text); // a JSON string (an operation returning string)
+                return (T)(object)text;
             }
 
             if (typeof(T) == typeof(Stream))

@@ -11,7 +11,7 @@ namespace MiroNor.Common.Net
       if (@this == null)
         return current;
 
-      var options = current ?? new RequestOptions();
+      var options = current.Clone() ?? new RequestOptions(); // a copy: current is often a client's long-lived options
       @this.Write(options.AdditionalQueryArguments);
       return options;
     }

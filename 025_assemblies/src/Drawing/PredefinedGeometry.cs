@@ -7,6 +7,7 @@ namespace MiroNor.UI.Common.Drawing
     using Pen= System.Drawing.Pen;
     using Color = System.Drawing.Color;
     using Brush = System.Drawing.Brush;
+    using PublicAPIAttribute = MiroNor.Common.Annotations.PublicAPIAttribute;
 
     [PublicAPI]
     public sealed class PredefinedGeometry : INamedGeometry, IGeometryWithModifiableRenderingOptions

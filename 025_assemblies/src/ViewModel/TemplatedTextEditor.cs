@@ -88,7 +88,7 @@ namespace MiroNor.UI.Common.ViewModel
                 return;
             }
 
-            SetTemplateField(field.Key, TypedValue.ForValue(answer));
+            SetTemplateField(field.Key, MiroNor.Common.Parameters.TypedValue.ForValue(answer));
 
             await DialogFeature.RunOnDispatcher(async () =>
             {

@@ -594,7 +594,7 @@ namespace MiroNor.Common.Net.Http
 
 		private static string GetUrl(this IWebApiClient client, string relativeUrl)
 		{
-			var baseUrl = (client as WebApiClientWithAddress)?.BaseAddress;
+			var baseUrl = client.GetWrapped<WebApiClientWithAddress>()?.BaseAddress;
 			if (baseUrl == null)
 				return relativeUrl;
 

@@ -11,7 +11,7 @@ namespace MiroNor.Common.Net.Http
     public static class HttpRequestContext
     {
         [NotNull]
-        public static IHttpRequestContext Current => CurrentFactory();
+        public static IHttpRequestContext Current => HttpRequestOverride.Get() ?? CurrentFactory();
 
         [NotNull]
         public static IDisposable Override(IHttpRequestContext value)

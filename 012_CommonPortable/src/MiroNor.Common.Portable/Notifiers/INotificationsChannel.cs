@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using GalaSoft.MvvmLight;
 using MiroNor.Common.Notification;
 
 namespace MiroNor.Common.Notifiers

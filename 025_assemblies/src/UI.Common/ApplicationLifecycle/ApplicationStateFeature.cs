@@ -52,12 +52,12 @@ namespace MiroNor.UI.Common.ApplicationLifecycle
                 }
             }
 
-            RestoreApplicationState(_tempApplicationStateStorage.AsReadOnly(), false);
+            RestoreApplicationState(DictionaryExtensions.AsReadOnly(_tempApplicationStateStorage), false);
         }
 
         void IApplicationLifecycleHandler.OnStarted()
         {
-            RestoreApplicationState(_tempApplicationStateStorage.AsReadOnly(), true);
+            RestoreApplicationState(DictionaryExtensions.AsReadOnly(_tempApplicationStateStorage), true);
         }
 
         bool IApplicationLifecycleHandler.OnEnding()

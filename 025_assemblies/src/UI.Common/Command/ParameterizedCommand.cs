@@ -6,7 +6,7 @@ using MiroNor.Common.Parameters;
 
 namespace MiroNor.UI.Common.Command
 {
-    public class ParameterizedCommand : IParameterizedCommand
+    public class ParameterizedCommand : IParameterizedCommand, IAsyncCommand
     {
         private bool    _canExecute;
         private object? _parameter;

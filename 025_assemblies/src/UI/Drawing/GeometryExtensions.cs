@@ -1,4 +1,3 @@
-using MiroNor.Common.Shapes;
 using System;
 using System.Collections.Generic;
 using System.Linq;

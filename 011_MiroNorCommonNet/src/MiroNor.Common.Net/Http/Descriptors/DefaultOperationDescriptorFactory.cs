@@ -121,7 +121,7 @@ namespace MiroNor.Common.Net.Http.Descriptors
                         --len;
                     }
 
-                    this._parameterDefaults = parameters.Select(p => p.DefaultValue).ToArray();
+                    this._parameterDefaults = parameters.Select(p => p.HasDefaultValue ? p.DefaultValue : null).ToArray();
                     for (int i = 0; i < len; ++i) {
                         ParameterInfo parameter = parameters[i];
                         if (templateVariableNames.Contains(parameter.Name)) {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using MiroNor.Common.Annotations;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
-using MiroNor.Common.Application.Settings;
 using MiroNor.Common.Extensions;
 using MiroNor.Common.Log;
 

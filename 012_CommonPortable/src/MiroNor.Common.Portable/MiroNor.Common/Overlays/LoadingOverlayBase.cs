@@ -5,7 +5,7 @@ using MiroNor.Common.Utils;
 
 namespace MiroNor.Common.Overlays
 {
-    public abstract class LoadingOverlayBase : ILoadingOverlayBase
+    public abstract class LoadingOverlayBase : ILoadingOverlayBase, IDisposable
     {
         private readonly DelegateQueue _delegateQueue;
         private int _requests;

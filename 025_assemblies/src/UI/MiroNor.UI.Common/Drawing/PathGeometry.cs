@@ -4,7 +4,7 @@ using MiroNor.Common;
 
 namespace MiroNor.UI.Common.Drawing
 {
-  public sealed class PathGeometry : IPathGeometry
+  public sealed class PathGeometry : IPathGeometry, IModifiablePathRenderingOptions
   {
     private bool _isFrozen;
 

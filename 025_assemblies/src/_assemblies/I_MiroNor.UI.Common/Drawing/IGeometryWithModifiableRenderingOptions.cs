@@ -1,0 +1,6 @@
+namespace MiroNor.UI.Common.Drawing
+{
+    public interface IGeometryWithModifiableRenderingOptions : IGeometry, IModifiableRenderingOptions
+    {
+    }
+}

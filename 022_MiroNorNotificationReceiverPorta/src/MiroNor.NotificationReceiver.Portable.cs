@@ -629,7 +629,7 @@ namespace MiroNor.NotificationReceiver.Portable.Data
 
         public Task ClearAsync()
         {
-            return GetResultOrDefault(() => GetNotificationTableQuery().DeleteAsync(n => true));
+            return GetResultOrDefault(() => GetNotificationTableQuery().DeleteAsync(n => true, CancellationToken.None));
         }
 
         private ITableQuery<Notification> GetNotificationTableQuery()

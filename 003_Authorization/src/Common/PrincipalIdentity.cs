@@ -6,6 +6,7 @@ using System.Security.Claims;
 using System.Security.Principal;
 using System.Threading;
 using MiroNor.Common.Annotations;
+using MiroNor.Common.Interfaces;
 using MiroNor.Common.Net.Http;
 using MiroNor.Common.Net.Http.Dispatcher;
 

@@ -42,7 +42,7 @@ namespace MiroNor.Common
             if (IsComplete)
             {
                 OnAdded.Raise();
-                _hasItem.Set(); // wake consumers waiting in TryTake; they then end on the disposed event
+                try { _hasItem.Set(); } catch (ObjectDisposedException) { } // wake consumers waiting in TryTake; they then end on the disposed event (none if an earlier completion disposed it)
                 _hasItem.Dispose();
                 OnAdded = null;
             }

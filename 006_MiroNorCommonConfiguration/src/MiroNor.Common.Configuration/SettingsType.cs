@@ -13,6 +13,12 @@ namespace MiroNor.Common.Configuration {
     UnauthenticatedClient = 0b0101,
 
     AuthenticatedBackend = 0b1010,
-    UnauthenticatedBackend = 0b1001
+    UnauthenticatedBackend = 0b1001,
+
+    // The audiences the settings classes name: where each is loaded, in the flags above.
+    Application = UnauthenticatedBackend | Authenticated,
+    Authentication = UnauthenticatedClient | Authenticated,
+    Logics = AuthenticatedClient,
+    ApplicationSettings = AuthenticatedClient
   }
 }

@@ -62,7 +62,7 @@ namespace MiroNor.DeviceRegistration.Portable
             if (_registrationState == RegistrationStatus.Active)
                 return null;
 
-            if (_registrationState == RegistrationStatus.RegistrationLate ||
+            if (_registrationState == RegistrationStatus.Late ||
                 _registrationState == RegistrationStatus.Lost)
             {
                 return true;
@@ -124,7 +124,7 @@ namespace MiroNor.DeviceRegistration.Portable
 
         private void OnDeregistered()
         {
-            _registrationState = RegistrationStatus.Unregistered;
+            _registrationState = RegistrationStatus.Deregistered;
 
             ReportUpdate();
         }
@@ -133,7 +133,7 @@ namespace MiroNor.DeviceRegistration.Portable
         {
             var now = _clock.UtcNow;
 
-            _registrationState = RegistrationStatus.RegistrationLate;
+            _registrationState = RegistrationStatus.Late;
             _registrationNextAttemptTime = now + _settings.RegistrationInterval;
         }
 

@@ -130,7 +130,7 @@ namespace MiroNor.DeviceRegistration.Portable
 
         private void OnDeviceRegistrationLost()
         {
-            if (_settings.ConnectionMonitoring.HasFlag(ConnectionMonitoring.Device) &&
+            if (_settings.ConnectionMonitoring.HasFlag(ConnectionMonitoring.Registration) &&
                 !_appControl.IsPaused)
             {
                 _logging.Event("DeviceRegistration.ConnectionMonitor Registration lost.");
@@ -141,7 +141,7 @@ namespace MiroNor.DeviceRegistration.Portable
 
         private void OnDeviceRegistered()
         {
-            if (_settings.ConnectionMonitoring.HasFlag(ConnectionMonitoring.Device) &&
+            if (_settings.ConnectionMonitoring.HasFlag(ConnectionMonitoring.Registration) &&
                 !_appControl.IsPaused)
             {
                 _logging.Event("DeviceRegistration.ConnectionMonitor Device registered.");
@@ -168,7 +168,7 @@ namespace MiroNor.DeviceRegistration.Portable
                     _wifiDisconnectionTimer.Dispose();
                     _wifiDisconnectionTimer = null;
 
-                    if (_settings.ConnectionMonitoring == ConnectionMonitoring.Internet)
+                    if (_settings.ConnectionMonitoring == ConnectionMonitoring.WiFi)
                         OnConnectionUpdated(ConnectionMonitoringState.Active);
                 }
 
@@ -179,11 +179,11 @@ namespace MiroNor.DeviceRegistration.Portable
                 return;
             }
 
-            if ((state == WifiState.Disconnected) && (_settings.ConnectionMonitoring == ConnectionMonitoring.Internet))
+            if ((state == WifiState.Disconnected) && (_settings.ConnectionMonitoring == ConnectionMonitoring.WiFi))
             {
                 _wifiDisconnectionTimer = _clock.CreateTimer(() =>
                 {
-                    _notificationsChannel.Add(_wifiLostResolvableNotification.Value, blocking: true);
+                    _notificationsChannel.Add(_wifiLostResolvableNotification.Value, show: true);
                     if (!_appControl.IsPaused)
                     {
                         OnConnectionUpdated(ConnectionMonitoringState.Lost);

@@ -14,6 +14,7 @@ using MiroNor.Common.Parameters;
 using MiroNor.Common.PushNotification;
 using MiroNor.Common.Timing;
 using MiroNor.DeviceRegistration.API.Common;
+using MiroNor.DeviceRegistration.Common;
 using Xamarin.Essentials;
 
 namespace MiroNor.DeviceRegistration.Portable

@@ -25,7 +25,7 @@ namespace MiroNor.NotificationReceiver.Portable
 			_info = info ?? throw new ArgumentNullException(nameof(info));
 			Id = AppAssets.AppStatusNotification;
 			CollapseKey = "APPSTATUS_NR_COLLAPSE_KEY";
-			Title = Strings.Caption_AppStatus;
+			Title = Resources.Strings.Caption_AppStatus;
 
 			TryResolve = () => TaskEx.False;
 

@@ -260,7 +260,7 @@ namespace MiroNor.NotificationReceiver.Portable
 			{
 				SystemNotificationExpired?.Invoke(Notification.RegistrationLostNotificationId);
 			}
-			else if (state == ConnectionMonitoringState.Restored)
+			else if (state == ConnectionMonitoringState.Active)
 			{
 				SystemNotificationAcquired?.Invoke(Notification.RegistrationLostNotificationId);
 			}

@@ -84,7 +84,7 @@ namespace MiroNor.UI.Common.Validation
             get { return _hasChanges ? _newValue : CurrentValue; }
             private set
             {
-                IsIncorrect = Equals(value, default(TStorageType));
+                IsIncorrect = value == null;
 
                 if (ReferenceEquals(value, _newValue))
                 {

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.ServiceModel;
+using System.Threading;
 using System.ServiceModel.Web;
 using System.Threading.Tasks;
 using System.Web;
@@ -49,6 +50,10 @@ namespace MiroNor.Tests.Net
         Task<IEnumerable<Item>> ListAsync(string category);
 
         [OperationContract]
+        [WebInvoke(Method = "GET", UriTemplate = "delay?ms={ms}")]
+        Task<int> DelayAsync(int ms, CancellationToken cancellation);
+
+        [OperationContract]
         [WebInvoke(Method = "POST", UriTemplate = "{category}")]
         Task<Item> AddAsync(string category, Item item);
 
@@ -76,10 +81,11 @@ namespace MiroNor.Tests.Net
         public Task<Item> GetAsync(string category, int id, string lang)
         {
             if (id < 0) throw new ArgumentException("The id must not be negative.");
-            if (category == "secret") throw new UnauthorizedAccessException("No access to secrets.");
+            var context = HttpRequestContext.Current;
+            if (category == "secret" && context.RequestHeaders["Authorization"] != "Bearer open")
+                throw new UnauthorizedAccessException("No access to secrets.");
             var item = Find(category, id);
 
-            var context = HttpRequestContext.Current;
             var etag = $"\"{item.Id}-{item.Name}\"";
             if (context.RequestHeaders["If-None-Match"] == etag)
             {
@@ -95,6 +101,12 @@ namespace MiroNor.Tests.Net
 
         public Task<Item> GetLatestAsync(string category)
             => Task.FromResult(Copy(_store.Values.Where(i => i.Category == category).OrderBy(i => i.Id).Last(), null));
+
+        public async Task<int> DelayAsync(int ms, CancellationToken cancellation)
+        {
+            await Task.Delay(ms, cancellation);
+            return ms;
+        }
 
         public Task<IEnumerable<Item>> ListAsync(string category)
         {
@@ -143,6 +155,7 @@ namespace MiroNor.Tests.Net
         {
             foreach (var (name, id) in new[] { ("Dune", 1), ("Emma", 2), ("Dracula", 3), ("Ulysses", 4) })
                 Store[("books", id)] = new Item { Category = "books", Id = id, Name = name };
+            Store[("secret", 1)] = new Item { Category = "secret", Id = 1, Name = "Plans" };
 
             Host = new ServerHost()
                 .AddService("1.0/items", typeof(IItemsContract), new ItemsService("1.0", Store))

@@ -35,6 +35,6 @@ namespace MiroNor.Authorization.Common
         /// <summary>
         /// Gets a <see cref="IPrincipal"/> instance representing the authentication info user and its associated roles.
         /// </summary>
-        IPrincipal Principal { get; }
+        System.Security.Principal.IPrincipal Principal { get; }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Guards;
 using MiroNor.Common;
 
 namespace MiroNor.Authorization.Common {

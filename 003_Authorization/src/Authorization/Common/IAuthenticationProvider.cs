@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Guards;
 
 namespace MiroNor.Authorization.Common {
     public interface IAuthenticationProvider {

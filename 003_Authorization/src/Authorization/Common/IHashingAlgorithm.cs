@@ -1,4 +1,3 @@
-using Guards;
 
 namespace MiroNor.Authorization.Common {
     public interface IHashingAlgorithm {

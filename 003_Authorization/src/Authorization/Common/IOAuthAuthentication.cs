@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Guards;
 using Newtonsoft.Json.Linq;
 using MiroNor.Common.Annotations;
 

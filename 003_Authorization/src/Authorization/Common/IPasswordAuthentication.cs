@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Guards;
 using MiroNor.Common;
 
 namespace MiroNor.Authorization.Common {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Guards;
+using MiroNor.Common.Interfaces;
 using MiroNor.Common.Persistance;
 
 namespace MiroNor.Authorization.Common {

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Guards;
 
 namespace MiroNor.Authorization.Common {
     public interface IPrincipalStore {

@@ -1,5 +1,6 @@
 using MiroNor.Common;
 using MiroNor.Common.Extensions;
+using MiroNor.Common.Interfaces;
 
 namespace MiroNor.Authorization.Common.Extensions
 {

@@ -1,6 +1,6 @@
 using System;
 using MiroNor.Common;
-using MiroNor.Common.Reflection.ObjectBuilder;
+using static MiroNor.Common.Reflection.ObjectBuilder;
 
 namespace MiroNor.Authorization.Common
 {

@@ -1,6 +1,7 @@
 using System;
 using MiroNor.Common;
 using MiroNor.Common.Annotations;
+using MiroNor.Common.Interfaces;
 using System.Threading;
 
 namespace MiroNor.Authorization.Common

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using MiroNor.Common;
-using MiroNor.Common.Reflection.ObjectBuilder;
+using static MiroNor.Common.Reflection.ObjectBuilder;
 
 namespace MiroNor.Authorization.Common
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Security.Claims;
 using System.Security.Principal;
 using MiroNor.Common.Annotations;
+using MiroNor.Common.Interfaces;
 
 namespace MiroNor.Authorization.Common
 {

@@ -1,6 +1,5 @@
 using System.Threading;
 using System.Threading.Tasks;
-using Guards;
 using MiroNor.Common.Annotations;
 
 namespace MiroNor.Authorization.Common {

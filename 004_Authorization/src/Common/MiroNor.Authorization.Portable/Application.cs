@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using MiroNor.Authorization.API.Common.Domains;
-using MiroNor.Authorization.API.Runtime.Common.Domains;
+using MiroNor.Authorization.API.Runtime.Domains;
 using MiroNor.Authorization.Client;
 using MiroNor.Authorization.Common;
 using MiroNor.Authorization.Common.Extensions;
@@ -115,12 +115,14 @@ namespace MiroNor.Authorization.Portable
                 builder.RegisterService(locator =>
                     new AuthorizationService(
                         locator.GetService<IWebApiClient>().Instance,
-                        locator.GetService<ISettingsManager>().Instance,
                         locator.GetService<ISettings>().Instance,
-                        locator.GetService<IClearSignInInfo>().Instance,
+                        locator.GetService<ISettingsManager>().Instance,
+                        locator.GetService<IBackgroundThread>().Instance,
+                        locator.GetService<IUIThread>().Instance,
                         locator.GetService<IClock>().Instance,
+                        locator.GetService<INotifier>().Instance,
                         locator.GetService<IPolicyManager>().Instance,
-                        locator.GetService<ILogging>().Instance
+                        locator.GetPoliciesSettings
                     )
                 );
                 builder.RegisterService<IAuthenticationClient>(locator =>

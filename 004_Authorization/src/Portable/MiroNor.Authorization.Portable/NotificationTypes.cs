@@ -1,12 +1,4 @@
 using System;
-using MiroNor.Authorization.API.Runtime.Common.Domains;
-using MiroNor.Common.Attributes;
-using MiroNor.Common.Converters;
-using MiroNor.Common.Draw;
-using MiroNor.Common.Draw.Extensions;
-using MiroNor.Common.IO;
-using MiroNor.Common.Json;
-using MiroNor.Common.Text.Extensions;
 using Newtonsoft.Json;
 
 namespace MiroNor.Authorization.Portable

@@ -14,6 +14,10 @@ namespace MiroNor.Common.Annotations
     [AttributeUsage(AttributeTargets.All)]
     public sealed class ItemNotNullAttribute : Attribute { }
 
+    /// <summary>The items of the marked collection (or the result of the marked task) may be null.</summary>
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class ItemCanBeNullAttribute : Attribute { }
+
     /// <summary>The marked method has no observable side effects.</summary>
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class PureAttribute : Attribute { }

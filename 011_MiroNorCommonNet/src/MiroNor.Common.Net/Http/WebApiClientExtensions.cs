@@ -799,13 +799,13 @@ namespace MiroNor.Common.Net.Http
 
 			private void ApplyUserData(ref RequestOptions options)
 			{
-				options = options ?? RequestOptions.Default;
+				options = options.Clone() ?? new RequestOptions(); // not into shared options (e.g. RequestOptions.Default)
 				options.UserData = _userData;
 			}
 
 			private void ApplyUserData(WebApiRequest request)
 			{
-				request.Options = request.Options ?? RequestOptions.Default;
+				request.Options = request.Options.Clone() ?? new RequestOptions();
 				request.Options.UserData = _userData;
 			}
 		}

@@ -277,6 +277,7 @@ namespace MiroNor.Common.Net.WebSocket
 			var webSocket = _webSocketFactory();
 			
 			webSocket.MessageReceived += OnMessageReceived;
+			_webSocket = webSocket; // messages may arrive before ConnectAsync returns: their acknowledgements go out on it
 			try
 			{
 				var timeout = new CancellationTokenSource(_options.ConnectionTimeout).Token;
@@ -288,12 +289,15 @@ namespace MiroNor.Common.Net.WebSocket
 			}
 			catch
 			{
+				Interlocked.CompareExchange(ref _webSocket, null, webSocket);
 				webSocket.MessageReceived -= OnMessageReceived;
 				webSocket.Dispose();				
 				throw;
 			}
 			webSocket.Disconnected += OnDisconnected;
-			SafeDispose(Interlocked.Exchange(ref _webSocket, webSocket));
+			var previous = Interlocked.Exchange(ref _webSocket, webSocket);
+			if (previous != webSocket)
+				SafeDispose(previous);
 		}
 
 		private void SafeDispose(IWebSocket webSocket)

@@ -52,7 +52,9 @@ namespace MiroNor.Common.Notification
         None = 0,
         BringAppToForeground = 1,
         IrreversibleAction = 2,
-        Default = 4
+        Default = 4,
+        // The action may run from the lock screen, without unlocking the device first.
+        AllowWhileLocked = 8
     }
 
     [Flags]
@@ -69,5 +71,10 @@ namespace MiroNor.Common.Notification
         Normal = 2,
         High = 3,
         Critical = 4,
+
+        // The names the modules give their system notifications, on the scale above.
+        Warning = High,
+        Error = Critical,
+        Fatal = Critical,
     }
 }

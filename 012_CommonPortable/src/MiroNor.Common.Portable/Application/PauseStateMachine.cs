@@ -30,7 +30,7 @@ namespace MiroNor.Common.Application
             AddTransition(nameof(Transitions.Start), start);
             var actived = CreateTransition(States.Restoring, States.Active);
             var activeing = CreateTransition(States.Activating, States.Active);
-            AddTransition(nameof(Transitions.Activated), actived, activeing);
+            AddTransition(nameof(Transitions.UnPaused), actived, activeing);
             var paused = CreateTransition(States.Restoring, States.Paused);
             var pausedEx = CreateTransition(States.Pausing, States.Paused);
             AddTransition(nameof(Transitions.Paused), paused, pausedEx);

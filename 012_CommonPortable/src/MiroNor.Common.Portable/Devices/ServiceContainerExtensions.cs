@@ -37,7 +37,7 @@ namespace MiroNor.Common.Device
 			builder.RegisterService<IBackgroundThread>(new BackgroundThread());
 			builder.RegisterService<IRegistrar>(Registrar.Null);
 			builder.RegisterService<ILogging>(Common.Log.Logging.Null);
-			builder.RegisterService(new LoadingOverlayNotifier());
+			builder.RegisterService<INotifier>(new LoadingOverlayNotifier());
 			builder.RegisterService<IPermissionManager>(NullPermissionManager.Instance);
 			builder.RegisterService<IPolicyManager>(locator => new PolicyManager(locator.GetService<ILogging>().Instance));
 			builder.RegisterService<IAppControl>(

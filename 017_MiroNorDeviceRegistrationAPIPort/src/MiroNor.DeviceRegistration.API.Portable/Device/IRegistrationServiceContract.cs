@@ -2,6 +2,7 @@ using System.ServiceModel.Web;
 using MiroNor.Authorization.Common;
 using MiroNor.Common.Net;
 using MiroNor.DeviceRegistration.Common;
+using Module = MiroNor.DeviceRegistration.Common.Module;
 using System.Collections.Generic;
 using System.IO;
 using System.ServiceModel;

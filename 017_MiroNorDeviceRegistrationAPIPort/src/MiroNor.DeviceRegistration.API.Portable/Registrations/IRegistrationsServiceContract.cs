@@ -4,6 +4,7 @@ using System.ServiceModel.Web;
 using MiroNor.Authorization.Common;
 using MiroNor.Common.Net;
 using MiroNor.DeviceRegistration.Common;
+using Module = MiroNor.DeviceRegistration.Common.Module;
 using MiroNor.DeviceRegistration.Common.Model;
 
 namespace MiroNor.DeviceRegistration.API.Common.Registrations

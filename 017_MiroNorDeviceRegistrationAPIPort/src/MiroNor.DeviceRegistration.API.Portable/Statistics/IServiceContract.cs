@@ -3,6 +3,7 @@ using MiroNor.Common.Net;
 using System.ServiceModel;
 using MiroNor.Authorization.Common;
 using MiroNor.DeviceRegistration.Common;
+using Module = MiroNor.DeviceRegistration.Common.Module;
 using System.ServiceModel.Web;
 
 namespace MiroNor.DeviceRegistration.API.Common.Statistics

@@ -15,7 +15,7 @@ namespace MiroNor.DeviceRegistration.Portable.Extensions
 {
 	public static class WebApiClientExtensions
 	{
-		public static void WithDeviceIdHeader(this IWebApiClient client, IDeviceManager deviceManager)
+		public static IWebApiClient WithDeviceIdHeader(this IWebApiClient client, IDeviceManager deviceManager)
 		{
 			Func<IDictionary<string, object>> getDefaultHeaders = () =>
 			{
@@ -37,14 +37,14 @@ namespace MiroNor.DeviceRegistration.Portable.Extensions
 			var defaultHeaders = getDefaultHeaders();
 
 			if (defaultHeaders != null)
-				client.WithDefaultHeaders(defaultHeaders);
+				return client.WithDefaultHeaders(defaultHeaders);
 			else
-				client.WithDefaultHeaders(getDefaultHeaders);
+				return client.WithDefaultHeaders(getDefaultHeaders);
 		}
 
-		public static void WithDeviceRegistrationIdHeader(this IWebApiClient client, ISettings settings)
+		public static IWebApiClient WithDeviceRegistrationIdHeader(this IWebApiClient client, ISettings settings)
 		{
-			client.WithDefaultHeaders(() =>
+			return client.WithDefaultHeaders(() =>
 			{
 				var registrationId = settings.RegistrationId;
 
@@ -58,12 +58,13 @@ namespace MiroNor.DeviceRegistration.Portable.Extensions
 			});
 		}
 
-		public static void WithDeviceRegistrationToken(this IWebApiClient client, IDeviceRegistrar registrar)
+		public static IWebApiClient WithDeviceRegistrationToken(this IWebApiClient client, IDeviceRegistrar registrar)
 		{
 			var behavior = new DeviceRegistrationBehavior(registrar);
 
 			client.AddRequestBehavior(behavior);
 			client.AddResponseBehavior(HttpStatusCode.ExpectationFailed, behavior);
+			return client;
 		}
 
 		class DeviceRegistrationBehavior : IWebApiRequestBehavior, IWebApiResponseBehavior

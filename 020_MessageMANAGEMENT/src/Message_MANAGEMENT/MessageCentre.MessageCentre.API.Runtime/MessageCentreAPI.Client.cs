@@ -1,4 +1,5 @@
 using MiroNor.Common.Annotations;
+using MiroNor.Common.Net;
 using MiroNor.Common.Net.Http;
 using MiroNor.MessageCentre.API.Common;
 using MiroNor.MessageCentre.Common.Models;

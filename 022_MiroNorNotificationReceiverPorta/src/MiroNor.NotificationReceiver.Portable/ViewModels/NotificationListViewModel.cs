@@ -65,7 +65,7 @@ namespace MiroNor.NotificationReceiver.Portable.ViewModels
 
         private ConfirmationDialogOptions GetClearCompletedConfirmationDialogOptions()
         {
-            var title = Strings.Caption_DeleteAllCompletedNotificationsConfirmation;
+            var title = Resources.Strings.Caption_DeleteAllCompletedNotificationsConfirmation;
             var confirmationActuon = FrameworkStrings.Caption_Yes;
             Func<Task> yesAction = () =>
             {

@@ -7,7 +7,7 @@ namespace MiroNor.NotificationReceiver.Portable.Services
 {
     public interface INotificationService
     {
-        Task<(IEnumerable<INotification> notifications, bool noCheckToday)> FetchNotificationQueue();
+        Task<(IEnumerable<INotification> notifications, bool hasRemainingNotifications)> FetchNotificationQueue();
 
         Task<AcknowledgeResponse> AcknowledgeNotification(string message);
 

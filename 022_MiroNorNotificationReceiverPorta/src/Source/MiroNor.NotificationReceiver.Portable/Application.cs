@@ -399,7 +399,7 @@ namespace MiroNor.NotificationReceiver.Portable
             private static Task SetCulture(IServiceLocator locator, CancellationToken cancellation)
             {
 				using (var cultureManager = locator.GetService<ICultureManager>())
-					cultureManager.Instance.SetCulture(null);
+					cultureManager.Instance.SetCulture((string)null);
 
                 return TaskEx.Completed;
             }
@@ -429,7 +429,7 @@ namespace MiroNor.NotificationReceiver.Portable
                     using (var notificationChannelInstance = serviceLocator.GetService<INotificationsChannel>())
                     {
                         var channel = notificationChannelInstance.Instance;
-                        var notification = channel.FindByType(NotificationTypes.WiFiLostConnection);
+                        var notification = channel.FindByType(DeviceRegistration.Portable.NotificationTypes.WiFiLostConnection);
                         if (notification != null)
                         {
                             channel.Remove(notification);

@@ -61,7 +61,7 @@ namespace MiroNor.UI.Common.Command
             try
             {
                 var task = ExecuteAsync( (TParameter)parameter );
-                if( FireAndForget )
+                if( !FireAndForget )
                     task.Wait();
             }
             catch( Exception )

@@ -47,7 +47,7 @@ namespace MiroNor.Authorization.API.Runtime {
         public DateTime   Created  { get; private set; }
         public DateTime   Updated  { get; private set; }
         public IIdentity  Identity { get; private set; }
-        public IPrincipal Principal  { get; private set; }
+        public System.Security.Principal.IPrincipal Principal  { get; private set; }
         public string     AccessToken  => this._tokenInfo?.AccessToken;
         public string     RefreshToken  => this._tokenInfo?.RefreshToken;
 	

@@ -6,6 +6,7 @@ using MiroNor.Common.Annotations;
 using MiroNor.Common.Authorization;
 using MiroNor.Common.Event;
 using MiroNor.Common.Extensions;
+using MiroNor.Common.Interfaces;
 
 namespace MiroNor.Authorization.Common.Extensions
 {

@@ -6,7 +6,7 @@ namespace MiroNor.Authorization.Common.Extensions
 {
     public static class PrincipalExtensions
     {
-        public static PrincipalIdentity GetUserIdentity(this IPrincipal principal)
+        public static PrincipalIdentity GetUserIdentity(this System.Security.Principal.IPrincipal principal)
         {
             var identity = principal?.Identity as PrincipalIdentity;
             if (identity != null)

@@ -14,7 +14,7 @@ namespace MiroNor.Authorization.Common.Extensions
     {
         public static IWebApiClient WithCurrentUserToken(this IWebApiClient client)
         {
-            var accessToken = PrincipalIdentity.Current?.AccessToken;
+            var accessToken = ((IWithAccessToken)PrincipalIdentity.Current)?.AccessToken;
             if (accessToken == null)
                 throw new Exception("The current context is not having an authenticated Principal with AccessToken");
 

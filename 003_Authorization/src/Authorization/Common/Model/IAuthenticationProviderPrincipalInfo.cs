@@ -1,6 +1,6 @@
 using System.Xml.Linq;
-using Guards;
 using MiroNor.Common;
+using MiroNor.Common.Persistance;
 
 namespace MiroNor.Authorization.Common.Model {
     public interface IAuthenticationProviderPrincipalInfo: IEntity {

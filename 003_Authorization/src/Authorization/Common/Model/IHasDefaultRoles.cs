@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Guards;
 using MiroNor.Common.Persistance;
 
 namespace MiroNor.Authorization.Common.Model {

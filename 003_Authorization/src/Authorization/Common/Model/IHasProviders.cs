@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Guards;
 
 namespace MiroNor.Authorization.Common.Model {
     public interface IHasProviders {

@@ -1,6 +1,6 @@
 using System;
-using Guards;
 using MiroNor.Common;
+using MiroNor.Common.Persistance;
 using MiroNor.Common.Annotations;
 
 namespace MiroNor.Authorization.Common.Model {

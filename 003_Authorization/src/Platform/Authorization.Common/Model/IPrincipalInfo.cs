@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using Guards;
 using MiroNor.Common;
+using MiroNor.Common.Persistance;
 
 namespace MiroNor.Authorization.Common.Model {
     public interface IPrincipalInfo: IEntity {

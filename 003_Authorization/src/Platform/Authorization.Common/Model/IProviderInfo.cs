@@ -1,5 +1,5 @@
-using Guards;
 using MiroNor.Common;
+using MiroNor.Common.Persistance;
 
 namespace MiroNor.Authorization.Common.Model {
     public interface IProviderInfo : IEntity {

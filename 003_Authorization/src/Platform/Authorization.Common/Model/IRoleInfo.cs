@@ -1,11 +1,10 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Guards;
 using MiroNor.Common;
 using MiroNor.Common.Persistance;
 
 namespace MiroNor.Authorization.Common.Model {
-    public interface IRoleInfo: IRole {
+    public interface IRoleInfo: IRole, IEntity {
         RoleScope Usage { get; }
         IEnumerable<IRoleInfo> ImplicitRoles { get; }
     }

@@ -39,7 +39,7 @@ namespace MiroNor.Authorization.Portable.Policies
         private readonly ISettingsManager _settingsManager;
         internal bool RequireExplicitLoginOnProxy
         {
-            get { return _settingsManager.GetOrDefault(RequireExplicitLoginOnProxyKey, defaultValue: true); }
+            get { return _settingsManager.GetOrDefault(RequireExplicitLoginOnProxyKey, @default: true); }
             set { _settingsManager.AddOrUpdate(RequireExplicitLoginOnProxyKey, value, (s, b) => value); }
         }
 

@@ -26,7 +26,7 @@ using Xamarin.Essentials;
 
 namespace MiroNor.Authorization.Portable.Services
 {
-    public class AuthorizationService: IAuthorizationServiceWithBehaviours
+    public class AuthorizationService: IAuthorizationServiceWithBehaviours, IAuthenticationClient
     {
         private const string ReturnUrlQueryStringParameterName = "returnurl";
         private TaskCompletionSource<bool> _activeRenewTask;
@@ -622,7 +622,7 @@ namespace MiroNor.Authorization.Portable.Services
 
         IIdentity IAuthenticationClient.Identity => throw new NotSupportedException();
 
-        IPrincipal IAuthenticationClient.Principal => throw new NotSupportedException();
+        System.Security.Principal.IPrincipal IAuthenticationClient.Principal => throw new NotSupportedException();
 
         async Task IAuthenticationClient.Authenticate(CancellationToken cancellationToken)
         {

@@ -30,7 +30,7 @@ namespace MiroNor.Common.Application.Policies
 
             if (_policies.Contains(policy, _policyEqualityComparer))
             {
-                _policies.Remove(policy);
+                _policies.Remove(_policies.First(p => _policyEqualityComparer.Equals(p, policy)));
             }
 
             _policies.Add(policy);

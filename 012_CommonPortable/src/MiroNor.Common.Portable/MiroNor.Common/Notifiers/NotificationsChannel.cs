@@ -81,8 +81,12 @@ namespace MiroNor.Common.Notifiers
 
         public void Remove(IResolvableNotification notification)
         {
-            if (!_notifications.TryRemove(notification.Type, out notification))
+            if (!_notifications.TryRemove(notification.Type, out var listed))
+            {
+                _notifier.Withdraw(notification); // shown (Show) without being listed
                 return;
+            }
+            notification = listed;
 
             if (_timers.TryRemove(notification, out ITimer timer))
                 timer.Dispose();
@@ -98,7 +102,8 @@ namespace MiroNor.Common.Notifiers
 
         public void RemoveAll()
         {
-            _notifications.Clear();
+            foreach (var notification in _notifications.Values.ToList())
+                Remove(notification); // withdraws it and raises ChannelChanged
             var timers = _timers.Values.ToList();
             _timers.Clear();
             timers.ForEach(t =>

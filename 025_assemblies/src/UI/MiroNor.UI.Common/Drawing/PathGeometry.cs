@@ -21,8 +21,8 @@ namespace MiroNor.UI.Common.Drawing
     {
       var result = new PathGeometry(
         PathData,
-        (double)Width,
-        (double)Height
+        Width.HasValue ? Width.Value : (double?)null,
+        Height.HasValue ? Height.Value : (double?)null
       )
       {
         ForegroundColor = ForegroundColor,

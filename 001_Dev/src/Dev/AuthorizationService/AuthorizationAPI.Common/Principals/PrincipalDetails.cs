@@ -10,7 +10,7 @@ namespace MiroNor.Authorization.API.Common.Principals
     /// Detailed information about principal
     /// </summary>
     [DataContract(Namespace = "")]
-    public class PrincipalDetails : PrincipalInfo, IPrincipalDetails
+    public class PrincipalDetails : PrincipalInfo, IPrincipalDetails, IHasProviders
     {
         /// <summary>
         /// Linked domains.

@@ -1,4 +1,3 @@
-using MiroNor.Authorization.Portable.Exceptions;
 using MiroNor.Common.Annotations;
 using MiroNor.Common.Application.Policies;
 
@@ -6,7 +5,8 @@ namespace MiroNor.Authorization.Portable.Guard
 {
     public enum GuardType
     {
-        PinCode = 1
+        PinCode = 1,
+        Authorized = 2
     }
 
     public interface IPinCodeGuard

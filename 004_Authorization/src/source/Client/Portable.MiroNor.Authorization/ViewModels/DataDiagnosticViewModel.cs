@@ -10,6 +10,7 @@ using MiroNor.Common.Mvvm;
 using MiroNor.Common.Notification;
 using MiroNor.Common.Notifiers;
 using MiroNor.Common.Resources;
+using Strings = MiroNor.Authorization.Portable.Resources.Strings;
 
 namespace MiroNor.Authorization.Portable.ViewModels
 {

@@ -5,10 +5,11 @@ using MiroNor.Authorization.Common;
 using MiroNor.Common.Net;
 using System.ServiceModel;
 using System.ServiceModel.Web;
-using MiroNor.Common.Net.OptionalArguments;
+using static MiroNor.Common.Net.OptionalArguments;
 using MiroNor.MessageCentre.Common;
 using MiroNor.MessageCentre.Common.Models;
 using static MiroNor.Common.Net.SecuredByAttribute;
+using Module = MiroNor.MessageCentre.Common.Module;
 
 namespace MiroNor.MessageCentre.API.Common
 {

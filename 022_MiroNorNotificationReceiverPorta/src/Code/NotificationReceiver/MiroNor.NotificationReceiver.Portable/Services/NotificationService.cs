@@ -38,7 +38,7 @@ namespace MiroNor.NotificationReceiver.Portable.Services
                 if (response.Notifications != null)
                 {
                     var notifications = response.Notifications
-                        .Select(m => Notification.New(m, GetType().Name))
+                        .Select(m => Data.Notification.New(m, GetType().Name))
                         .Where(n => n != null)
                         .ToList();
                     result.AddRange(notifications);

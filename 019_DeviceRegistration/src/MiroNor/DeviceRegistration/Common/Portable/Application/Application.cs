@@ -9,7 +9,6 @@ using MiroNor.Common.Application.Threading;
 using MiroNor.Common.Configuration;
 using MiroNor.Common.Device;
 using MiroNor.Common.Device.Enums;
-using MiroNor.Common.Device.Internal;
 using MiroNor.Common.Dependencies;
 using MiroNor.Common.Diagnostic;
 using MiroNor.Common.Extensions;
@@ -101,10 +100,10 @@ public class Application : IAppDefinition
 			builder.RegisterService<AppStateProvider>(f =>
 			{
 				using (
-					var pnsRegistrar = f.GetService<IPnsRegistrar>(),
-						deviceRegistrar = f.GetService<IDeviceRegistrar>(),
-						appStateRegistrations = f.GetService<IAppStateRegistrations>(),
-						settingsManager = f.GetService<ISettingsManager>())
+					var pnsRegistrar = f.GetService<IPnsRegistrar>())
+				using (var deviceRegistrar = f.GetService<IDeviceRegistrar>())
+				using (var appStateRegistrations = f.GetService<IAppStateRegistrations>())
+				using (var settingsManager = f.GetService<ISettingsManager>())
 				{
 					return AppStateProvider.New(pnsRegistrar.Instance, deviceRegistrar.Instance, appStateRegistrations.Instance,
 						settingsManager.Instance);
@@ -114,10 +113,10 @@ public class Application : IAppDefinition
 			builder.RegisterService<ILogsUploader>(f =>
 			{
 				using (
-					var registrationService = f.GetService<IRegistrationService>(),
-						fileManager = f.GetService<IFileManager>(),
-						appLifetime = f.GetService<IAppLifetime>(),
-						clock = f.GetService<IClock>())
+					var registrationService = f.GetService<IRegistrationService>())
+				using (var fileManager = f.GetService<IFileManager>())
+				using (var appLifetime = f.GetService<IAppLifetime>())
+				using (var clock = f.GetService<IClock>())
 				{
 					return new LogsUploader(registrationService.Instance, fileManager.Instance, appLifetime.Instance, clock.Instance);
 				}
@@ -126,8 +125,8 @@ public class Application : IAppDefinition
 			builder.RegisterService<ISettingsUploader>(f =>
 			{
 				using (
-					var registrationService = f.GetService<IRegistrationService>(),
-						notificationsChannel = f.GetService<INotificationsChannel>())
+					var registrationService = f.GetService<IRegistrationService>())
+				using (var notificationsChannel = f.GetService<INotificationsChannel>())
 				{
 					return new SettingsUploader(registrationService.Instance, notificationsChannel.Instance,
 						f.GetServicesOfType<IAppSettings>().Select(s => { using (s) return s.Instance; }));
@@ -137,11 +136,11 @@ public class Application : IAppDefinition
 			builder.RegisterService<DiagnosticRequestHandler>(f =>
 			{
 				using (
-					var logUploader = f.GetService<ILogsUploader>(),
-						settingsUploader = f.GetService<ISettingsUploader>(),
-						logging = f.GetService<ILogging>(),
-						backgroundThread = f.GetService<IBackgroundThread>(),
-						moduleAssets = f.GetService<ModuleAssets>())
+					var logUploader = f.GetService<ILogsUploader>())
+				using (var settingsUploader = f.GetService<ISettingsUploader>())
+				using (var logging = f.GetService<ILogging>())
+				using (var backgroundThread = f.GetService<IBackgroundThread>())
+				using (var moduleAssets = f.GetService<ModuleAssets>())
 				{
 					return new DiagnosticRequestHandler(logUploader.Instance, settingsUploader.Instance, logging.Instance,
 						backgroundThread.Instance, moduleAssets.Instance);
@@ -160,8 +159,8 @@ public class Application : IAppDefinition
 			builder.RegisterService<MiroNor.DeviceRegistration.Common.ISettings>(f =>
 			{
 				using (
-					var settingsStore = f.GetService<ISettingsStore>(),
-						settingsManager = f.GetService<ISettingsManager>()
+					var settingsStore = f.GetService<ISettingsStore>())
+				using (var settingsManager = f.GetService<ISettingsManager>()
 				)
 				{
 					return new Settings(settingsStore.Instance, settingsManager.Instance);
@@ -171,18 +170,18 @@ public class Application : IAppDefinition
 			builder.RegisterService<IDeviceRegistrar>(f =>
 			{
 				using (
-					var deviceRegistration = f.GetService<IDeviceRegistration>(),
-						deviceManager = f.GetService<IDeviceManager>(),
-						appDefinition = f.GetService<IAppDefinition>(),
-						appVersion = f.GetService<IAppVersion>(),
-						settings = f.GetService<MiroNor.DeviceRegistration.Common.ISettings>(),
-						baseSettings = f.GetService<IBaseSettings>(),
-						backgroundThread = f.GetService<IBackgroundThread>(),
-						logging = f.GetService<ILogging>(),
-						settingsManager = f.GetService<ISettingsManager>(),
-						appStateRegistrations = f.GetService<IAppStateRegistrations>(),
-						clock = f.GetService<IClock>(),
-						appLifetime = f.GetService<IAppLifetime>()
+					var deviceRegistration = f.GetService<IDeviceRegistration>())
+				using (var deviceManager = f.GetService<IDeviceManager>())
+				using (var appDefinition = f.GetService<IAppDefinition>())
+				using (var appVersion = f.GetService<IAppVersion>())
+				using (var settings = f.GetService<MiroNor.DeviceRegistration.Common.ISettings>())
+				using (var baseSettings = f.GetService<IBaseSettings>())
+				using (var backgroundThread = f.GetService<IBackgroundThread>())
+				using (var logging = f.GetService<ILogging>())
+				using (var settingsManager = f.GetService<ISettingsManager>())
+				using (var appStateRegistrations = f.GetService<IAppStateRegistrations>())
+				using (var clock = f.GetService<IClock>())
+				using (var appLifetime = f.GetService<IAppLifetime>()
 				)
 				{
 					return new DeviceRegistrar(deviceRegistration.Instance, deviceManager.Instance, appDefinition.Instance,
@@ -195,10 +194,10 @@ public class Application : IAppDefinition
 			builder.RegisterService<IDeviceRegistrationSender>(f =>
 			{
 				using (
-					var deviceRegistrar = f.GetService<IDeviceRegistrar>(),
-						clock = f.GetService<IClock>(),
-						settings = f.GetService<MiroNor.DeviceRegistration.Common.ISettings>(),
-						notificationsChannel = f.GetService<INotificationsChannel>()
+					var deviceRegistrar = f.GetService<IDeviceRegistrar>())
+				using (var clock = f.GetService<IClock>())
+				using (var settings = f.GetService<MiroNor.DeviceRegistration.Common.ISettings>())
+				using (var notificationsChannel = f.GetService<INotificationsChannel>()
 				)
 				{
 					return new DeviceRegistrationSender(deviceRegistrar.Instance, clock.Instance,
@@ -209,8 +208,8 @@ public class Application : IAppDefinition
 			builder.RegisterService<IRegistrationService>(f =>
 			{
 				using (
-					var webApiClient = f.GetService<IWebApiClient>(),
-						settings = f.GetService<MiroNor.DeviceRegistration.Common.ISettings>()
+					var webApiClient = f.GetService<IWebApiClient>())
+				using (var settings = f.GetService<MiroNor.DeviceRegistration.Common.ISettings>()
 				)
 				{
 					return new Client(webApiClient.Instance, settings.Instance,
@@ -234,10 +233,10 @@ public class Application : IAppDefinition
 			{
 				using
 				(
-					var deviceRegistrar = f.GetService<IDeviceRegistrar>(),
-						registrationSender = f.GetService<IDeviceRegistrationSender>(),
-						settings = f.GetService<MiroNor.DeviceRegistration.Common.ISettings>(),
-						clock = f.GetService<IClock>()
+					var deviceRegistrar = f.GetService<IDeviceRegistrar>())
+				using (var registrationSender = f.GetService<IDeviceRegistrationSender>())
+				using (var settings = f.GetService<MiroNor.DeviceRegistration.Common.ISettings>())
+				using (var clock = f.GetService<IClock>()
 				)
 				{
 					return new AppStatusNotificationInfo(deviceRegistrar.Instance, registrationSender.Instance,
@@ -252,12 +251,12 @@ public class Application : IAppDefinition
 		{
 			using (var appStateProvider = serviceLocator.GetService<AppStateProvider>())
 			using (
-				var settings = serviceLocator.GetService<MiroNor.DeviceRegistration.Common.ISettings>(),
-					wifiManager = serviceLocator.GetService<IWifiManager>(),
-					appControl = serviceLocator.GetService<IAppControl>(),
-					deviceRegistrar = serviceLocator.GetService<IDeviceRegistrar>(),
-					appLifetime = serviceLocator.GetService<IAppLifetime>(),
-					pnsReceiver = serviceLocator.GetService<IPnsReceiver>()
+				var settings = serviceLocator.GetService<MiroNor.DeviceRegistration.Common.ISettings>())
+			using (var wifiManager = serviceLocator.GetService<IWifiManager>())
+			using (var appControl = serviceLocator.GetService<IAppControl>())
+			using (var deviceRegistrar = serviceLocator.GetService<IDeviceRegistrar>())
+			using (var appLifetime = serviceLocator.GetService<IAppLifetime>())
+			using (var pnsReceiver = serviceLocator.GetService<IPnsReceiver>()
 			)
 			{
 				appStateProvider.Instance?.Initialize();
@@ -314,9 +313,9 @@ public class Application : IAppDefinition
 		static void AddDeviceRegistrationTokenToWebApiClient(IServiceLocator locator, MiroNor.DeviceRegistration.Common.ISettings settings)
 		{
 			using (
-				var dr = locator.GetService<IDeviceRegistrar>(),
-					client = locator.GetService<IWebApiClient>(),
-					deviceManager = locator.GetService<IDeviceManager>()
+				var dr = locator.GetService<IDeviceRegistrar>())
+			using (var client = locator.GetService<IWebApiClient>())
+			using (var deviceManager = locator.GetService<IDeviceManager>()
 			)
 			{
 				client.Instance

@@ -39,10 +39,10 @@ namespace MiroNor.Authorization.API.Runtime.Sessions
             _client.InvokeAsync<ISessionsServiceContract, SessionDetails>(_ => _.GetSessionByIdAsync(id)).GetResponseAsync();
 
         public Task<SessionDetails> AddAsync(SessionDetails session, CancellationToken cancellationToken = default) => 
-            _client.InvokeAsync<ISessionsServiceContract, SessionDetails>(_ => _.AddAsync(session), cancellationToken: cancellationToken).GetResponseAsync();
+            _client.InvokeAsync<ISessionsServiceContract, SessionDetails>(_ => _.AddAsync(session), cancellation: cancellationToken).GetResponseAsync();
 
         public Task<SessionDetails> UpdateAsync(Guid id, SessionDetails session, CancellationToken cancellationToken = default) => 
-            _client.InvokeAsync<ISessionsServiceContract, SessionDetails>(_ => _.UpdateAsync(id, session), cancellationToken: cancellationToken)
+            _client.InvokeAsync<ISessionsServiceContract, SessionDetails>(_ => _.UpdateAsync(id, session), cancellation: cancellationToken)
                 .GetResponseAsync();
     }
 }

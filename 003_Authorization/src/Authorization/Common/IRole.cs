@@ -1,0 +1,5 @@
+namespace MiroNor.Authorization.Common {
+    public interface IRole {
+        string Name { get; }
+    }
+}

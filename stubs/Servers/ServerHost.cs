@@ -56,6 +56,20 @@ namespace MiroNor.Servers
             return this;
         }
 
+        /// <summary>Runs <paramref name="processor" /> on each request before its operation is invoked (e.g. an access check).</summary>
+        public ServerHost AddPreRequestHandler(IRequestProcessor processor)
+        {
+            _dispatcher.AddPreRequestHandler(processor);
+            return this;
+        }
+
+        /// <summary>Opens <paramref name="scope" /> around the dispatch of each request (e.g. the ambient principal of its bearer token); null: none.</summary>
+        public ServerHost AddRequestScope(Func<HttpRequestMessage, IDisposable> scope)
+        {
+            ((RequestContextHandler)Handler).Scopes.Add(scope);
+            return this;
+        }
+
         /// <summary>Starts listening on 127.0.0.1:<paramref name="port" /> (0: any free port; see <see cref="BaseAddress" />).</summary>
         public void Start(int port = DefaultPort)
         {
@@ -131,6 +145,8 @@ namespace MiroNor.Servers
             {
             }
 
+            public List<Func<HttpRequestMessage, IDisposable>> Scopes { get; } = new List<Func<HttpRequestMessage, IDisposable>>();
+
             protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
             {
                 var requestHeaders = new NameValueCollection();
@@ -147,7 +163,15 @@ namespace MiroNor.Servers
 
                 using (HttpRequestContext.Override(context))
                 {
-                    return await base.SendAsync(request, cancellationToken);
+                    var scopes = Scopes.Select(scope => scope(request)).ToList();
+                    try
+                    {
+                        return await base.SendAsync(request, cancellationToken);
+                    }
+                    finally
+                    {
+                        scopes.ForEach(scope => scope?.Dispose());
+                    }
                 }
             }
         }

@@ -319,6 +319,7 @@ namespace MiroNor.Common.Event.WebSocket
                     {
                         JArray jo => ToList(jo),
                         JObject jo => ToDictionary(jo),
+                        JValue jv => jv.Value,
                         JConstructor or JProperty or JContainer or JConstructor or JProperty or JContainer or JRaw or
                             JValue => val,
                         _ => throw new ArgumentOutOfRangeException("val")
@@ -341,6 +342,9 @@ namespace MiroNor.Common.Event.WebSocket
                             break;
                         case JObject jo:
                             v = ToDictionary(jo);
+                            break;
+                        case JValue jv:
+                            v = jv.Value;
                             break;
                         default:
                             if (v is not (JObject or JArray or JConstructor or JProperty or JContainer or JConstructor

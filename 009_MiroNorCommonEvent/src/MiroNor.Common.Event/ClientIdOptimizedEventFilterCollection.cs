@@ -23,7 +23,7 @@ namespace MiroNor.Common.Event
         public void Add(EventFilter filter, TListener listener)
         {
             var mcef = filter as MemberCompareEventFilter;
-            if (mcef != null && mcef.Left is ClientId)
+            if (mcef != null && mcef.Left is ClientId && mcef.Compare == Compare.Equal)
             {
                 var right = mcef.Right as Constant;
                 if (right != null)
@@ -44,7 +44,7 @@ namespace MiroNor.Common.Event
         public void Remove(EventFilter filter, TListener listener)
         {
             var mcef = filter as MemberCompareEventFilter;
-            if (mcef != null && mcef.Left is ClientId)
+            if (mcef != null && mcef.Left is ClientId && mcef.Compare == Compare.Equal)
             {
                 var right = mcef.Right as Constant;
                 if (right != null)

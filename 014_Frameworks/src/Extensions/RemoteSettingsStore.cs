@@ -379,7 +379,7 @@ namespace MiroNor.Configuration.API.Runtime
 				var settingsUri = GetAppSettings<BaseSettings>()?.SettingsUri;
 				if(settingsUri == null)
 					return true;
-				return !string.Equals(settingsUri, _settingsUri.AbsoluteUri,
+				return !string.Equals(settingsUri, _settingsUri?.AbsoluteUri,
 					StringComparison.InvariantCultureIgnoreCase);
 			}
 		}

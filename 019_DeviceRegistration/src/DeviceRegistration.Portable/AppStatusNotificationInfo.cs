@@ -135,6 +135,8 @@ namespace MiroNor.DeviceRegistration.Portable
 
             _registrationState = RegistrationStatus.Late;
             _registrationNextAttemptTime = now + _settings.RegistrationInterval;
+
+            ReportUpdate();
         }
 
         private void OnRegistrationLost()

@@ -168,7 +168,7 @@ namespace MiroNor.DeviceRegistration.Portable
                     _wifiDisconnectionTimer.Dispose();
                     _wifiDisconnectionTimer = null;
 
-                    if (_settings.ConnectionMonitoring == ConnectionMonitoring.WiFi)
+                    if (_settings.ConnectionMonitoring.HasFlag(ConnectionMonitoring.WiFi))
                         OnConnectionUpdated(ConnectionMonitoringState.Active);
                 }
 
@@ -179,7 +179,7 @@ namespace MiroNor.DeviceRegistration.Portable
                 return;
             }
 
-            if ((state == WifiState.Disconnected) && (_settings.ConnectionMonitoring == ConnectionMonitoring.WiFi))
+            if ((state == WifiState.Disconnected) && _settings.ConnectionMonitoring.HasFlag(ConnectionMonitoring.WiFi))
             {
                 _wifiDisconnectionTimer = _clock.CreateTimer(() =>
                 {

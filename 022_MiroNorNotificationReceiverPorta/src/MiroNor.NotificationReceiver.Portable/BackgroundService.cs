@@ -258,11 +258,11 @@ namespace MiroNor.NotificationReceiver.Portable
 		{
 			if (state == ConnectionMonitoringState.Lost)
 			{
-				SystemNotificationExpired?.Invoke(Notification.RegistrationLostNotificationId);
+				SystemNotificationAcquired?.Invoke(Notification.RegistrationLostNotificationId);
 			}
 			else if (state == ConnectionMonitoringState.Active)
 			{
-				SystemNotificationAcquired?.Invoke(Notification.RegistrationLostNotificationId);
+				SystemNotificationExpired?.Invoke(Notification.RegistrationLostNotificationId);
 			}
 		}
 	}

@@ -308,7 +308,7 @@ namespace MiroNor.NotificationReceiver.Portable
             var notification = await _dataProvider.GetNotificationAsync(notificationId);
             if (notification == null || notification.IsCompleted) return null;
 
-            notification.RepliedAt = DateTime.Now;
+            notification.RepliedAt = _clock.UtcNow;
             notification.RepliedWith = replyWith;
             notification.IsCompleted = true;
             notification.ReplyState = ReplyState.Sending;
@@ -530,7 +530,7 @@ namespace MiroNor.NotificationReceiver.Portable
 
             // Cope with an incredibly "fast" set of old messages coming in.
             return (await _dataProvider.GetNotificationsAsync(notification.SequenceNumber))
-                .Where(n => !IsNotificationExpired(notification))
+                .Where(n => !IsNotificationExpired(n))
                 .OrderByDescending(n => n.ReceivedAt)
                 .FirstOrDefault();
         }

@@ -81,6 +81,7 @@ namespace MiroNor.Tests.Net
         public Task<Item> GetAsync(string category, int id, string lang)
         {
             if (id < 0) throw new ArgumentException("The id must not be negative.");
+            if (id == 0) throw new InvalidOperationException("The item store is closed.");
             var context = HttpRequestContext.Current;
             if (category == "secret" && context.RequestHeaders["Authorization"] != "Bearer open")
                 throw new UnauthorizedAccessException("No access to secrets.");

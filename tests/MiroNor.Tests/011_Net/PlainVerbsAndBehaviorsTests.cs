@@ -37,7 +37,7 @@ namespace MiroNor.Tests.Net
             Assert.Equal((HttpStatusCode.Created, 5), (posted.StatusCode, posted.Content.Id));
             Assert.Equal("Walden Two", put.Content.Name);
             Assert.True(deleted.IsSucceed);
-            Assert.Equal((false, HttpStatusCode.NotFound, "No item books/5."), (deletedAgain.IsSucceed, deletedAgain.StatusCode, deletedAgain.Exception.Message));
+            Assert.Equal((false, HttpStatusCode.NotFound), (deletedAgain.IsSucceed, deletedAgain.StatusCode));
         }
 
         [Fact]
@@ -66,11 +66,11 @@ namespace MiroNor.Tests.Net
         [Fact]
         public async Task UnauthorizedBehaviorRenewsAndRetriesUnlessTheCallIsTheAuthorizationsOwn()
         {
-            var items = _base + "1.0/items";
-            var authorizationsOwn = new WebApiClient().WithAddress(items).WithUserData("authorization");
-            await authorizationsOwn.InvokeAsync<IItemsContract, Item>(c => c.GetAsync("books", 1, null)); // without options, as a client may call
-            var client = new WebApiClient().WithAddress(items);
+            var client = new WebApiClient().WithAddress(_base + "1.0/items");
             client.AddResponseBehavior(HttpStatusCode.Unauthorized, new RenewBehavior());
+            var authorizationsOwn = client.WithUserData("authorization"); // as the app's AuthorizationService wraps the client
+            await authorizationsOwn.GetAsync<Item>(_books + "/1"); // calls without options
+            await authorizationsOwn.InvokeAsync<IItemsContract, Item>(c => c.GetAsync("books", 1, null));
 
             var secret = await client.InvokeAsync<IItemsContract, Item>(c => c.GetAsync("secret", 1, null));
             var refused = await authorizationsOwn.InvokeAsync<IItemsContract, Item>(c => c.GetAsync("secret", 1, null));

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
@@ -25,7 +24,7 @@ namespace MiroNor.Tests.Net
         [Fact]
         public void BindingFactoryCreatesTheSupportedBindings()
         {
-            Assert.Equal(WcfBindingFactory.SupportedTypes.Count(), WcfBindingFactory.SupportedTypes.Select(t => WcfBindingFactory.Create(t)).Count(b => b != null));
+            Assert.All(WcfBindingFactory.SupportedTypes, type => Assert.True(WcfBindingFactory.IsSupported(type) && WcfBindingFactory.Create(type) != null));
             Assert.IsType<BasicHttpBinding>(WcfBindingFactory.Create("basicHttpBinding"));
             Assert.Throws<ArgumentOutOfRangeException>(() => WcfBindingFactory.Create("netTcpBinding"));
         }

@@ -43,7 +43,7 @@ namespace MiroNor.Tests.Net
 
         [Theory]
         [InlineData(-1, "books", HttpStatusCode.BadRequest, "The id must not be negative.")]
-        [InlineData(9, "books", HttpStatusCode.NotFound, "No item books/9.")]
+        [InlineData(0, "books", HttpStatusCode.InternalServerError, "The item store is closed.")]
         [InlineData(1, "secret", HttpStatusCode.Unauthorized, "No access to secrets.")]
         public async Task ServiceExceptionComesBackAsErrorResponseInTheResponse(int id, string category, HttpStatusCode status, string message)
         {

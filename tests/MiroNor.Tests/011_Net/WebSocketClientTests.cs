@@ -51,7 +51,7 @@ namespace MiroNor.Tests.Net
             });
 
             var received = new TaskCompletionSource<string>();
-            var client = new WebSocketClient<string>(() => new WebSocket(), new SystemClock(), new WebSocketClientOptions
+            var client = new WebSocketClient<string>(() => new SlowToConnect(received.Task), new SystemClock(), new WebSocketClientOptions
             {
                 MessageFormat = format, SessionId = sessionId, GetAccessTokenAsync = () => Task.FromResult("token"),
             });
@@ -67,6 +67,30 @@ namespace MiroNor.Tests.Net
             Assert.Equal(("Bearer token", format.ToString(), sessionId.ToString()), (headers["Authorization"], headers["X-MessageFormat"], headers["X-SessionId"]));
             await client.CloseAsync().WaitAsync(Bound);
             Assert.False(client.IsOpen);
+        }
+
+        /// <summary>011's WebSocket whose connecting ends only after the first message has been handled (a server that pushes at once).</summary>
+        private sealed class SlowToConnect : IWebSocket
+        {
+            private readonly WebSocket _socket = new WebSocket();
+            private readonly Task _firstMessageHandled;
+
+            public SlowToConnect(Task firstMessageHandled) => _firstMessageHandled = firstMessageHandled;
+
+            public event Action<Exception> Disconnected { add => _socket.Disconnected += value; remove => _socket.Disconnected -= value; }
+            public event Action<byte[]> MessageReceived { add => _socket.MessageReceived += value; remove => _socket.MessageReceived -= value; }
+            public bool IsOpen => _socket.IsOpen;
+
+            public async Task ConnectAsync(Uri connectionUri, WebSocketClientOptions options, CancellationToken cancellationToken)
+            {
+                await _socket.ConnectAsync(connectionUri, options, cancellationToken);
+                await _firstMessageHandled.WaitAsync(Bound);
+                await Task.Delay(100); // time for its acknowledgement to go out
+            }
+
+            public Task CloseAsync(CancellationToken cancellationToken) => _socket.CloseAsync(cancellationToken);
+            public Task SendAsync(byte[] buffer, CancellationToken cancellationToken) => _socket.SendAsync(buffer, cancellationToken);
+            public void Dispose() => _socket.Dispose();
         }
 
         private static Task SendAsync(SystemWebSocket socket, byte[] data)

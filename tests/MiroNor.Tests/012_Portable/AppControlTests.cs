@@ -20,16 +20,17 @@ namespace MiroNor.Tests.Portable
             using var runtime = await PortableRuntime.StartAsync();
             var control = runtime.Get<IAppControl>();
             runtime.Get<ICanTriggerAppLifetime>().AppIsStarted();
-            Assert.True(SpinWait.SpinUntil(() => runtime.Shortcuts.Published == "SC_COMMON_PAUSE", Wait));
+            Assert.True(PortableRuntime.Eventually(() => runtime.Shortcuts.Published == "SC_COMMON_PAUSE"));
 
             runtime.Shortcuts.Handle("SC_COMMON_PAUSE");
             Assert.False(control.IsPaused); // not before the user confirmed
             runtime.Dialog.Next().Answer(true);
 
-            Assert.True(SpinWait.SpinUntil(() => runtime.StoredPauseState() == PortableRuntime.Paused, Wait));
+            Assert.True(PortableRuntime.Eventually(() => runtime.AttemptsEndedIn("Paused") == 1));
+            Assert.Equal(PortableRuntime.Paused, runtime.StoredPauseState());
             Assert.True(control.IsPaused);
             Assert.Equal(AppControl.TriggeredByUser, control.Trigger);
-            Assert.True(SpinWait.SpinUntil(() => runtime.Shortcuts.Published == "SC_COMMON_RESUME", Wait));
+            Assert.True(PortableRuntime.Eventually(() => runtime.Shortcuts.Published == "SC_COMMON_RESUME"));
 
             var resuming = control.TryResumeAsync();
             runtime.Dialog.Next().Answer(false);
@@ -39,7 +40,7 @@ namespace MiroNor.Tests.Portable
             runtime.Dialog.Next().Answer(true);
             Assert.True(await resuming.WaitAsync(Wait));
             Assert.False(control.IsPaused);
-            Assert.True(SpinWait.SpinUntil(() => runtime.Shortcuts.Published == "SC_COMMON_PAUSE", Wait));
+            Assert.True(PortableRuntime.Eventually(() => runtime.Shortcuts.Published == "SC_COMMON_PAUSE"));
         }
 
         [Fact]
@@ -49,20 +50,26 @@ namespace MiroNor.Tests.Portable
             var control = runtime.Get<IAppControl>();
             runtime.Get<ICanTriggerAppLifetime>().AppIsStarted();
 
-            runtime.Power.Plug();
-            runtime.Dialog.Next().Answer(true);
-            Assert.True(SpinWait.SpinUntil(() => runtime.StoredPauseState() == PortableRuntime.Paused, Wait));
-            Assert.Equal(AppControl.TriggeredByCharging, control.Trigger);
-
-            runtime.Power.Unplug(); // no question asked
-            Assert.True(SpinWait.SpinUntil(() => runtime.StoredPauseState() == PortableRuntime.Active, Wait));
-            Assert.False(control.IsPaused);
-
             var pausing = control.TryPauseAsync(AppControl.TriggeredByUser);
             runtime.Dialog.Next().Answer(true);
             Assert.True(await pausing.WaitAsync(Wait));
-            Assert.False(await control.TryResumeAsync(AppControl.TriggeredByCharging).WaitAsync(Wait)); // as when unplugged
+            Assert.False(await control.TryResumeAsync(AppControl.TriggeredByCharging).WaitAsync(Wait)); // as unplugging asks
             Assert.True(control.IsPaused);
+            Assert.False(runtime.Dialog.HasPending);
+            var resuming = control.TryResumeAsync();
+            runtime.Dialog.Next().Answer(true);
+            Assert.True(await resuming.WaitAsync(Wait));
+
+            var ended = runtime.AttemptsEndedIn("Paused");
+            runtime.Power.Plug();
+            runtime.Dialog.Next().Answer(true);
+            Assert.True(PortableRuntime.Eventually(() => runtime.AttemptsEndedIn("Paused") > ended));
+            Assert.Equal(PortableRuntime.Paused, runtime.StoredPauseState());
+            Assert.Equal(AppControl.TriggeredByCharging, control.Trigger);
+
+            runtime.Power.Unplug(); // no question asked
+            Assert.True(PortableRuntime.Eventually(() => runtime.StoredPauseState() == PortableRuntime.Active));
+            Assert.False(control.IsPaused);
             Assert.False(runtime.Dialog.HasPending);
         }
 
@@ -104,7 +111,7 @@ namespace MiroNor.Tests.Portable
                 // the "resume" action of the app status notification (ModuleAssets' template) reaches the restored AppControl
                 ModuleAssets.OnAppStatusNotificationResponseReceived(null, ModuleAssets.AppStatusNotificationResumeAction);
                 second.Dialog.Next().Answer(true);
-                Assert.True(SpinWait.SpinUntil(() => second.StoredPauseState() == PortableRuntime.Active, Wait));
+                Assert.True(PortableRuntime.Eventually(() => second.StoredPauseState() == PortableRuntime.Active));
                 Assert.False(control.IsPaused);
             }
             finally

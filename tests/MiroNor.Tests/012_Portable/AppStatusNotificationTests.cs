@@ -64,7 +64,7 @@ namespace MiroNor.Tests.Portable
             runtime.Dialog.Next().Answer(true);
             Assert.True(await pausing.WaitAsync(PortableRuntime.Wait));
 
-            Assert.True(SpinWait.SpinUntil(() => runtime.SystemNotifier.Shown.Count == 1, PortableRuntime.Wait));
+            Assert.True(PortableRuntime.Eventually(() => runtime.SystemNotifier.Shown.Count == 1));
             var shown = runtime.SystemNotifier.Shown.Single();
             Assert.Equal(StatusFactory.Id, shown.Id);
             Assert.Equal(FrameworkStrings.Caption_PauseAppStatusInfo, shown.Description);

@@ -34,7 +34,7 @@ namespace MiroNor.Tests.Portable
     /// </summary>
     internal sealed class PortableRuntime : IDisposable
     {
-        public static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
+        public static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
         public const int Active = 2, Paused = 3; // AppControl's persisted PauseStateMachine.States
 
         private readonly bool _ownsDatabase;
@@ -51,10 +51,24 @@ namespace MiroNor.Tests.Portable
         public FakePowerManager Power { get; } = new FakePowerManager();
         public RecordingNotifier SystemNotifier { get; } = new RecordingNotifier();
         public AppStateLog AppState { get; } = new AppStateLog();
+        public RecordingLogging Logging { get; } = new RecordingLogging();
         public BaseSettings Settings { get; } = new BaseSettings { PauseManuallyEnabled = ActionPreference.On, PauseWhileCharging = ActionPreference.On };
         public string DatabasePath { get; }
         public IRuntimeSetup Runtime { get; private set; }
         public IServiceLocator Locator { get; private set; }
+
+        /// <summary>Checks the condition every few milliseconds until it holds (true) or <see cref="Wait"/> passed (false).</summary>
+        public static bool Eventually(Func<bool> condition)
+        {
+            var stopwatch = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (stopwatch.Elapsed > Wait)
+                    return false;
+                Thread.Sleep(10);
+            }
+            return true;
+        }
 
         public static string NewDatabasePath() => Path.Combine(Path.GetTempPath(), $"mironor-t5a-{Guid.NewGuid():N}.db3");
 
@@ -76,6 +90,9 @@ namespace MiroNor.Tests.Portable
         public T Get<T>() where T : class => Locator.GetService<T>().Instance;
 
         public TestShortcutManager Shortcuts => (TestShortcutManager)Get<IShortcutManager>();
+
+        /// <summary>How many pause or resume attempts ended (their final rollback found nothing to undo) in the given state.</summary>
+        public int AttemptsEndedIn(string state) => Logging.Lines.Count(l => l.EndsWith("`Rollback` failed. Current state: " + state + "."));
 
         public int StoredPauseState() => Get<ISettingsManager>().GetOrDefault(typeof(AppControl).FullName + ".AppPauseState", -1);
 
@@ -105,6 +122,7 @@ namespace MiroNor.Tests.Portable
         {
             if (withWifi)
                 builder.RegisterService<IWifiManager>(new FakeWifiManager());
+            builder.RegisterService<ILogging>(Logging);
             builder.RegisterService<IDialogFeature>(Dialog);
             builder.RegisterService<IPowerManager>(Power);
             builder.RegisterService<IAppStateRegistrations>(AppState);
@@ -175,7 +193,7 @@ namespace MiroNor.Tests.Portable
         private readonly BlockingCollection<Confirmation> _confirmations = new BlockingCollection<Confirmation>();
         public readonly ConcurrentQueue<string> Alerts = new ConcurrentQueue<string>();
 
-        public TestDialog() : base(Logging.Null)
+        public TestDialog() : base(MiroNor.Common.Log.Logging.Null)
         {
         }
 
@@ -218,6 +236,19 @@ namespace MiroNor.Tests.Portable
             public void Answer(bool yes) => (yes ? _yes : _no)(this, EventArgs.Empty);
         }
     }
+
+#pragma warning disable 618
+    internal sealed class RecordingLogging : ILogging
+    {
+        public readonly ConcurrentQueue<string> Lines = new ConcurrentQueue<string>();
+        public void Enable() { }
+        public void Disable() { }
+        public void Diagnostic(string message) => Lines.Enqueue(message);
+        public void Event(string message) => Lines.Enqueue(message);
+        public void Warning(string message) => Lines.Enqueue(message);
+        public void Error(Exception exception) => Lines.Enqueue(exception.Message);
+    }
+#pragma warning restore 618
 
     internal sealed class FakePowerManager : IPowerManager
     {

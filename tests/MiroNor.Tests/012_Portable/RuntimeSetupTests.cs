@@ -28,6 +28,7 @@ namespace MiroNor.Tests.Portable
             Assert.Equal(false, state["IsPaused"]);
             Assert.Contains("RemoteSettingsHash", state.Keys);
             Assert.Contains(ModuleAssets.AppStatusNotificationPauseTemplateKey, runtime.SystemNotifier.Templates);
+            Assert.Contains(runtime.Logging.Lines, l => l.Contains("IAppStatusNotificationManager demanded by Test is not registered")); // not fatal
 
             await runtime.ShutdownAsync();
 

@@ -95,7 +95,7 @@ namespace MiroNor.Tests.Portable
                 Assert.DoesNotContain("hide", overlay.Calls);
                 second.SetResult(true);
                 await signingIn.WaitAsync(PortableRuntime.Wait);
-                Assert.True(SpinWait.SpinUntil(() => overlay.Calls.Contains("hide"), PortableRuntime.Wait));
+                Assert.True(PortableRuntime.Eventually(() => overlay.Calls.Contains("hide")));
                 await notifier.Notify("too late").WaitAsync(PortableRuntime.Wait); // nothing shown: no message
 
                 Assert.Equal(new[] { "show", "show", "Signing in", "hide" }, overlay.Calls);

@@ -66,7 +66,7 @@ namespace MiroNor.Common.Authorization
                 return;
             }
 
-            claims.FindAll(claimType).ForEach(claims.RemoveClaim);
+            claims.FindAll(claimType).ToList().ForEach(claims.RemoveClaim);
             claims.AddClaims(claimValue.Select(value =>
                 new System.Security.Claims.Claim(claimType, value ?? string.Empty)));
         }

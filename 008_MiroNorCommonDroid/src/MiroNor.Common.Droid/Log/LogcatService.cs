@@ -38,7 +38,7 @@ namespace MiroNor.Common.Droid.Log
 			{
 				case MessageType.Diagnostic:
 					return LogPriority.Debug;
-				case MessageType.Information:
+				case MessageType.Event:
 					return LogPriority.Info;
 				case MessageType.Warning:
 					return LogPriority.Warn;

@@ -37,10 +37,10 @@ namespace MiroNor.Common.Droid
     {
       builder.RegisterService(context);
       builder.RegisterService<IUIThread>(_ => new UIThread());
-      builder.RegisterService<IBackgroundThread>(_ => new BackgroundThread());
+      builder.RegisterService<IBackgroundThread>(_ => new Threading.BackgroundThread());
       #region Device Management
       builder.RegisterService<IClock>(locator => Build.VERSION.SdkInt >= BuildVersionCodes.O ? new SystemClock() : (IClock) new AndroidClock(locator.GetService<Context>().Instance));
-      builder.RegisterService<ICallManager>(locator => new CallManager(locator.GetService<Context>().Instance, locator.GetService<IBackgroundThread>().Instance));
+      builder.RegisterService<ICallManager>(locator => new Device.CallManager(locator.GetService<Context>().Instance, locator.GetService<IBackgroundThread>().Instance));
       builder.RegisterService<IAutoAnswerCallManager>(locator => new AutoAnswerCallManager(locator.GetService<ICallManager>().Instance));
       builder.RegisterService<ICultureManager>(_ => new CultureManager());
       builder.RegisterService<IDeviceManager>(locator => new DeviceManager(locator.GetService<Context>().Instance));
@@ -118,7 +118,7 @@ namespace MiroNor.Common.Droid
 
       builder.RegisterService<ISystemNotificationsChannel>(locator => new SystemNotificationsChannel(
         new SystemNotificationNotifier(locator.GetService<IUIThread>().Instance, locator.GetService<ILogging>().Instance, locator.GetService<IPnsReceiver>().Instance,
-          new AudioPlayer(locator.GetService<Context>().Instance, locator.GetService<IPermissionManager>().Instance),
+          new Device.AudioPlayer(locator.GetService<Context>().Instance, locator.GetService<IPermissionManager>().Instance),
           locator.GetService<IClock>().Instance),
         locator.GetService<IClock>().Instance));
       return builder;

@@ -35,7 +35,7 @@ namespace MiroNor.Common.Event {
         }
 
         private static IEventService Construct(ILogContextFactory logFactory = null) {
-            return new EventService(logFactory);
+            return new EventService(logFactory ?? LogContextFactory.Null);
         }
 
         private sealed class CachedEventService : IEventService {

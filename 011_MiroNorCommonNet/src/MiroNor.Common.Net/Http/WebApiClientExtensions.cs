@@ -542,7 +542,7 @@ namespace MiroNor.Common.Net.Http
 				var responseFormat = GetResponseFormatBasedOn(invokeAttr, body);
 				if (responseFormat != null)
 				{
-					options = options ?? new RequestOptions();
+					options = options.Clone() ?? new RequestOptions(); // a copy: options are often a client's long-lived ones
 					options.ResponseFormat = responseFormat;
 				}
 			}

@@ -86,7 +86,7 @@ namespace MiroNor.DeviceRegistration.Portable.Extensions
 
 			async Task<IWebApiBehaviorResponse> IWebApiResponseBehavior.Apply<T>(WebApiRequest request, global::System.Net.Http.HttpResponseMessage response)
 			{
-				if (await _registrator.TryUpdateTokenAsync(response.RequestMessage.Headers.GetValues("DeviceRegistration").FirstOrDefault()))
+				if (await _registrator.TryUpdateTokenAsync(response.RequestMessage.Headers.GetRegistrationToken()))
 					return WebApiBehaviorResponse.Retry;
 
 				return WebApiBehaviorResponse.Continue;

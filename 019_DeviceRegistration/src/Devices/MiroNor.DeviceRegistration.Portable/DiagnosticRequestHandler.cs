@@ -15,7 +15,7 @@ namespace MiroNor.DeviceRegistration.Portable
     /// <summary>
     /// Handles responses for <see cref="ModuleAssets.DiagnosticRequestNotificationTemplate"/>.
     /// </summary>
-    sealed class DiagnosticRequestHandler : IInstantiateAtStartup
+    sealed class DiagnosticRequestHandler : IInstantiateAtStartup, MiroNor.Common.Dependencies.IInstantiateAtStartup
     {
         private const string LogPrefix = nameof(DiagnosticRequestHandler);
 

@@ -26,6 +26,7 @@ using MiroNor.NotificationReceiver.Droid.Background;
 using MiroNor.NotificationReceiver.Portable;
 using MiroNor.NotificationReceiver.Droid.Fragments;
 using ServiceLocator = MiroNor.Common.Device.ServiceLocator;
+using BackgroundService = MiroNor.NotificationReceiver.Droid.Background.BackgroundService;
 
 namespace MiroNor.NotificationReceiver.Droid
 {

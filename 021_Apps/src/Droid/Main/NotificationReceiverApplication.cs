@@ -36,6 +36,7 @@ using MiroNor.NotificationReceiver.Portable.Data;
 using MiroNor.NotificationReceiver.Portable.ViewModels;
 using MiroNor.UI.Droid.Extensions;
 using NotificationManager = MiroNor.NotificationReceiver.Droid.Alerts.NotificationManager;
+using INotification = MiroNor.NotificationReceiver.Portable.Data.INotification;
 
 namespace MiroNor.NotificationReceiver.Droid
 {

@@ -73,16 +73,16 @@ namespace MiroNor.NotificationReceiver.Droid
             #endregion
 
             #region Разрешения, требующие подтверждения
-            ShowSystemAlert = PermissionRequest.Create(new [] { Permission.SystemAlertWindow }, CheckOnSystemAlertWindow, PermissionDemand.Demand, Strings.Caption_ReasonForShowSystemAlertPermissionRequest);
+            ShowSystemAlert = PermissionRequest.Create(new [] { Permission.SystemAlertWindow }, CheckOnSystemAlertWindow, PermissionDemand.Required, Strings.Caption_ReasonForShowSystemAlertPermissionRequest);
             ChangeRingMode = PermissionRequest.Create(new [] { Permission.AccessNotificationPolicy }, CheckOnChangeRingMode, PermissionDemand.Optional, Strings.Caption_ReasonForChangeRingModePermissionRequest);
 
             var readPhoneState = new IPermission[] { Permission.ReadPhoneState };
-            ReadPhoneState = PermissionRequest.Create(readPhoneState, token => Check(readPhoneState, token), PermissionDemand.Demand, Strings.Caption_ReasonForReadPhoneStatePermissionRequest);
+            ReadPhoneState = PermissionRequest.Create(readPhoneState, token => Check(readPhoneState, token), PermissionDemand.Required, Strings.Caption_ReasonForReadPhoneStatePermissionRequest);
 
             ReceiveSms = AlwaysDeniedPermissionRequest.Create(); // Этому разрешению не бывать
 
             var readWriteFileStorage = new IPermission[] { Permission.WriteExternalStorage, Permission.ReadExternalStorage };
-            ReadWriteFileStorage = PermissionRequest.Create(new [] { Permission.WriteExternalStorage, Permission.ReadExternalStorage }, token => Check(readWriteFileStorage, token), PermissionDemand.Demand, Strings.Caption_ReasonForReadWriteFileStoragePermissionRequest);
+            ReadWriteFileStorage = PermissionRequest.Create(new [] { Permission.WriteExternalStorage, Permission.ReadExternalStorage }, token => Check(readWriteFileStorage, token), PermissionDemand.Required, Strings.Caption_ReasonForReadWriteFileStoragePermissionRequest);
 
             if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
             {

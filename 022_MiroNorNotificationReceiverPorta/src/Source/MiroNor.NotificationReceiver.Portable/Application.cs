@@ -218,6 +218,12 @@ namespace MiroNor.NotificationReceiver.Portable
 					locator.GetService<ILogging>().Instance,
 					locator.GetService<MessageCentre.API.Common.INotificationService>().Instance,
 					locator.GetService<DeviceRegistration.Common.ISettings>().Instance));
+
+				builder.RegisterService<INotificationChannels>(locator => new NotificationChannels(
+					locator.GetService<ILogging>().Instance,
+					locator.GetService<IClock>().Instance,
+					locator.GetService<Settings.ISettings>().Instance,
+					locator.GetService<Services.INotificationService>().Instance));
 			}
 
 		    private static void RegisterConfiguration(IServiceContainerBuilder builder)

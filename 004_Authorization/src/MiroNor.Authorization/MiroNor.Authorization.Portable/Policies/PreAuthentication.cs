@@ -100,7 +100,7 @@ namespace MiroNor.Authorization.Portable.Policies
                         if (_requestBehavior != null)
                         {
                             // checking whether configuration really changed
-                            if (ReferenceEquals(_requestBehavior.Configuration, configuration))
+                            if (_requestBehavior.Configuration.Equals(configuration))
                             {
                                 Logging.Diagnostic("[PreAuthentication.Policy] TrySet: ADAL already set with same configuration");
                                 tcs.TrySetResult(true);

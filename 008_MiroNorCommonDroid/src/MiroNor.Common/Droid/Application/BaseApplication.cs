@@ -136,8 +136,13 @@ namespace MiroNor.Common.Droid.Application
       }
 
       Task.Run(LaunchPrivate)
-          .ContinueWith(_ =>
+          .ContinueWith(launch =>
                         {
+                          if (launch.IsFaulted)
+                          {
+                            LogContext.Error(launch.Exception.GetBaseException());
+                          }
+
                           Interlocked.Exchange(ref _launchTask, null);
 
                           _ = tcs.TrySetResult(true);

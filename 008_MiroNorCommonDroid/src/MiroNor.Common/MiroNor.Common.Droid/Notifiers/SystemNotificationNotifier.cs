@@ -28,6 +28,8 @@ namespace MiroNor.Common.Droid.Notifiers {
 
     using ResultCode = Android.App.Result;
 
+    using ITimer = MiroNor.Common.Timing.ITimer;
+
     /// <summary>
     ///     An implementation of the <c>INotifier</c> interface that uses device capabilities for
     ///     displaying a notification banner with appropriate title and message.
@@ -150,12 +152,12 @@ namespace MiroNor.Common.Droid.Notifiers {
             }
 
             // Dismiss earlier notification that this one collapses (if any)
-            if (_notificationsCollapseKeyCache.TryRemove(notification.CollapseKey, out notificationId)) {
+            if (!string.IsNullOrWhiteSpace(notification.CollapseKey) && _notificationsCollapseKeyCache.TryRemove(notification.CollapseKey, out notificationId)) {
                 DismissNotification(notificationId);
             }
 
             // Skip showing this notification if flag for suppressing while in foreground is on
-            if (notification.Options.HasFlag(NotificationOptions.IgnoreForeground) && !IsApplicationInTheBackground()) {
+            if (notification.Options.HasFlag(NotificationOptions.SuppressWhenAppIsInForeground) && !IsApplicationInTheBackground()) {
                 _logging.Diagnostic($"[SystemNotificationNotifier] Silently ignoring notification ({notification.Title}/{notification.Description}) as app is in foreground and notification was flagged to be suppressed");
                 return;
             }
@@ -410,7 +412,7 @@ namespace MiroNor.Common.Droid.Notifiers {
             }
 
             // Dismiss earlier notification that this one collapses (if any)
-            if (_notificationsCollapseKeyCache.TryRemove(notification.CollapseKey, out notificationId)) {
+            if (!string.IsNullOrWhiteSpace(notification.CollapseKey) && _notificationsCollapseKeyCache.TryRemove(notification.CollapseKey, out notificationId)) {
                 DismissNotification(notificationId);
             }
         }
@@ -602,7 +604,7 @@ namespace MiroNor.Common.Droid.Notifiers {
                     }
 
                     var remove = intentAction == DISMISSED_ACTION;
-                    var resolve = intent.Action == ($"{_notificationId}_" + DEFAULT_ACTION);
+                    var resolve = intent.Action == ($"{_notificationId}_" + DEFAULT_ACTION) && !string.IsNullOrWhiteSpace(storedContentCommand);
 
                     if (remove) {
                         _logging.Diagnostic("[SystemNotificationNotifier] Notification was dismissed...");
@@ -621,7 +623,7 @@ namespace MiroNor.Common.Droid.Notifiers {
                         }
                     } else if (!string.IsNullOrWhiteSpace(templateKey)) {
                         _owner._templates.TryGetValue(templateKey, out var template);
-                        var action = intentAction == DEFAULT_ACTION ? template?.Actions.FirstOrDefault(a => a.Options.HasFlag(NotificationActionOptions.default_action)) : template?.Actions.FirstOrDefault(a => a.Key == intentAction);
+                        var action = intentAction == DEFAULT_ACTION ? template?.Actions.FirstOrDefault(a => a.Options.HasFlag(NotificationActionOptions.Default)) : template?.Actions.FirstOrDefault(a => a.Key == intentAction);
 
                         if (action != null) {
                             _logging.Diagnostic("[SystemNotificationNotifier] Notification was initiated as an actionable notification, found the action '" + action.Key + "', executing the handler...");

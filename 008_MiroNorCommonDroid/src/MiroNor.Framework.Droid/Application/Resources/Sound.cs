@@ -4,7 +4,7 @@ using Android.Media;
 using Android.Net;
 using MiroNor.Common.Application.Resources;
 
-namespace MiroNor.Common.Droid.Application.Resources
+namespace MiroNor.Common.Droid.Device
 {
   public sealed class Sound : ISound
   {

@@ -76,6 +76,7 @@ namespace MiroNor.Common.Droid.Dialogs
         public void SetContext(Activity activity)
         {
             _context = activity;
+            _dialog = NewAlertDialog(activity);
             _oldContextId = _newContextId;
             _newContextId = Guid.NewGuid();
         }

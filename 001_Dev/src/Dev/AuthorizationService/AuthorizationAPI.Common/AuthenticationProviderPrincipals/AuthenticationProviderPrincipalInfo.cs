@@ -18,26 +18,31 @@ namespace MiroNor.Authorization.API.Common.AuthenticationProviderPrincipals
         /// <summary>
         /// Database id.
         /// </summary>
+        [DataMember]
         public Guid Id { get; set; }
 
         /// <summary>
         /// The Domain referenced
         /// </summary>
+        [DataMember]
         public Guid DomainId { get; set; }
 
         /// <summary>
         /// The referenced Authentication Provider
         /// </summary>
+        [DataMember]
         public ProviderDetails Provider { get; set; }
 
         /// <summary>
         /// The referenced Principal
         /// </summary>
+        [DataMember]
         public PrincipalDetails Principal { get; set; }
 
         /// <summary>
         /// The default login user id of an AD/LDAP.
         /// </summary>
+        [DataMember]
         public XElement ProviderData { get; set; }
 
         IPrincipalDetails IAuthenticationProviderPrincipalInfo.Principal => Principal;

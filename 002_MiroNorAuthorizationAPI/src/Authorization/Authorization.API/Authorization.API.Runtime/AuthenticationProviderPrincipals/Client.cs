@@ -69,7 +69,7 @@ namespace MiroNor.Authorization.API.Runtime.AuthenticationProviderPrincipals
         {
             return _client
                 .InvokeAsync<IAuthenticationProviderPrincipalsServiceContract, AuthenticationProviderPrincipalInfo>(
-                    _ => _.GetByProviderIdAndProviderData(providerId, providerData), null, default)
+                    _ => _.GetByProviderIdAndProviderData(providerId, providerData), _requestOptions, default)
                 .GetResponseAsync();
         }
     }

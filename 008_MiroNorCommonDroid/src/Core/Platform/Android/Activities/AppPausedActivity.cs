@@ -7,7 +7,6 @@ using Android.Widget;
 using AndroidX.AppCompat.App;
 using AndroidX.ConstraintLayout.Widget;
 using MiroNor.Common.Application;
-using MiroNor.Common.Properties;
 using MiroNor.Common.Resources;
 
 namespace MiroNor.Common.Droid.Activities

@@ -11,8 +11,6 @@ using MiroNor.Common.Dependencies;
 using MiroNor.Common.Droid.Application;
 using MiroNor.Common.Droid.Application.Permissions;
 using MiroNor.Common.Resources;
-using MiroNor.Common.Tools;
-using MiroNor.Common.Views.Dialogs;
 
 namespace MiroNor.Common.Droid.Activities
 {

@@ -25,19 +25,19 @@ namespace MiroNor.Common.Droid.Device
             _context = context;
             _wifiManager = (global::Android.Net.Wifi.WifiManager?) _context.GetSystemService(Context.WifiService);
             _context.RegisterReceiver(this, new IntentFilter(ConnectivityManager.ConnectivityAction));
-            _currentState = WifiState.NotAvailable;
+            _currentState = WifiState.Unknown;
         }
 
         public event Action<WifiState>? StateChanged;
 
         public WifiState GetState()
         {
-            return _wifiManager!.IsWifiEnabled && _wifiManager.ConnectionInfo!.IpAddress > 0 ? WifiState.On : WifiState.Off;
+            return _wifiManager!.IsWifiEnabled && _wifiManager.ConnectionInfo!.IpAddress > 0 ? WifiState.Connected : WifiState.Disconnected;
         }
 
         public WifiConnectionInfo? GetConnectionInfo()
         {
-            return GetState() == WifiState.Off ? null :
+            return GetState() == WifiState.Disconnected ? null :
                 new WifiConnectionInfo
                 {
                     IPv4 = GetIpAddress<Inet4Address>(),
@@ -67,7 +67,7 @@ namespace MiroNor.Common.Droid.Device
                     return;
                 var oldState = _currentState;
                 _currentState = GetState();
-                if (oldState != WifiState.NotAvailable && oldState != _currentState)
+                if (oldState != WifiState.Unknown && oldState != _currentState)
                     StateChanged?.Invoke(_currentState);
             });
         }
@@ -129,13 +129,13 @@ namespace MiroNor.Common.Droid.Device
 
             public override void OnReceive(Context? context, Intent? intent)
             {
-                Log.Debug(GetType().FullName, "OnReceive start");
+                global::Android.Util.Log.Debug(GetType().FullName, "OnReceive start");
                 Task.Run(() =>
                 {
                     _context.UnregisterReceiver(this);
                     _scanResult = _wifiManager.ScanResults!.ToList();
                 });
-                Log.Debug(GetType().FullName, "OnReceive end");
+                global::Android.Util.Log.Debug(GetType().FullName, "OnReceive end");
             }
         }
     }

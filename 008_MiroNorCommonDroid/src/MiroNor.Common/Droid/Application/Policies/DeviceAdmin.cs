@@ -98,7 +98,7 @@ namespace MiroNor.Common.Droid.Application.Policies
         }
 
         Interlocked.Exchange(ref _setPolicyTcs, null);
-        return task.Result.Succeeded;
+        return task.Status == TaskStatus.RanToCompletion && task.Result.Succeeded;
       });
     }
 
@@ -139,7 +139,7 @@ namespace MiroNor.Common.Droid.Application.Policies
         }
 
         Interlocked.Exchange(ref _resetPolicyTcs, null);
-        return task.Result.Succeeded;
+        return task.Status == TaskStatus.RanToCompletion && task.Result.Succeeded;
       });
     }
 

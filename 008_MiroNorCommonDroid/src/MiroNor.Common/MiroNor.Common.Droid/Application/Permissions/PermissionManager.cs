@@ -21,6 +21,7 @@ using System.Threading.Tasks;
 using AndroidX.Core.App;
 using AndroidX.Core.Content;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
+using Strings = MiroNor.Common.Droid.Resources.Strings;
 
 namespace MiroNor.Common.Droid.Application.Permissions
 {
@@ -102,11 +103,11 @@ namespace MiroNor.Common.Droid.Application.Permissions
                 }
             }
 
-            public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
+            public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] global::Android.Content.PM.Permission[] grantResults)
             {
                 try
                 {
-                    _permissionsRequest.Item2(this, grantResults.Select(g => g == Permission.Granted).ToArray());
+                    _permissionsRequest.Item2(this, grantResults.Select(g => g == global::Android.Content.PM.Permission.Granted).ToArray());
                 }
                 catch
                 {
@@ -249,7 +250,7 @@ namespace MiroNor.Common.Droid.Application.Permissions
                     return specialPermission.IsGranted(_context);
             }
 
-            return _context.CheckSelfPermission(permission.Id) == Permission.Granted;
+            return _context.CheckSelfPermission(permission.Id) == global::Android.Content.PM.Permission.Granted;
         }
 
         private bool IsMarkedAsNeverAskAgain(RequestedPermission permission)

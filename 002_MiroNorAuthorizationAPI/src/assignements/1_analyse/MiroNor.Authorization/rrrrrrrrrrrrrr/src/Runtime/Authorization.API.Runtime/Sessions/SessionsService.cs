@@ -36,13 +36,13 @@ namespace MiroNor.Authorization.API.Runtime.Sessions
                 .GetResponseAsync();
 
         public Task<SessionDetails> GetSessionByIdAsync(Guid id) =>
-            _client.InvokeAsync<ISessionsServiceContract, SessionDetails>(_ => _.GetSessionByIdAsync(id)).GetResponseAsync();
+            _client.InvokeAsync<ISessionsServiceContract, SessionDetails>(_ => _.GetSessionByIdAsync(id), _requestOptions).GetResponseAsync();
 
         public Task<SessionDetails> AddAsync(SessionDetails session, CancellationToken cancellationToken = default) => 
-            _client.InvokeAsync<ISessionsServiceContract, SessionDetails>(_ => _.AddAsync(session), cancellation: cancellationToken).GetResponseAsync();
+            _client.InvokeAsync<ISessionsServiceContract, SessionDetails>(_ => _.AddAsync(session), _requestOptions, cancellationToken).GetResponseAsync();
 
         public Task<SessionDetails> UpdateAsync(Guid id, SessionDetails session, CancellationToken cancellationToken = default) => 
-            _client.InvokeAsync<ISessionsServiceContract, SessionDetails>(_ => _.UpdateAsync(id, session), cancellation: cancellationToken)
+            _client.InvokeAsync<ISessionsServiceContract, SessionDetails>(_ => _.UpdateAsync(id, session), _requestOptions, cancellationToken)
                 .GetResponseAsync();
     }
 }

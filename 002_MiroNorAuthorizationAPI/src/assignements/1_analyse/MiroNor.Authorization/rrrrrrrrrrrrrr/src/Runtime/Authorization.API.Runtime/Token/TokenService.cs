@@ -68,6 +68,7 @@ namespace MiroNor.Authorization.API.Runtime.Token
         public async Task<IEnumerable<Claim>> GetClaimsAsync(string accessToken, CancellationToken cancellation = default)
         {
             var options = _requestOptions.Clone().OrNew();
+            options.RequestFormat = MediaType.Binary;
 
             using (var streamRequest = new MemoryStream())
             using (var writer = new StreamWriter(streamRequest))

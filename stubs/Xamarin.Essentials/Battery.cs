@@ -1,6 +1,7 @@
 // Stands in for Xamarin.Essentials.Battery (the package is not served for .NET): the charge and the power source
 // read from Linux's /sys/class/power_supply when it lists a battery; a machine without one reports a full charge,
 // no battery and mains power (AC). Changes are found by reading again every few seconds while anyone listens.
+// Seam for the phone stand-in (stubs/Device): Simulated replaces what the machine reports (e.g. the charger plugged in).
 using System;
 using System.Globalization;
 using System.IO;
@@ -59,6 +60,21 @@ namespace Xamarin.Essentials
         private static EventHandler<BatteryInfoChangedEventArgs> _changed;
         private static Timer _timer;
         private static BatteryInfoChangedEventArgs _last;
+        private static BatteryInfoChangedEventArgs _simulated;
+
+        /// <summary>
+        /// Stand-in seam (not in Xamarin.Essentials): the battery the phone stand-in reports instead of the machine's
+        /// (null: the machine's). Setting it raises <see cref="BatteryInfoChanged"/> at once when something changed.
+        /// </summary>
+        public static BatteryInfoChangedEventArgs Simulated
+        {
+            get => _simulated;
+            set
+            {
+                _simulated = value;
+                Poll();
+            }
+        }
 
         /// <summary>Gets the charge, from 0 to 1.</summary>
         public static double ChargeLevel => Read().ChargeLevel;
@@ -113,6 +129,9 @@ namespace Xamarin.Essentials
 
         private static BatteryInfoChangedEventArgs Read()
         {
+            if (_simulated != null)
+                return _simulated;
+
             bool hasBattery = false, mains = false, usb = false, wireless = false;
             double level = 1.0;
             var state = BatteryState.NotPresent;

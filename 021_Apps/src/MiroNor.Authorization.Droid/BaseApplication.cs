@@ -27,6 +27,7 @@ namespace MiroNor.Authorization.Droid
 	public abstract class BaseApplication : MiroNor.Common.Droid.Application.BaseApplication
 	{
 		private Task _runtimeStarted = Task.CompletedTask;
+		private IRuntimeSetup _runtime;
 
 		protected BaseApplication([NotNull] IntPtr handle, [NotNull] JniHandleOwnership ownerShip) : base(handle, ownerShip) { }
 
@@ -38,7 +39,7 @@ namespace MiroNor.Authorization.Droid
 
 		public override void OnCreate()
 		{
-			var runtime = CreateRuntimeSetup()
+			var runtime = _runtime = CreateRuntimeSetup()
 				.DependsOn(UI.Droid.Application.Setup)
 				.WithPlatform(RegisterPlatformServices)
 				.OnStartup(OnStartup);
@@ -56,6 +57,21 @@ namespace MiroNor.Authorization.Droid
 			}
 
 			base.OnCreate();
+		}
+
+		/// <summary>
+		/// The shutdown of the modules that <see cref="OnTerminate"/> started (completed while the app runs).
+		/// </summary>
+		public Task Terminated { get; private set; } = Task.CompletedTask;
+
+		/// <summary>
+		/// Shuts the modules down in reverse order (Android calls this only on emulated devices: the stand-in phone when it is switched off).
+		/// </summary>
+		public override void OnTerminate()
+		{
+			base.OnTerminate();
+
+			Terminated = _runtime?.Shutdown() ?? Task.CompletedTask;
 		}
 
 		/// <summary>

@@ -51,14 +51,14 @@ namespace AndroidX.RecyclerView.Widget
             for (var position = 0; position < count; position++)
             {
                 var viewType = _adapter.GetItemViewType(position);
-                if (position < _holders.Count && _holders[position].ItemViewType != viewType)
+                if (position >= _holders.Count || _holders[position].ItemViewType != viewType)
                 {
-                    RemoveView(_holders[position].ItemView);
-                    _holders.RemoveAt(position);
-                }
+                    if (position < _holders.Count)
+                    {
+                        RemoveView(_holders[position].ItemView);
+                        _holders.RemoveAt(position);
+                    }
 
-                if (position >= _holders.Count || _holders[position] == null)
-                {
                     var holder = _adapter.OnCreateViewHolder(this, viewType);
                     holder.ItemViewType = viewType;
                     _holders.Insert(position, holder);

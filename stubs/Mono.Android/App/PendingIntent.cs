@@ -96,6 +96,16 @@ namespace Android.App
 
         public void SetExactAndAllowWhileIdle(AlarmType type, long triggerAtMillis, PendingIntent operation) => Schedule(type, triggerAtMillis, operation);
 
+        /// <summary>Cancels every alarm (the device restarts).</summary>
+        internal void CancelAll()
+        {
+            lock (_alarms)
+            {
+                foreach (var timer in _alarms.Values) timer.Dispose();
+                _alarms.Clear();
+            }
+        }
+
         public void Cancel(PendingIntent operation)
         {
             lock (_alarms)

@@ -51,6 +51,9 @@ namespace Android.Content
             _values = Load(FilePath(name));
         }
 
+        /// <summary>Forgets the preferences in memory: a new process reads them again from the data folder.</summary>
+        public static void Forget() => Stores.Clear();
+
         public static SharedPreferences Get(string name) => Stores.GetOrAdd(name ?? string.Empty, n => new SharedPreferences(n));
 
         public IDictionary<string, object> All

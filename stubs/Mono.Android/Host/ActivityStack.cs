@@ -33,6 +33,12 @@ namespace Android.App
             }
         }
 
+        /// <summary>Drops every activity (the process is gone).</summary>
+        public void Clear()
+        {
+            lock (_stack) _stack.Clear();
+        }
+
         public Activity[] Snapshot()
         {
             lock (_stack) return _stack.ToArray();

@@ -86,10 +86,11 @@ namespace Android.App
 
         /// <summary>
         /// Boots the app: creates the application (on the main thread, through its (IntPtr, JniHandleOwnership) or
-        /// parameterless constructor), calls OnCreate, then starts the launcher activity.
+        /// parameterless constructor), calls OnCreate, then starts the launcher activity (queued before OnCreate runs).
         /// </summary>
         public static Application Boot(Type applicationType, Type launcherActivity)
         {
+            if (Application.Context != null) NewProcess();
             if (PackageName == "com.example.app") PackageName = applicationType.Namespace?.ToLowerInvariant() ?? PackageName;
             if (Label == "App") Label = applicationType.Name;
             if (VersionName == "1.0") VersionName = applicationType.Assembly.GetName().Version?.ToString(3) ?? VersionName;
@@ -101,13 +102,49 @@ namespace Android.App
                 var created = ctor != null
                     ? (Application)ctor.Invoke(new object[] { IntPtr.Zero, Runtime.JniHandleOwnership.DoNotTransfer })
                     : (Application)Activator.CreateInstance(applicationType, nonPublic: true);
+
+                // As on Android, the launch is pending before the application is created: the launcher activity comes
+                // after OnCreate, but before any activity that OnCreate's work starts.
+                if (launcherActivity != null) created.StartActivity(created.PackageManager.GetLaunchIntentForPackage(created.PackageName));
                 created.OnCreate();
                 return created;
             });
 
-            if (launcherActivity != null) app.StartActivity(app.PackageManager.GetLaunchIntentForPackage(app.PackageName));
             return app;
         }
+
+        /// <summary>
+        /// Switches the phone off as an emulator does: on the main thread the dialogs close, the activities finish and
+        /// the services stop through their lifecycles, then the application gets OnTerminate (Android calls it on
+        /// emulated devices only). What the process still holds is dropped at the next <see cref="Boot"/>.
+        /// </summary>
+        public static void PowerOff()
+        {
+            var app = (Application)Application.Context;
+            if (app == null) return;
+            Run(() =>
+            {
+                foreach (var dialog in Dialog.Showing.Reverse()) dialog.Dismiss();
+                foreach (var activity in Tasks.Snapshot().Reverse()) activity.Finish();
+                Services.StopAll();
+            });
+            WaitForIdle(TimeSpan.FromSeconds(5));
+            Run(app.OnTerminate);
+        }
+
+        /// <summary>A new process starts: nothing of an earlier app is left (activities, services, receivers, alarms, notifications, sounds, dialogs).</summary>
+        private static void NewProcess() => Run(() =>
+        {
+            Tasks.Clear();
+            Services.Clear();
+            Broadcasts.Clear();
+            if (SystemServices.TryGetValue(Context.AlarmService, out var alarms)) ((AlarmManager)alarms).CancelAll();
+            SystemServices.Clear();
+            Media.MediaPlayer.StopAll();
+            Dialog.DropAll();
+            SharedPreferences.Forget();
+            LastCrash = null;
+        });
 
         /// <summary>Runs the action on the main thread and waits for it.</summary>
         public static void Run(Action action) => Run(() =>

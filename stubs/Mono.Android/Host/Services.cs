@@ -56,6 +56,19 @@ namespace Android.App
             return running;
         }
 
+        /// <summary>Stops every running service.</summary>
+        public void StopAll()
+        {
+            lock (_running)
+                foreach (var type in _running.Keys.ToList()) Stop(type);
+        }
+
+        /// <summary>Drops every service (the process is gone).</summary>
+        public void Clear()
+        {
+            lock (_running) _running.Clear();
+        }
+
         public void Stop(Type type) => new Handler(Looper.MainLooper).Post(() =>
         {
             Service service;
@@ -77,6 +90,12 @@ namespace Android.App
         public void Register(Context context, BroadcastReceiver receiver, IntentFilter filter)
         {
             lock (_registered) _registered.Add((context, receiver, filter));
+        }
+
+        /// <summary>Drops every registered receiver (the process is gone).</summary>
+        public void Clear()
+        {
+            lock (_registered) _registered.Clear();
         }
 
         public void Unregister(BroadcastReceiver receiver)

@@ -193,6 +193,14 @@ namespace Android.Media
 
         public bool IsPlaying { get; private set; }
 
+        /// <summary>Stops every player (the process is gone).</summary>
+        internal static void StopAll()
+        {
+            MediaPlayer[] players;
+            lock (Active) players = Active.ToArray();
+            foreach (var player in players) player.Halt();
+        }
+
         internal static string[] Playing()
         {
             lock (Active)

@@ -50,6 +50,12 @@ namespace Android.App
             Window = new Window(Context);
         }
 
+        /// <summary>Drops the dialogs on screen without callbacks (the process is gone).</summary>
+        internal static void DropAll()
+        {
+            lock (ShowingDialogs) ShowingDialogs.Clear();
+        }
+
         /// <summary>The dialogs on screen, the top one last.</summary>
         public static IReadOnlyList<Dialog> Showing
         {

@@ -21,8 +21,11 @@ namespace Android.Webkit
 
         public string Url { get; private set; }
 
-        /// <summary>The text a reader sees in <see cref="Html"/>.</summary>
-        public string Text => Html == null ? null : Android.Text.Html.FromHtml(Html).ToString();
+        /// <summary>The text a reader sees in <see cref="Html"/> (style sheets and scripts are not seen).</summary>
+        public string Text => Html == null ? null : Android.Text.Html.FromHtml(Unseen.Replace(Html, string.Empty)).ToString();
+
+        private static readonly System.Text.RegularExpressions.Regex Unseen = new System.Text.RegularExpressions.Regex(
+            @"<(style|script)\b.*?</\1\s*>", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
         public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl)
         {

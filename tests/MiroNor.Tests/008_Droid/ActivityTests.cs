@@ -38,11 +38,10 @@ namespace MiroNor.Tests.Droid
             var appControl = runtime.Get<IAppControl>();
 
             var paused = appControl.TryPauseAsync(null);
-            Console.WriteLine(DroidRuntime.Shows(FrameworkStrings.Caption_Yes));
-            DroidRuntime.Tap(FrameworkStrings.Caption_Yes);
+            DroidRuntime.Tap(FrameworkStrings.Caption_Yes); // the pause confirmation
             Assert.True(paused.Wait(DroidRuntime.Wait) && paused.Result);
 
-            Console.WriteLine(DroidRuntime.Shows(FrameworkStrings.Caption_TapToUnpause));
+            DroidRuntime.Shows(FrameworkStrings.Caption_TapToUnpause);
             Assert.IsType<AppPausedActivity>(AndroidRuntime.CurrentActivity);
 
             DroidRuntime.Tap("#AppPauseView");

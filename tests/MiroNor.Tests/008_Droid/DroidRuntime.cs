@@ -59,12 +59,12 @@ namespace MiroNor.Tests.Droid
         public TestDroidApp App { get; private set; }
         public IServiceLocator Locator { get; private set; }
         public BaseSettings Settings { get; } = new BaseSettings { PauseManuallyEnabled = ActionPreference.On };
-        public TestPnsReceiver Push { get; } = new TestPnsReceiver();
 
         /// <summary>Boots the app; the launch goes on in the background (see <see cref="Started"/>).</summary>
         public static DroidRuntime Boot(Action<DroidRuntime> configure = null)
         {
             ServiceLocatorReset.Reset();
+            DismissDialogs(); // e.g. asked by apps of earlier tests (AppControl answers ModuleAssets' static shortcut events)
             AndroidRuntime.PackageName = "mironor.tests.droid";
             var runtime = new DroidRuntime();
             configure?.Invoke(runtime);
@@ -78,7 +78,7 @@ namespace MiroNor.Tests.Droid
         {
             var runtime = Boot(configure);
             Assert(runtime._started.Task.Wait(Wait), "the app did not start");
-            Assert(Eventually(() => AndroidRuntime.CurrentActivity is HomeActivity), "the main activity is not shown");
+            Assert(Eventually(() => AndroidRuntime.CurrentActivity is HomeActivity), "the main activity is not shown:\n" + ScreenDump.Dump());
             Idle();
             return runtime;
         }
@@ -127,6 +127,11 @@ namespace MiroNor.Tests.Droid
             for (var i = 0; i < 3; i++) AndroidRuntime.Run(() => { });
         }
 
+        private static void DismissDialogs() => AndroidRuntime.Run(() =>
+        {
+            foreach (var dialog in Dialog.Showing) dialog.Dismiss();
+        });
+
         private static void Assert(bool condition, string message) => Xunit.Assert.True(condition, message);
 
         internal void Start(Context context)
@@ -137,7 +142,7 @@ namespace MiroNor.Tests.Droid
                 {
                     builder.SetupAndroid(context);
                     builder.RegisterService<IBaseSettings>(Settings);
-                    builder.RegisterService<IPnsReceiver>(Push);
+                    builder.RegisterService<IPnsReceiver>(new TestPnsReceiver());
                     builder.RegisterService<ISQLiteProvider>(new SQLiteProvider(_database));
                     builder.RegisterService<ISQLiteConnection>(l => l.GetService<ISQLiteProvider>().Instance.GetAsyncConnection(l.GetService<IBackgroundThread>().Instance));
                     builder.RegisterService<ISettingsManager>(l =>
@@ -158,9 +163,9 @@ namespace MiroNor.Tests.Droid
             try
             {
                 Task.Run(() => _setup?.Shutdown()).Wait(Wait);
+                DismissDialogs();
                 AndroidRuntime.Run(() =>
                 {
-                    foreach (var dialog in Dialog.Showing) dialog.Dismiss();
                     foreach (var activity in AndroidRuntime.Activities) activity.Finish();
                 });
                 foreach (var permission in _permissions) AndroidRuntime.SetPermission(permission, true);
@@ -205,7 +210,6 @@ namespace MiroNor.Tests.Droid
         public override int NotificationSmallIcon => Resource.Drawable.SettingsIcon;
         public override Type MainActivity => typeof(HomeActivity);
         protected override Type SignInActivity => typeof(SignInActivity);
-        public new MiroNor.Common.Log.ILogging LogContext => base.LogContext;
 
         protected override void SetupApplication(Context context) => DroidRuntime.Current.Start(context);
 
@@ -251,10 +255,9 @@ namespace MiroNor.Tests.Droid
         }
     }
 
-    /// <summary>The platform's push receiver (024's PnsReceiver); <see cref="Receive"/> is a push arriving.</summary>
+    /// <summary>The platform's push receiver (024's PnsReceiver), which SystemNotificationNotifier registers with.</summary>
     internal sealed class TestPnsReceiver : MiroNor.Sense.PushNotification.PnsReceiver
     {
-        public void Receive(MiroNor.Common.PushNotification.IPayload payload) => OnReceive(payload);
         protected override void LogDiagnostic(string message) { }
     }
 }

@@ -9,6 +9,7 @@ using Xunit;
 
 namespace MiroNor.Tests.Droid
 {
+    /// <summary>The launch: StartupActivity and BaseApplication.TryLaunch (permissions, authorization, service, navigation).</summary>
     [Collection(RuntimeCollection.Name)]
     public sealed class LaunchTests
     {

@@ -95,6 +95,7 @@ namespace MiroNor.Tests.Droid
 
             Assert.False(deviceAdmin.TrySet(NoMetadata, cancelled).Result);
             Assert.True(DroidRuntime.Eventually(() => deviceAdmin.IsSet(NoMetadata).Result)); // the user went on in the system screen
+            Assert.True(DroidRuntime.Eventually(() => AndroidRuntime.CurrentActivity is HomeActivity)); // and is back in the app
             Assert.False(deviceAdmin.TryReset(NoMetadata, cancelled).Result);
             Assert.True(DroidRuntime.Eventually(() => !deviceAdmin.IsSet(NoMetadata).Result));
 

@@ -32,7 +32,7 @@ namespace MiroNor.Common.Droid.Device
 
         public WifiState GetState()
         {
-            return _wifiManager!.IsWifiEnabled && _wifiManager.ConnectionInfo!.IpAddress > 0 ? WifiState.Connected : WifiState.Disconnected;
+            return _wifiManager!.IsWifiEnabled && _wifiManager.ConnectionInfo!.IpAddress != 0 ? WifiState.Connected : WifiState.Disconnected;
         }
 
         public WifiConnectionInfo? GetConnectionInfo()

@@ -180,6 +180,7 @@ namespace MiroNor.Common.Droid.Application.Policies
 
         if (_setPolicyTcs is null)
         {
+          Finish();
           return;
         }
 

@@ -1,0 +1,48 @@
+using MiroNor.Tests.TestSupport;
+using Xunit;
+
+namespace MiroNor.Tests.App
+{
+    /// <summary>Notifications sent through the MessageCentre's admin route, shown as alerts and replied to on the stand-in phone (A7, A9).</summary>
+    [Collection(RuntimeCollection.Name)]
+    public sealed class AlertTests
+    {
+        private const string Body = "<p>Please leave the building by the <b>north exit</b>.</p>";
+
+        [Fact]
+        public void ACriticalNotificationShowsAsAnAlertWithSoundAndVibration()
+        {
+            using var app = AppRuntime.Boot();
+            app.SignIn();
+
+            app.Send(1, "Fire drill", Body, "Coming*;Not in office");
+
+            var screen = app.Phone.WaitFor("TextView#subject_text \"Fire drill\"");
+            Assert.Contains("WebView#message_web_view \"Please leave the building by the north exit.\"", screen);
+            Assert.Contains("-- sound playing: priority_1.wav (looping)", screen);
+            Assert.Contains("-- vibrating", screen);
+            Assert.Contains("TextView#SlideLabel \"Slide to open\"", screen);
+
+            screen = app.Phone.Do("swipe");
+            Assert.Contains("Button#action_button \"Coming\"", screen);
+            Assert.Contains("Button#action_button \"Not in office\"", screen);
+        }
+
+        [Fact]
+        public void TheTappedReplyReachesTheServer()
+        {
+            using var app = AppRuntime.Boot();
+            app.SignIn();
+            var id = app.Send(1, "Fire drill", Body, "Coming*;Not in office");
+            app.Phone.WaitFor("Slide to open");
+            app.Phone.Do("swipe");
+
+            var screen = app.Phone.Do("tap Not in office");
+
+            Assert.Contains("Fire drill | Replied with 'Not in office'", screen);
+            Assert.DoesNotContain("-- sound playing", screen);
+            var sent = app.MessageCentre.GetNotificationAsync(id).Result;
+            Assert.Equal("Not in office", sent.ConfirmedWith);
+        }
+    }
+}

@@ -8,11 +8,14 @@ namespace MiroNor.Common.Utils
     /// <summary>
     /// Runs delegates one at a time in the order they were queued; an asynchronous delegate holds the queue
     /// until its task completes. When the queue is idle a delegate starts at once on the calling thread.
-    /// A failing delegate fails only its own task.
+    /// A failing delegate fails only its own task. A delegate queued from within the running one (its own flow, e.g. a
+    /// call it awaits) runs at once: waiting for its turn would never end.
     /// </summary>
     public sealed class DelegateQueue
     {
         private readonly SemaphoreSlim _turn = new SemaphoreSlim(1, 1);
+        private readonly AsyncLocal<object> _flow = new AsyncLocal<object>();
+        private object _running;
 
         /// <summary>Queues <paramref name="action"/>; the task completes when it has run.</summary>
         [NotNull]
@@ -59,13 +62,18 @@ namespace MiroNor.Common.Utils
             if (func == null)
                 throw new ArgumentNullException(nameof(func));
 
+            if (_flow.Value != null && _flow.Value == Volatile.Read(ref _running))
+                return await func().ConfigureAwait(false);
+
             await _turn.WaitAsync().ConfigureAwait(false);
+            _flow.Value = _running = new object();
             try
             {
                 return await func().ConfigureAwait(false);
             }
             finally
             {
+                _running = null;
                 _turn.Release();
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Runtime;
@@ -86,6 +87,10 @@ namespace MiroNor.Authorization.Droid
 			builder.RegisterService<IPnsRegistrar>(_ => PushNotification.Registrar);
 			builder.RegisterService<ICanGuardFragment>(locator => new FragmentGuard(locator.GetService<IPinCodeGuard>().Instance));
 			builder.RegisterService<ITermsAndConditionsDialog>(locator => new TermsAndConditionsDialog(locator.GetService<IDialogFeature>().Instance));
+			// The launcher shortcuts of the modules (e.g. Pause and Resume), published while the app is started.
+			builder.RegisterService<IShortcutManager>(locator => new MiroNor.Common.Droid.Device.ShortcutManager(
+				locator.GetServicesOfType<IHasShortcuts>().Select(s => s.Instance).ToList(), locator.GetService<IAppLifetime>().Instance,
+				this, locator.GetService<IUIThread>().Instance, locator.GetService<MiroNor.Common.Log.ILogging>().Instance));
 		}
 
 		protected override async Task GrantPermissions(CancellationToken token)

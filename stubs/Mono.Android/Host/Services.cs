@@ -1,7 +1,7 @@
 // Stand-in for Android's service manager and broadcast dispatch (part of the runtime behind Mono.Android): started
 // services, one instance per type, driven on the main thread; broadcasts delivered on the main thread to receivers
 // registered at run time whose filter has the intent's action, and to the app's declared receivers
-// ([BroadcastReceiver] with [IntentFilter]) or to the receiver an explicit intent names.
+// ([BroadcastReceiver] with [IntentFilter]) or to the receiver an explicit intent names; sticky broadcasts reach receivers registered later.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -85,17 +85,44 @@ namespace Android.App
     internal sealed class BroadcastBus
     {
         private readonly List<(Context Context, BroadcastReceiver Receiver, IntentFilter Filter)> _registered = new List<(Context, BroadcastReceiver, IntentFilter)>();
+        private readonly Dictionary<string, Intent> _sticky = new Dictionary<string, Intent>();
         private (Type Type, string[] Actions)[] _declared;
 
+        /// <summary>Registers the receiver; as on Android, it gets the last sticky broadcast its filter matches at once.</summary>
         public void Register(Context context, BroadcastReceiver receiver, IntentFilter filter)
         {
-            lock (_registered) _registered.Add((context, receiver, filter));
+            List<Intent> sticky;
+            lock (_registered)
+            {
+                _registered.Add((context, receiver, filter));
+                sticky = _sticky.Values.Where(i => filter.HasAction(i.Action)).Select(i => new Intent(i)).ToList();
+            }
+
+            foreach (var intent in sticky)
+                new Handler(Looper.MainLooper).Post(() => { if (IsRegistered(receiver)) receiver.OnReceive(context, intent); });
         }
 
-        /// <summary>Drops every registered receiver (the process is gone).</summary>
+        /// <summary>Keeps <paramref name="intent" /> as the sticky broadcast of its action (the system's state, e.g. the connectivity).</summary>
+        public void Stick(Intent intent)
+        {
+            lock (_registered) _sticky[intent.Action] = new Intent(intent);
+        }
+
+        /// <summary>Sends a sticky broadcast: kept for receivers registered later.</summary>
+        public void SendSticky(Context from, Intent intent)
+        {
+            Stick(intent);
+            Send(from, intent, null);
+        }
+
+        /// <summary>Drops every registered receiver (the process is gone) and the sticky broadcasts (its system services are new).</summary>
         public void Clear()
         {
-            lock (_registered) _registered.Clear();
+            lock (_registered)
+            {
+                _registered.Clear();
+                _sticky.Clear();
+            }
         }
 
         public void Unregister(BroadcastReceiver receiver)

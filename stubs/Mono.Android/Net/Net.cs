@@ -1,6 +1,6 @@
 // Stand-in for Android.Net and Android.Net.Wifi (Mono.Android): URIs, and a Wi-Fi that the device switches
 // (AndroidRuntime.SetWifi): while on it is connected to one network with the address the device gives, and
-// connectivity changes are broadcast as Android does (CONNECTIVITY_CHANGE with the network type).
+// connectivity changes are broadcast as Android does (CONNECTIVITY_CHANGE with the network type, sticky).
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -114,7 +114,8 @@ namespace Android.Net.Wifi
         private string _ssid = "MiroNor-WiFi";
         private IPAddress _address = IPAddress.Loopback;
 
-        internal WifiManager() { }
+        // CONNECTIVITY_CHANGE is sticky: a receiver registered later learns the state at once, as on Android.
+        internal WifiManager() => AndroidRuntime.Broadcasts.Stick(ConnectivityChange());
 
         public bool IsWifiEnabled => _enabled;
 
@@ -147,9 +148,11 @@ namespace Android.Net.Wifi
             _enabled = connected;
             _ssid = ssid ?? _ssid;
             _address = address ?? _address;
-            Application.Context?.SendBroadcast(new Intent(ConnectivityManager.ConnectivityAction)
-                .PutExtra("networkType", (int)ConnectivityType.Wifi)
-                .PutExtra("noConnectivity", !connected));
+            if (Application.Context != null) AndroidRuntime.Broadcasts.SendSticky(Application.Context, ConnectivityChange());
         }
+
+        private Intent ConnectivityChange() => new Intent(ConnectivityManager.ConnectivityAction)
+            .PutExtra("networkType", (int)ConnectivityType.Wifi)
+            .PutExtra("noConnectivity", !_enabled);
     }
 }

@@ -61,6 +61,7 @@ namespace MiroNor.Tests.MessageCentre
             clock.JumpForward(TimeSpan.FromMinutes(11)); // 10 minutes to answer have passed
             await app.Provider.GetAsync(); // the list's sync answers expired notifications
             await Until(async () => (await app.Admin.GetNotificationAsync(messageId)).ConfirmedWith == "Reject", "the default button was sent");
+            await Until(async () => (await app.Provider.GetAsync(id)).ReplyState != ReplyState.Sending, "the app stored how the reply went"); // it does so after the server answered
             var replied = await app.Provider.GetAsync(id);
             Assert.Equal((true, "Reject", ReplyState.Delivered), (replied.IsCompleted, replied.RepliedWith, replied.ReplyState));
 

@@ -74,6 +74,7 @@ namespace MiroNor.NotificationReceiver.Droid
 			base.OnCreate(savedInstanceState);
 
 			_authorizationService.SignOut += OnSignOut;
+			_notificationsChannel.ChannelChanged += OnNotificationsChannelChanged;
 		}
 
 		[SuppressMessage("ReSharper", "PossibleNullReferenceException")]
@@ -107,6 +108,12 @@ namespace MiroNor.NotificationReceiver.Droid
 			base.OnDestroy();
 
 			_authorizationService.SignOut -= OnSignOut;
+			_notificationsChannel.ChannelChanged -= OnNotificationsChannelChanged;
+		}
+
+		private void OnNotificationsChannelChanged(object sender, NotificationsChannelEventArgs e)
+		{
+			RunOnUiThread(() => InvalidateOptionsMenu()); // the bell badge shows the count
 		}
 
 		private void OnSignOut()

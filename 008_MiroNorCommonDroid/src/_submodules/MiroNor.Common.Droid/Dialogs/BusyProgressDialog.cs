@@ -75,8 +75,12 @@ namespace MiroNor.Common.Droid.Dialogs
 
         public void SetContext(Activity activity)
         {
+            // A spinner showing on the activity left behind moves to the new one (else it stays there, never hidden).
+            var showing = _dialog?.IsShowing == true;
+            _dialog?.SetState(false);
             _context = activity;
             _dialog = NewAlertDialog(activity);
+            _dialog.SetState(showing);
             _oldContextId = _newContextId;
             _newContextId = Guid.NewGuid();
         }

@@ -13,7 +13,7 @@ using MiroNor.Common.Timing;
 
 namespace MiroNor.Common.Application.Status
 {
-    public sealed class AppStatusNotificationManager : IAppStatusNotificationManager, IInstantiateAtStartup
+    public sealed class AppStatusNotificationManager : IAppStatusNotificationManager, IInstantiateAtStartup, MiroNor.Common.Dependencies.IInstantiateAtStartup
     {
         private static readonly TimeSpan MinimumUpdateInterval = TimeSpanExtensions.Seconds(30);
         private static readonly TimeSpan UpdateNotificationThrottling = TimeSpanExtensions.Seconds(5);

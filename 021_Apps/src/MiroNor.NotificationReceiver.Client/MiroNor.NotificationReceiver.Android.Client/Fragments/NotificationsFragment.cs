@@ -128,8 +128,7 @@ public class NotificationsFragment : AndroidX.Fragment.App.Fragment
     {
         LoadingOverlay.Current.ShowFor(() =>
         {
-            var newItems = e.NewItems?.Cast<NotificationReceiver.Portable.Data.INotification>().ToList();
-            var items = newItems ?? _viewModel.Items.ToList();
+            var items = _viewModel.Items.ToList();
 
             _uiThread.Run(() =>
             {

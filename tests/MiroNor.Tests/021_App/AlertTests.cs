@@ -37,12 +37,12 @@ namespace MiroNor.Tests.App
             app.Phone.WaitFor("Slide to open");
             app.Phone.Do("swipe");
 
-            var screen = app.Phone.Do("tap Not in office");
+            app.Phone.Do("tap Not in office");
 
-            Assert.Contains("Fire drill | Replied with 'Not in office'", screen);
+            var screen = app.Phone.WaitFor("Fire drill | Replied with 'Not in office'"); // stored, then sent, in the background
             Assert.DoesNotContain("-- sound playing", screen);
-            var sent = app.MessageCentre.GetNotificationAsync(id).Result;
-            Assert.Equal("Not in office", sent.ConfirmedWith);
+            app.Phone.WaitFor(_ => app.MessageCentre.GetNotificationAsync(id).Result.ConfirmedWith != null, "the reply on the server");
+            Assert.Equal("Not in office", app.MessageCentre.GetNotificationAsync(id).Result.ConfirmedWith);
         }
     }
 }

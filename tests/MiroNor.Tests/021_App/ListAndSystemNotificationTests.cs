@@ -38,8 +38,8 @@ namespace MiroNor.Tests.App
             Assert.DoesNotContain("(refreshing)", app.Phone.Do("swipe #recycler_view"));
 
             Assert.Contains("Delete all completed notifications?", app.Phone.Do("tap Clear"));
-            screen = app.Phone.Do("tap Tak");
-            Assert.Contains("list#recycler_view (1 items)", screen);
+            app.Phone.Do("tap Tak");
+            app.Phone.WaitFor("list#recycler_view (1 items)"); // deleted in the background, then the list syncs
 
             // The list follows every change of the view model's items, an added one too.
             App<NotificationListViewModel>().Items.Add(new Notification { Id = Guid.NewGuid(), Subject = "Drill", ReceivedAt = DateTime.UtcNow });
@@ -72,7 +72,7 @@ namespace MiroNor.Tests.App
 
             screen = app.Phone.WaitFor("list#NotificationsRecyclerView (0 items)");
             Assert.DoesNotContain("menu: [", screen);
-            Assert.True(app.Registration.Status.HasFlag(RegistrationStatus.Active));
+            Eventually(() => app.Registration.Status.HasFlag(RegistrationStatus.Active), "the registration active"); // Late between two registrations a second apart
         }
 
         [Fact]

@@ -77,11 +77,15 @@ namespace MiroNor.NotificationReceiver.Droid
 			_notificationsChannel.ChannelChanged += OnNotificationsChannelChanged;
 		}
 
+		public override bool OnCreateOptionsMenu(IMenu menu)
+		{
+			MenuInflater.Inflate(Resource.Menu.menu_top, menu); // once per menu: Android prepares the menu again each time it is shown
+			return base.OnCreateOptionsMenu(menu);
+		}
+
 		[SuppressMessage("ReSharper", "PossibleNullReferenceException")]
 		public override bool OnPrepareOptionsMenu(IMenu menu)
 		{
-			MenuInflater.Inflate(Resource.Menu.menu_top, menu);
-
 			int bellId = 9999; // Bell with notification badge
 
 			if (_notificationsChannel.Count() > 0 && menu.FindItem(bellId) == null)

@@ -20,7 +20,7 @@ namespace MiroNor.Authorization.API.Runtime.Domains
                 _requestOptions = _requestOptions.OrNew().AddRoutePrefix<IDomainsServiceContract>().WithVersionPrefix<IDomainsServiceContract>();
         }
         public Client([NotNull]IWebApiClient client, [NotNull] Uri relativeOrAbsoluteUri, [CanBeNull] RequestOptions requestOptions = null, bool prependRouteAndVersionPrefix = default)
-          : this(client.WithAddress(relativeOrAbsoluteUri.AbsoluteUri), requestOptions, prependRouteAndVersionPrefix)
+          : this(client.WithAddress(relativeOrAbsoluteUri), requestOptions, prependRouteAndVersionPrefix)
         {}
 
         public Task<IEnumerable<DomainInfo>> GetAsync(OptionalArguments optionalArguments = null, CancellationToken cancellationToken = default)

@@ -20,7 +20,7 @@ namespace MiroNor.Authorization.API.Runtime.Principals
                 _requestOptions = _requestOptions.OrNew().AddRoutePrefix<IPrincipalsServiceContract>().WithVersionPrefix<IPrincipalsServiceContract>();
         }
         public Client([NotNull]IWebApiClient client, [NotNull] Uri relativeOrAbsoluteUri, [CanBeNull] RequestOptions requestOptions = null, bool prependRouteAndVersionPrefix = default)
-          : this(client.WithAddress(relativeOrAbsoluteUri.AbsoluteUri), requestOptions, prependRouteAndVersionPrefix) {}
+          : this(client.WithAddress(relativeOrAbsoluteUri), requestOptions, prependRouteAndVersionPrefix) {}
 
         public Task<IEnumerable<PrincipalInfo>> GetAsync(OptionalArguments optionalArguments = null, CancellationToken cancellationToken = default)
           => _client.InvokeAsync<IPrincipalsServiceContract, IEnumerable<PrincipalInfo>>(_ => _.GetAsync(), optionalArguments.ToRequestOptions(_requestOptions), cancellationToken).GetResponseAsync();

@@ -20,7 +20,7 @@ namespace MiroNor.Authorization.API.Runtime.Providers
                 _requestOptions = _requestOptions.OrNew().AddRoutePrefix<IProvidersServiceContract>().WithVersionPrefix<IProvidersServiceContract>();
         }
         public Client([NotNull]IWebApiClient client, [NotNull] Uri relativeOrAbsoluteUri, [CanBeNull] RequestOptions requestOptions = null, bool prependRouteAndVersionPrefix = default)
-          : this(client.WithAddress(relativeOrAbsoluteUri.AbsoluteUri), requestOptions, prependRouteAndVersionPrefix)
+          : this(client.WithAddress(relativeOrAbsoluteUri), requestOptions, prependRouteAndVersionPrefix)
         {}
 
         public Task<IEnumerable<ProviderInfo>> GetAsync(OptionalArguments optionalArguments = null, CancellationToken cancellationToken = default)

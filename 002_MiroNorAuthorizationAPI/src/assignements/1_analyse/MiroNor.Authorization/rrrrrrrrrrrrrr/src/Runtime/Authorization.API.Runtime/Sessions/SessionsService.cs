@@ -27,7 +27,7 @@ namespace MiroNor.Authorization.API.Runtime.Sessions
         }
 
         public Client([NotNull] IWebApiClient client, [NotNull] Uri relativeOrAbsoluteUri, [CanBeNull] RequestOptions requestOptions = null, bool prependRouteAndVersionPrefix = false)
-            : this(client.WithAddress(relativeOrAbsoluteUri.AbsoluteUri), requestOptions, prependRouteAndVersionPrefix)
+            : this(client.WithAddress(relativeOrAbsoluteUri), requestOptions, prependRouteAndVersionPrefix)
         {
         }
 

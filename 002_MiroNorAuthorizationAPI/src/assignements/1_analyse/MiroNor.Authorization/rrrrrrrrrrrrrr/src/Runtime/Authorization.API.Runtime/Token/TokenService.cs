@@ -26,7 +26,7 @@ namespace MiroNor.Authorization.API.Runtime.Token
         }
 
         public Client([NotNull] IWebApiClient client, Uri relativeOrAbsoluteUri, [CanBeNull] RequestOptions requestOptions = null, bool prependRouteAndVersionPrefix = false)
-            : this(client.WithAddress(relativeOrAbsoluteUri.AbsoluteUri), requestOptions, prependRouteAndVersionPrefix)
+            : this(client.WithAddress(relativeOrAbsoluteUri), requestOptions, prependRouteAndVersionPrefix)
         {
         }
 

@@ -127,5 +127,14 @@ namespace MiroNor.Tests.Common
             Assert.Equal("HELLO!", container.GetService<IGreeter>(domainB).Instance.Greet());
             Assert.IsType<Greeter>(created);
         }
+
+        [Fact]
+        public void DomainContainerFindsNoInstanceRegisteredForAnotherDomain()
+        {
+            var container = new DomainServiceContainer();
+            Assert.True(container.RegisterService(new Huid(Huid.Customers, 8, 5), new Greeter()));
+
+            Assert.Null(container.GetService<Greeter>(new Huid(Huid.Customers, 8, 6)).Instance);
+        }
     }
 }

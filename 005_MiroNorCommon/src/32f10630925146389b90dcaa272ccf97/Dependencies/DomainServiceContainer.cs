@@ -76,7 +76,7 @@ namespace MiroNor.Common.Dependencies
                         }
                     }
 
-                    if (_container._lifeTimeFactories.TryGetValue(_serviceType, out var ltfactory))
+                    if (_container._lifeTimeFactories.TryGetValue(_serviceType, out var ltfactory) && ltfactory != null)
                     {
                         _instance = LifeTimeInstance.Cast<TService>(ltfactory(_domain));
                         return _instance.Instance;

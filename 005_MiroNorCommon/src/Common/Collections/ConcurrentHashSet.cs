@@ -123,7 +123,7 @@ namespace MiroNor.Common.Collections
             if (other == null)
                 throw new ArgumentNullException(nameof(other));
             if (_items.Count == 0)
-                return false;
+                return !other.Any();
 
             return other.All(Contains);
         }

@@ -80,7 +80,7 @@ namespace MiroNor.Common.Config
 
         private bool TryGetImpl(Maybe<object> tryGet, out TValue value)
         {
-            Maybe<TValue> cast = tryGet.Cast<TValue>();
+            Maybe<TValue> cast = tryGet.Select(TryConvert).Cast<TValue>();
             value = cast.HasValue ? cast.Value : _default;
             return cast.HasValue;
         }

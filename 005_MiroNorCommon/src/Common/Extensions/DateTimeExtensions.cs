@@ -6,7 +6,7 @@ namespace MiroNor.Common.Extensions
 {
     public static partial class DateTimeExtensions
     {
-        static readonly DateTime UnixEpochDateTime = new DateTime(1970, 1, 1);
+        static readonly DateTime UnixEpochDateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         public static int DaysInMonth(this DateTime dateTime)
         {

@@ -149,7 +149,7 @@ namespace MiroNor.Common.Extensions
             if (dictionary == null || other == null) return false;
             if (dictionary.Count != other.Count) return false;
 
-            return dictionary.Keys.All(key => other.ContainsKey(key) && dictionary[key].Equals(other[key]));
+            return dictionary.Keys.All(key => other.ContainsKey(key) && object.Equals(dictionary[key], other[key]));
         }
 
         public static bool TryDo<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, Action<TValue> action)

@@ -79,7 +79,7 @@ namespace MiroNor.Common.Extensions
                         return false;
 
                     var firstItem = f.Current;
-                    if (!firstItem.Equals(item))
+                    if (!EqualityComparer<T>.Default.Equals(firstItem, item))
                         return false;
                 }
 

@@ -108,7 +108,7 @@ namespace MiroNor.Common.Extensions
             {
                 try
                 {
-                    tzInfo = GetTimeZoneInfo(tz);
+                    tzInfo = TimeZoneInfo.FindSystemTimeZoneById(tz);
                 }
                 catch
                 {

@@ -59,7 +59,7 @@ namespace MiroNor.Common.Extensions
                 case UriHostNameType.IPv6:
                     foreach (var address in addresses.Where(a => a.AddressFamily == AddressFamily.InterNetworkV6))
                     {
-                        if (string.Equals(uri.Host, address.ToString(), StringComparison.OrdinalIgnoreCase))
+                        if (string.Equals(uri.DnsSafeHost, address.ToString(), StringComparison.OrdinalIgnoreCase))
                         {
                             return true;
                         }

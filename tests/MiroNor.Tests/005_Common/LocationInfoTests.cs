@@ -34,6 +34,7 @@ namespace MiroNor.Tests.Common
         [InlineData("somewhere")]
         [InlineData("Geo|not a time|1;2")]
         [InlineData("1|2|3|4")]
+        [InlineData("Geo|2020-01-02 03:04:05| ")]
         public void InvalidLocationTextIsRefused(string text)
         {
             Assert.False(LocationInfo.TryParse(text, out var result));

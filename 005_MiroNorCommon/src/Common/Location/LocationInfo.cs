@@ -137,8 +137,8 @@ namespace MiroNor.Common.Location
 
 		public override int GetHashCode()
 		{
-			return (((int)this.Type * 397) ^ this.Timestamp.GetHashCode())
-				* 397 ^ ((this.Data != null) ? this.Data.GetHashCode() : 0);
+			return (((int)this.Type * 397) ^ (this.Timestamp.Ticks / 10000).GetHashCode())
+				* 397 ^ ((this.Data != null) ? StringComparer.OrdinalIgnoreCase.GetHashCode(this.Data) : 0);
 		}
 
 		public static LocationInfo Parse(string location)
@@ -158,8 +158,14 @@ namespace MiroNor.Common.Location
 		{
 			if (LocationInfo.TryParse(location, out LocationType type, out DateTime timestamp, out string data))
 			{
-				result = new LocationInfo(type, timestamp, data);
-				return true;
+				try
+				{
+					result = new LocationInfo(type, timestamp, data);
+					return true;
+				}
+				catch
+				{
+				}
 			}
 			result = null;
 			return false;

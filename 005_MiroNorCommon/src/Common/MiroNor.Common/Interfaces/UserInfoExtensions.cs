@@ -129,7 +129,7 @@ namespace MiroNor.Common.Interfaces
         {
             var displayName = new StringBuilder();
 
-            if (@this.LastName.Length > 0)
+            if (!string.IsNullOrEmpty(@this.LastName))
             {
                 if (string.IsNullOrWhiteSpace(@this.FirstName) && string.IsNullOrWhiteSpace(@this.MiddleName))
                     return @this.LastName;

@@ -536,7 +536,8 @@ namespace MiroNor.Common.Reflection
       {
         if (!maybe.HasValue)
         {
-          return new Dictionary<string, TValue>(StringComparer.OrdinalIgnoreCase);
+          var empty = new Dictionary<string, TValue>(StringComparer.OrdinalIgnoreCase);
+          return dictionaryType == typeof(ReadOnlyDictionary<string, TValue>) ? (object)new ReadOnlyDictionary<string, TValue>(empty) : empty;
         }
 
         var input = maybe.GetValueOrDefault();
@@ -565,7 +566,7 @@ namespace MiroNor.Common.Reflection
           dictionary[pair.Key] = (TValue)parsedResult.Value;
         }
 
-        return dictionary;
+        return dictionaryType == typeof(ReadOnlyDictionary<string, TValue>) ? (object)new ReadOnlyDictionary<string, TValue>(dictionary) : dictionary;
       };
     }
 
@@ -867,7 +868,8 @@ namespace MiroNor.Common.Reflection
       {
         if (!maybe.HasValue)
         {
-          return new List<TValue>(0);
+          var empty = new List<TValue>(0);
+          return listType == typeof(ReadOnlyCollection<TValue>) ? (object)new ReadOnlyCollection<TValue>(empty) : empty;
         }
 
         var input = maybe.GetValueOrDefault();
@@ -896,7 +898,7 @@ namespace MiroNor.Common.Reflection
           list.Add((TValue)parsedResult.Value);
         }
 
-        return list;
+        return listType == typeof(ReadOnlyCollection<TValue>) ? (object)new ReadOnlyCollection<TValue>(list) : list;
       };
     }
 

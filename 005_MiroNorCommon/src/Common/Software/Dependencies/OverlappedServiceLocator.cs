@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace MiroNor.Common.Dependencies
 {
@@ -46,7 +47,7 @@ namespace MiroNor.Common.Dependencies
         /// <see cref="IServiceLocator.GetServicesOfType{TService}" />
         public IEnumerable<ILifeTimeInstance<TService>> GetServicesOfType<TService>() where TService : class
         {
-            return _overlappedLocator.GetServicesOfType<TService>();
+            return _overlappedLocator.GetServicesOfType<TService>().Concat(_baseLocator.GetServicesOfType<TService>());
         }
 
         #endregion

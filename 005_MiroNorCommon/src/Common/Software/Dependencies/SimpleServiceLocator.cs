@@ -32,6 +32,7 @@ namespace MiroNor.Common.Dependencies
         /// <see cref="ISimpleServiceLocator.RegisterFactory{TService}(System.Func{ILifeTimeInstance{TService}})" />
         public SimpleServiceLocator RegisterFactory<TService>(Func<ILifeTimeInstance<TService>> factory) where TService : class
         {
+            _services.TryRemove(typeof(TService), out _);
             RegisterServiceFactory<TService>(factory);
             return this;
         }

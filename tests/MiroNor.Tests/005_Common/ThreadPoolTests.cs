@@ -118,5 +118,16 @@ namespace MiroNor.Tests.Common
             Assert.Equal(42, secondResult.Result);
             WaitUntil(() => pool.Active == 0);
         }
+
+        [Fact]
+        public void QuotaTaskPoolFreesTheSlotOfATaskFunctionThatThrows()
+        {
+            using var pool = new QuotaTaskPool(1, new TestClock());
+
+            var thrown = pool.Queue(new Func<Task<int>>(() => throw new IOException()));
+
+            Assert.IsType<IOException>(Assert.Throws<AggregateException>(() => thrown.Wait(Bound)).GetBaseException());
+            Assert.True(pool.Queue(() => Task.FromResult(42)).Wait(Bound));
+        }
     }
 }

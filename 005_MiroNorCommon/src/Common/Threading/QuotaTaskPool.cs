@@ -143,12 +143,22 @@ namespace MiroNor.Common.Threading
 
             public Task Start()
             {
-                return _taskFunc().ContinueWith(tr =>
+                Task task;
+                try
+                {
+                    task = _taskFunc();
+                }
+                catch (Exception ex)
+                {
+                    _taskCompletionSource.TrySetException(ex);
+                    return System.Threading.Tasks.Task.FromResult<object>(null);
+                }
+                return task.ContinueWith(tr =>
                 {
                     if (tr.IsCanceled)
                         _taskCompletionSource.TrySetCanceled();
                     if (tr.IsFaulted)
-                        _taskCompletionSource.TrySetException(tr.Exception);
+                        _taskCompletionSource.TrySetException(tr.Exception.InnerExceptions);
 
                     _taskCompletionSource.TrySetResult(null);
                 });
@@ -174,14 +184,24 @@ namespace MiroNor.Common.Threading
 
             public Task Start()
             {
-                return _taskFunc().ContinueWith(tr =>
+                Task<T> task;
+                try
+                {
+                    task = _taskFunc();
+                }
+                catch (Exception ex)
+                {
+                    _taskCompletionSource.TrySetException(ex);
+                    return System.Threading.Tasks.Task.FromResult<object>(null);
+                }
+                return task.ContinueWith(tr =>
                 {
                     if (tr.IsCanceled)
                         _taskCompletionSource.TrySetCanceled();
-                    if (tr.IsFaulted)
-                        _taskCompletionSource.TrySetException(tr.Exception);
-
-                    _taskCompletionSource.TrySetResult(tr.Result);
+                    else if (tr.IsFaulted)
+                        _taskCompletionSource.TrySetException(tr.Exception.InnerExceptions);
+                    else
+                        _taskCompletionSource.TrySetResult(tr.Result);
                 });
             }
 

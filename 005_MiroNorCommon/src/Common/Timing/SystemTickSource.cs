@@ -59,7 +59,9 @@ namespace MiroNor.Common.Timing
             if (handler != null)
             {
                 handler(this, EventArgs.Empty);
-                _ticksChangedTimer.Change(TicksChangedUpdateInterval);
+                var timer = _ticksChangedTimer;
+                if (timer != null)
+                    timer.Change(TicksChangedUpdateInterval);
             }
         }
     }

@@ -116,6 +116,24 @@ namespace MiroNor.Tests.Common
             Assert.Equal(1, fired);
         }
 
+        [Fact]
+        public void TickSourceClockTimerStopsWhenDisposedOrInfiniteAndFiresAtOnceWhenPast()
+        {
+            var ticks = new ManualTickSource(1000);
+            var clock = new TickSourceClock(ticks, new TestClock());
+            var fired = 0;
+            var disposed = clock.CreateTimer(() => fired++, TimeSpan.FromMilliseconds(100));
+            var stopped = clock.CreateTimer(() => fired++, TimeSpan.FromMilliseconds(100));
+
+            disposed.Dispose();
+            stopped.Change(Timeout.InfiniteTimeSpan);
+            ticks.Advance(200);
+            Assert.Equal(0, fired);
+
+            stopped.Change(clock.UtcNow.AddSeconds(-1));
+            Assert.Equal(1, fired);
+        }
+
         // Mend: HighResTickSource's tick duration was TicksPerSecond / Stopwatch.Frequency, 0 where the frequency is 1e9.
         [Fact]
         public void TickSourceClockOnHighResTicksAdvances()

@@ -83,7 +83,13 @@ namespace MiroNor.Common.Timing
         {
             RemoveTimer(tickBasedTimer);
 
-            var adjustmentTicks = (uint)(dueTimeout.Ticks / _tickSource.TickDuration.Ticks);
+            if (dueTimeout == System.Threading.Timeout.InfiniteTimeSpan)
+            {
+                tickBasedTimer.ElapsesAtTick = null;
+                return;
+            }
+
+            var adjustmentTicks = (uint)(Math.Max(0L, dueTimeout.Ticks) / _tickSource.TickDuration.Ticks);
             if (adjustmentTicks > int.MaxValue)
                 throw new InvalidOperationException("Cannot schedule timers more than int.Max ticks in the future");
 
@@ -123,8 +129,8 @@ namespace MiroNor.Common.Timing
 
             public void Dispose()
             {
-                ElapsesAtTick = null;
                 _timerList.RemoveTimer(this);
+                ElapsesAtTick = null;
             }
 
             public void Change(TimeSpan dueTimeout)

@@ -134,6 +134,15 @@ namespace MiroNor.Tests.Common
             Assert.Equal(1, fired);
         }
 
+        [Fact]
+        public void TickSourceWithHigherFrequencyWrapsWithTheWrappedTicks()
+        {
+            var ticks = new ManualTickSource(3_000_000_000);
+            var doubled = ticks.WithFrequency(2000);
+
+            Assert.Equal(unchecked(3_000_000_000u * 2), doubled.Ticks);
+        }
+
         // Mend: HighResTickSource's tick duration was TicksPerSecond / Stopwatch.Frequency, 0 where the frequency is 1e9.
         [Fact]
         public void TickSourceClockOnHighResTicksAdvances()

@@ -88,7 +88,7 @@ namespace MiroNor.Common.Timing
 
             public uint Frequency { get; }
 
-            public uint Ticks => (uint) (_wrapped.Ticks * _multiplier);
+            public uint Ticks => unchecked((uint) (ulong) (_wrapped.Ticks * _multiplier));
 
             public event EventHandler TicksChanged
             {

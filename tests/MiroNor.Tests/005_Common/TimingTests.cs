@@ -135,6 +135,21 @@ namespace MiroNor.Tests.Common
         }
 
         [Fact]
+        public void TickSourceClockTimerElapsesAtAnAbsoluteTimeOfThisClock()
+        {
+            var ticks = new ManualTickSource(1000);
+            var clock = new TickSourceClock(ticks, new TestClock());
+            var fired = 0;
+            var timer = clock.CreateTimer(() => fired++);
+
+            ticks.Advance(1000);
+            timer.Change(clock.UtcNow.AddMilliseconds(100));
+            ticks.Advance(100);
+
+            Assert.Equal(1, fired);
+        }
+
+        [Fact]
         public void TickSourceWithHigherFrequencyWrapsWithTheWrappedTicks()
         {
             var ticks = new ManualTickSource(3_000_000_000);

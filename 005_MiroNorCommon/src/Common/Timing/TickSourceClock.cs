@@ -17,8 +17,8 @@ namespace MiroNor.Common.Timing
             _offset = clock.UtcNow; // Pick a time to start from
             _tickSource = tickSource;
             _ticksAtOffset = _tickSource.Ticks;
-            _timers = new TickBasedTimerList(this, clock);
             _msecPerTick = _tickSource.TickDuration.TotalMilliseconds;
+            _timers = new TickBasedTimerList(this, this);
         }
 
         public DateTime Now

@@ -324,11 +324,14 @@ namespace MiroNor.Common.Text
                 return false;
             if (ReferenceEquals(this, other))
                 return true;
-            return _translations.All(kvp => other._translations.TryGetValue(kvp.Key, out string trans) && kvp.Value.Equals(trans));
+            return _translations.Count == other._translations.Count
+                && _translations.All(kvp => other._translations.TryGetValue(kvp.Key, out string trans) && kvp.Value.Equals(trans));
         }
         public override int GetHashCode()
         {
-            return _translations != null ? _translations.GetHashCode() : 0;
+            return _translations != null
+                ? _translations.Aggregate(0, (h, kvp) => unchecked(h + (StringComparer.InvariantCultureIgnoreCase.GetHashCode(kvp.Key) ^ kvp.Value.GetHashCode())))
+                : 0;
         }
 
         #endregion

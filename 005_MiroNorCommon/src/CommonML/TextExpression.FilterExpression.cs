@@ -22,7 +22,7 @@ namespace MiroNor.Common.Text
         internal override Expression ReduceAndAppend(Expression result)
         {
             var source = _source.CanReduce ? _source.Reduce() : _source;
-            var inputStr = Call(Coalesce(source, Default(source.Type)), "ToString", Type.EmptyTypes);
+            var inputStr = Call(Coalesce(Convert(source, typeof(object)), Constant(string.Empty, typeof(object))), "ToString", Type.EmptyTypes);
             var matchProp = Property(Call(Constant(_regex), "Match", Type.EmptyTypes, inputStr), "Value");
             return MakeStringBuilderAppend(result, matchProp);
         }

@@ -30,6 +30,8 @@ namespace MiroNor.Tests.Common
         [InlineData("{v,'<@>','none'}", null, "none")]
         [InlineData("{v,'<@>','none'}", " ", "none")]
         [InlineData("{v,$'[0-9]+'}", "ab123cd", "123")]
+        [InlineData("{<int>v,$'[0-9]'}", 42, "4")]
+        [InlineData("{v,$'[0-9]+'}", null, "")]
         [InlineData("{v,-4}|", "ab", "ab  |")]
         [InlineData("{<decimal>v:F2}", 1.5, "1.50")]
         [InlineData("no fields", null, "no fields")]

@@ -38,7 +38,7 @@ namespace MiroNor.Common.Text
 
         public static Expression MakeStringBuilderAndClear(int capacity)
         {
-            return Call(Constant(new StringBuilder(capacity)), "Clear", null);
+            return New(typeof(StringBuilder).GetConstructor(new[] { typeof(int) }), Constant(capacity));
         }
 
         public static Expression MakeStringBuilderAppend(Expression stringBuilder, Expression toAppend)

@@ -223,6 +223,7 @@ namespace MiroNor.Common.Config
         {
             get
             {
+                if (_hasDefault) return _default;
                 object value = _rawDefinition.DefaultValue;
                 if (!(value is TRaw)) return null;
                 return TryConvert((TRaw)value, out var result) ? (object)result : null;

@@ -157,6 +157,7 @@ namespace MiroNor.Tests.Common
             Assert.Throws<ArgumentException>(() => ParameterDefinition.New<int>("port", ValueTypes.String));
 
             var day = ParameterDefinition.Enum("day", DayOfWeek.Monday);
+            Assert.Equal(DayOfWeek.Monday, day.DefaultValue);
             var raw = new Dictionary<string, string>();
             day.Set(raw, DayOfWeek.Friday);
             Assert.Equal("Friday", raw["day"]);

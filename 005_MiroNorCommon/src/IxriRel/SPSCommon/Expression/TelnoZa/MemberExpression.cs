@@ -107,7 +107,7 @@ namespace MiroNor.Common.Scripting.Expressions
                 {
                     _memberType = info.FieldType;
                     _memberIsStatic = info.IsStatic;
-                    if (info.Attributes.HasFlag(FieldAttributes.InitOnly))
+                    if (!info.Attributes.HasFlag(FieldAttributes.InitOnly))
                         _memberSet = info.SetValue;
                     _memberGet = info.GetValue;
                 }
@@ -130,7 +130,7 @@ namespace MiroNor.Common.Scripting.Expressions
                         {
                             return indexer.GetValue(instance, new object[] {MemberName});
                         }
-                        catch (KeyNotFoundException)
+                        catch (TargetInvocationException e) when (e.InnerException is KeyNotFoundException)
                         {
                             return null;
                         }

@@ -37,9 +37,10 @@ namespace MiroNor.Common
 
                 if (Monitor.Wait(_lock, timeout))
                     return !IsDisposed;
+
+                ++_count;
             }
 
-            Set();
             return false;
         }
 

@@ -158,7 +158,7 @@ namespace MiroNor.Common.Parameters
 
         public override int GetHashCode()
         {
-            return (_dictionary != null ? _dictionary.GetHashCode() : 0) * 397 ^ (int) ItemType;
+            return (_dictionary != null ? _dictionary.Count : 0) * 397 ^ (int) ItemType;
         }
 
         public override bool Equals(object obj)
@@ -224,7 +224,10 @@ namespace MiroNor.Common.Parameters
 
                     var strKey = key.ToObject<string>();
                     var objValue = value.ToObject(type);
-                    dictionary.Entry(strKey, objValue);
+                    if (objValue == null)
+                        dictionary._dictionary.Add(strKey, null);
+                    else
+                        dictionary.Entry(strKey, objValue);
                 }
 
                 return dictionary;

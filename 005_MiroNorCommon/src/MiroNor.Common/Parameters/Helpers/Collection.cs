@@ -306,7 +306,7 @@ namespace MiroNor.Common.Parameters
 		{
 			unchecked
 			{
-				return ((_items != null ? _items.GetHashCode() : 0) * 397) ^ (int)ItemType;
+				return ((_items != null ? _items.Count : 0) * 397) ^ (int)ItemType;
 			}
 		}
 
@@ -343,7 +343,13 @@ namespace MiroNor.Common.Parameters
 
 				var collection = new Collection(itemType);
 				foreach (var item in items)
-					collection.Entry(item.ToObject(storageType));
+				{
+					var value = item.ToObject(storageType);
+					if (value == null)
+						collection._items.Add(null);
+					else
+						collection.Entry(value);
+				}
 				return collection;
 			}
 

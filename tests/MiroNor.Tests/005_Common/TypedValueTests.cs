@@ -117,6 +117,25 @@ namespace MiroNor.Tests.Common
         }
 
         [Fact]
+        public void NullItemsSurviveARoundTrip()
+        {
+            var names = new Collection(ValueTypes.String);
+            names.Add<string>(null);
+            names.Add("b");
+            var byKey = new Dictionary(ValueTypes.String);
+            byKey["a"] = null;
+            Parameter list = Parameter.New(ValueTypes.Collection, "list");
+            list.Value = names;
+            Parameter map = Parameter.New(ValueTypes.Dictionary, "map");
+            map.Value = byKey;
+
+            Assert.Equal(new[] { null, "b" }, ((Collection)Parameter.DeserializeFromString(list.SerializeToString()).Value).Items<string>());
+            Assert.Null(((Dictionary)Parameter.DeserializeFromString(map.SerializeToString()).Value)["a"]);
+            Assert.Equal(new[] { null, "b" }, JsonConvert.DeserializeObject<Collection>(JsonConvert.SerializeObject(names)).Items<string>());
+            Assert.Null(JsonConvert.DeserializeObject<Dictionary>(JsonConvert.SerializeObject(byKey))["a"]);
+        }
+
+        [Fact]
         public void ParameterTakesValuesOfDerivedStorageTypesDirectly()
         {
             // Parameter<T>.ObjectValue: a value that already is a T (here a Parameter<int> for T = Parameter) is not converted

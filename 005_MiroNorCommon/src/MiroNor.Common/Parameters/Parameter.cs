@@ -258,7 +258,8 @@ namespace MiroNor.Common.Parameters
             {
                 var collection = (Collection) Value;
                 var type = ValueTypeInfo.For(collection.ItemType);
-                if (collection.Count > 0 && !type.StorageType.IsAssignableFrom(collection[0].GetType()))
+                var first = collection.FirstOrDefault(value => value != null);
+                if (first != null && !type.StorageType.IsAssignableFrom(first.GetType()))
                 {
                     var converted = new Collection(type.Type);
                     foreach (var value in collection)
@@ -272,7 +273,8 @@ namespace MiroNor.Common.Parameters
                 var type = ValueTypeInfo.For(collection.ItemType);
                 if (collection.Count > 0)
                 {
-                    if (!type.StorageType.IsAssignableFrom(collection.First().Value.GetType()))
+                    var first = collection.FirstOrDefault(kvp => kvp.Value != null).Value;
+                    if (first != null && !type.StorageType.IsAssignableFrom(first.GetType()))
                     {
                         var converted = new Dictionary(type.Type);
                         foreach (var kvp in collection)

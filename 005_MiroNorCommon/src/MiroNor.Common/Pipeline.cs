@@ -60,7 +60,7 @@ namespace MiroNor.Common
         public Task<T> TakeAsync(CancellationToken cancellation = default(CancellationToken))
         {
             var ret = TcsEx<T>.Asynchronous;
-            var ctReg = cancellation.Register(() => ret.TrySetCanceled());
+            var ctReg = cancellation.Register(() => { lock (ret) ret.TrySetCanceled(); });
             ret.Task.ContinueWith(tr =>
             {
                 try
@@ -84,7 +84,7 @@ namespace MiroNor.Common
                 {
                     if (IsComplete)
                     {
-                        ret.TrySetCanceled();
+                        lock (ret) ret.TrySetCanceled();
                         return;
                     }
 
@@ -175,8 +175,10 @@ namespace MiroNor.Common
 
             if (IsComplete)
             {
+                var handlers = OnAdded;
                 _hasItem.Dispose();
                 OnAdded = null;
+                if (handlers != null) Task.Run(() => handlers.Raise());
             }
 
             return true;

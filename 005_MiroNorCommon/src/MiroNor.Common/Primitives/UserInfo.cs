@@ -18,7 +18,7 @@ namespace MiroNor.Common.Primitives
 
         public UserInfo(Guid userId, [NotNull] string userName) : this(userId, userName, MiroNor.Common.Primitives.Domain.New("n.a.")) 
         {
-            _validFields = UserInfoFields.UserId;
+            _validFields |= UserInfoFields.UserId;
         }
 
         private readonly List<IDomain>  _allowedDomains = new List<IDomain>();
@@ -34,7 +34,7 @@ namespace MiroNor.Common.Primitives
 
         public UserInfo(Guid userId, [NotNull] string userName, [NotNull] IDomain domain)
         {
-            _validFields = UserInfoFields.AllowedDomains;
+            _validFields = UserInfoFields.UserId | UserInfoFields.UserName | UserInfoFields.AllowedDomains;
             Id = userId;
             UserName = userName;
             Domain = domain;

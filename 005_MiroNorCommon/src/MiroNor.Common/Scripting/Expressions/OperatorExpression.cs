@@ -56,15 +56,15 @@ namespace MiroNor.Common.Scripting.Expressions
                     switch(LeftUnwrappedValueType)
                     {
                         case ValueTypes.Integer:
-                            _executeImpl = () => (long)Math.Pow((long)LeftUnwrappedValue, (long)RightUnwrappedValue);
+                            _executeImpl = () => (long)Math.Pow((long)LeftUnwrappedValue, Convert.ToDouble(RightUnwrappedValue));
                             break;
 
                         case ValueTypes.Int32:
-                            _executeImpl = () => (int)Math.Pow((int)LeftUnwrappedValue, (int)RightUnwrappedValue);
+                            _executeImpl = () => (int)Math.Pow((int)LeftUnwrappedValue, Convert.ToDouble(RightUnwrappedValue));
                             break;
 
                         case ValueTypes.Decimal:
-                            _executeImpl = () => (decimal)Math.Pow((double)(decimal)LeftUnwrappedValue, (double)(decimal)RightUnwrappedValue);
+                            _executeImpl = () => (decimal)Math.Pow((double)(decimal)LeftUnwrappedValue, Convert.ToDouble(RightUnwrappedValue));
                             break;
 
                         default:

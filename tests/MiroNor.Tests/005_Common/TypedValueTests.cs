@@ -114,6 +114,9 @@ namespace MiroNor.Tests.Common
             }
 
             Assert.Equal(ValueTypes.MultiLingualText, values[1].Type);
+
+            var audio = JsonConvert.DeserializeObject<TypedValue>("{\"_type\":\"BinaryAudio\",\"Value\":{\"Content\":\"AQID\"}}");
+            Assert.Equal(new byte[] { 1, 2, 3 }, (byte[])audio.Value);
         }
 
         [Fact]

@@ -9,11 +9,17 @@ namespace MiroNor.Common.Text
         [DataMember]
         public Guid Key { get; set; }
 
+        private byte[] content;
+
         [DataMember]
         public byte[] Content
         {
-            get => Size <= 0 ? null : new byte[Size];
-            set => Size = value?.Length ?? 0;
+            get => content;
+            set
+            {
+                content = value;
+                Size = value?.Length ?? 0;
+            }
         }
 
         [DataMember]

@@ -71,6 +71,9 @@ namespace MiroNor.Tests.Common
 
             Assert.Equal("n=007;ab..", build(new Dictionary<string, object> { { "n", 7 } }));
             Assert.Equal("n=000;ab..", build(new Dictionary<string, object>()));
+
+            var flag = LinqExpression.Parameter(typeof(bool), "flag");
+            Assert.Equal("flag=True", TextExpression.Literal("flag=").AppendFormat(flag, null).Compile(flag)(new Dictionary<string, object> { { "flag", true } }));
         }
 
         [Fact]

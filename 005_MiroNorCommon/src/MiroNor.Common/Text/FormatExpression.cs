@@ -71,7 +71,14 @@ namespace MiroNor.Common.Text
             }
             else
             {
-                formattedSource = Expression.Coalesce(source, Expression.Default(source.Type));
+                formattedSource = Expression.Call(
+                    typeof(FormatExpression),
+                    "TryFormat",
+                    null,
+                    Expression.Convert(source, typeof(object)),
+                    Expression.Constant(_format, typeof(string)),
+                    Expression.Constant(_provider, typeof(IFormatProvider))
+                );
             }
 
             return MakeStringBuilderAppend(result, formattedSource);

@@ -82,7 +82,15 @@ namespace MiroNor.Common.Threading
                         return;
                     }
 
-                    action();
+                    try
+                    {
+                        action();
+                    }
+                    catch (Exception)
+                    {
+                        // A failing action must not end the worker thread
+                    }
+
                     _threads.Enqueue(this);
                 }
             }

@@ -20,6 +20,8 @@ namespace MiroNor.Tests.Common
         [InlineData(ValueTypes.Int32, "42", "42")]
         [InlineData(ValueTypes.Decimal, "1,234", "1234")]
         [InlineData(ValueTypes.DateTime, "2020-01-02 03:04:05", "01/02/2020 03:04:05")]
+        [InlineData(ValueTypes.DateTime, "/Date(-86400000)/", "12/31/1969 00:00:00")]
+        [InlineData(ValueTypes.DateTime, "/Date(0+0130)/", "01/01/1970 00:00:00")]
         [InlineData(ValueTypes.TimeSpan, "PT1H30M", "01:30:00")]
         [InlineData(ValueTypes.Guid, "6F9619FF-8B86-D011-B42D-00C04FC964FF", "6f9619ff-8b86-d011-b42d-00c04fc964ff")]
         [InlineData(ValueTypes.Binary, "AQID", "AQID")]

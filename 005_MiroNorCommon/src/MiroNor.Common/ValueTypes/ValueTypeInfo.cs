@@ -561,7 +561,9 @@ namespace MiroNor.Common.Parameters
 			if (value.StartsWith("/Date("))
 			{
 				// JSON represented milliseconds since January 1, 1970 UTC
-				var time = value.Replace("/Date(", string.Empty).Replace(")/", string.Empty).Split(new[] {'+', '-'});
+				var body = value.Replace("/Date(", string.Empty).Replace(")/", string.Empty);
+				var signIndex = body.IndexOfAny(new[] {'+', '-'}, Math.Min(1, body.Length));
+				var time = signIndex > 0 ? new[] {body.Substring(0, signIndex), body.Substring(signIndex + 1)} : new[] {body};
 				if (!long.TryParse(time[0], out var ticks))
 				{
 					result = null;
@@ -579,15 +581,7 @@ namespace MiroNor.Common.Parameters
 						return false;
 					}
 
-					if (value.Contains("-"))
-					{
-						offset *= -1;
-					}
-
-					var dto = new DateTimeOffset(t);
-					dto = dto.AddHours(offset / 100);
-					t = dto.DateTime;
-					result = DateTime.SpecifyKind(t, DateTimeKind.Utc);
+					// The offset names the sender's zone; the milliseconds already give the UTC instant.
 				}
 				
 				return true;
@@ -689,7 +683,7 @@ namespace MiroNor.Common.Parameters
 			try
 			{
 				var decimalValue = Convert.ToDecimal(value);
-				return decimalValue.ToString();
+				return decimalValue.ToString(CultureInfo.InvariantCulture);
 			}
 			catch (SystemException)
 			{

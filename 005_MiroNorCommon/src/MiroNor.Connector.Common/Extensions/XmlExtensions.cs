@@ -124,7 +124,7 @@ namespace MiroNor.Common.Extensions
         public static double GetDoubleAttribute([NotNull] this XElement element, [NotNull] XName attributeName)
         {
             var value = GetStringAttribute(element, attributeName);
-            if (double.TryParse(value, out var result))
+            if (double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var result))
             {
                 return result;
             }

@@ -192,7 +192,7 @@ namespace MiroNor.Common.Reflection
 
         public static bool IsMatch(Version request, Version candidate)
         {
-            if (request == DebugVersion || candidate == DebugVersion)
+            if (request == null || request == DebugVersion || candidate == DebugVersion)
             {
                 return true;
             }

@@ -53,6 +53,10 @@ namespace MiroNor.Common.Reflection
 
 			switch (parameters.Length)
 			{
+				case 0:
+					Func<TResult> compiled0 = (Func<TResult>)del.Invoke(null, new object[] { dlg });
+
+					return args => compiled0();
 				case 1:
 					Func<object, TResult> compiled1 = (Func<object, TResult>)del.Invoke(null, new object[] { dlg });
 
@@ -61,6 +65,10 @@ namespace MiroNor.Common.Reflection
 					Func<object, object, TResult> compiled2 = (Func<object, object, TResult>)del.Invoke(null, new object[] { dlg });
 
 					return args => compiled2(args[0], args[1]);
+				case 3:
+					Func<object, object, object, TResult> compiled3 = (Func<object, object, object, TResult>)del.Invoke(null, new object[] { dlg });
+
+					return args => compiled3(args[0], args[1], args[2]);
 
 				default:
 					throw new InvalidProgramException("Coding error, switch statement should contain all parameter sizes supported!");

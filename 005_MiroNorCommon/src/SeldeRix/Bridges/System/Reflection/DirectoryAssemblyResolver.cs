@@ -45,7 +45,7 @@ namespace MiroNor.Common.Reflection
 			var basePath = Path.Combine(_directory, request.Name);
 
 			//if there is already any assembly copy loaded into the domain, don't load another one.
-			if (domain.GetAssemblies().Any(assembly => !assembly.IsDynamic && assembly.Location.StartsWith(basePath)))
+			if (domain.GetAssemblies().Any(assembly => !assembly.IsDynamic && (string.Equals(assembly.Location, basePath + ".dll", StringComparison.OrdinalIgnoreCase) || string.Equals(assembly.Location, basePath + ".exe", StringComparison.OrdinalIgnoreCase))))
 				return null;
 
 			var path = TryFindAssemblyFile(basePath);

@@ -114,7 +114,7 @@ namespace MiroNor.Common.Reflection
 			Expression emptyContstant;
 			if (fallbackValue == null)
 				emptyContstant = Expression.Default(expectedType);
-			else if (fallbackValue.GetType() == expectedType)
+			else if (expectedType.IsInstanceOfType(fallbackValue))
 				emptyContstant = Expression.Constant(fallbackValue, expectedType);
 			else
 				throw new ArgumentException("Fallback value is invalid, should be null or an instance of <expectedType>", nameof(fallbackValue));
@@ -133,7 +133,7 @@ namespace MiroNor.Common.Reflection
 					return Expression.Convert(expression, expectedType);
 				else
 					return Expression.Coalesce(expression, emptyContstant);
-			} else if (expression.Type.IsSubclassOf(expectedType))
+			} else if (expectedType.IsAssignableFrom(expression.Type))
 			{
 				// C# cast, only valid with reference types
 				return Expression.Coalesce(Expression.Convert(expression, expectedType), emptyContstant);

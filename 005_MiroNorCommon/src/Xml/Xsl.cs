@@ -18,7 +18,7 @@ namespace MiroNor.Common.Xml
         private static readonly ConcurrentDictionary<string, XslCompiledTransform> StringTransforms =
             new ConcurrentDictionary<string, XslCompiledTransform>();
 
-        public static XsltSettings Settings { get; set; } = new XsltSettings(enableDocumentFunction: true, enableScript: true);
+        public static XsltSettings Settings { get; set; } = new XsltSettings(enableDocumentFunction: false, enableScript: false);
 
         public static XslCompiledTransform FromString(string xsl)
         {

@@ -24,7 +24,12 @@ namespace MiroNor.Common.Extensions
 
             var length = stream.Length;
             var bytes = new byte[length];
-            stream.Read(bytes, 0, (int) length);
+            var total = 0;
+            int read;
+            while (total < length && (read = stream.Read(bytes, total, (int) length - total)) > 0)
+                total += read;
+            if (total < length)
+                Array.Resize(ref bytes, total);
             return bytes;
         }
 
@@ -44,7 +49,12 @@ namespace MiroNor.Common.Extensions
 
             var length = stream.Length;
             var res = new byte[length];
-            await stream.ReadAsync(res, 0, (int) length);
+            var total = 0;
+            int read;
+            while (total < length && (read = await stream.ReadAsync(res, total, (int) length - total)) > 0)
+                total += read;
+            if (total < length)
+                Array.Resize(ref res, total);
             return res;
         }
 

@@ -436,7 +436,15 @@ namespace MiroNor.Common.Reflection
       if (!maybe.HasValue) return (MethodResult<object>)new KeyNotFoundException();
       var value = maybe.Value;
       if (value is string s && Enum.TryParse<TEnum>(s, true, out var r1)) return (object)r1;
-      if (value != null && Enum.IsDefined(typeof(TEnum), value)) return value;
+      if (value != null && !(value is string))
+      {
+        try
+        {
+          var number = Convert.ChangeType(value, Enum.GetUnderlyingType(typeof(TEnum)), CultureInfo.InvariantCulture);
+          if (Enum.IsDefined(typeof(TEnum), number)) return Enum.ToObject(typeof(TEnum), number);
+        }
+        catch (Exception e) { return (MethodResult<object>)ConvertException(value, typeof(TEnum), e); }
+      }
       return (MethodResult<object>)ConvertException(value, typeof(TEnum));
     }
 

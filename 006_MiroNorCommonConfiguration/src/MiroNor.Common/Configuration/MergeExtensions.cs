@@ -93,7 +93,7 @@ namespace MiroNor.Common.Configuration
 
             mergePolicy = mergePolicy ?? MergePolicy.Default;
 
-            TAppSettings result = new TAppSettings();
+            TAppSettings result = @this.Clone();
             IEnumerable<System.Reflection.PropertyInfo> properties = typeof(TAppSettings).GetRuntimeProperties();
             foreach (System.Reflection.PropertyInfo item in properties)
             {

@@ -24,7 +24,7 @@ namespace MiroNor.Common.Configuration
 
         public int Count => _options.Count;
 
-        public IEnumerable<IOption<TValue>> GetAll<TValue>() => _options.Values.Cast<IOption<TValue>>();
+        public IEnumerable<IOption<TValue>> GetAll<TValue>() => _options.Values.Select(o => (IOption<TValue>)new Option<TValue>(o.Name, (TValue)o.Value));
 
         public IMaybe<TValue> TryGet<TValue>(string name)
         {

@@ -67,7 +67,9 @@ namespace MiroNor.Common.Configuration
             }
 
             var value = valueFactory();
-            _connection.InsertAsync(From(value)).Wait();
+            var entry = From(value);
+            entry.Type = key;
+            _connection.InsertAsync(entry).Wait();
             return value;
         }
 
@@ -111,7 +113,9 @@ namespace MiroNor.Common.Configuration
             var settings = _connection.FindAsync<Settings>(key).Result;
             if (settings == null)
             {
-                _connection.InsertAsync(From(value)).Wait();
+                var entry = From(value);
+                entry.Type = key;
+                _connection.InsertAsync(entry).Wait();
                 return value;
             }
 

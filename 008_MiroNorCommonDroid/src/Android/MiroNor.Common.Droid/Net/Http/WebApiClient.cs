@@ -73,7 +73,11 @@ namespace MiroNor.Common.Net.Http
                     case TimeoutRequestBehavior tb:
                         if (httpClient.AndroidClientHandler != null)
                         {
-                            httpClient.AndroidClientHandler.ConnectTimeout = tb.Timeout;
+                            httpClient.AndroidClientHandler.ReadTimeout = tb.Timeout;
+                        }
+                        else
+                        {
+                            httpClient.Timeout = tb.Timeout;
                         }
                         break;
 

@@ -58,7 +58,7 @@ namespace MiroNor.Common.Droid.Extensions
                   ActivityFlags.ClearTop |
                   ActivityFlags.NewTask);
 
-            return PendingIntent.GetActivity(packageContext, 0, intent, PendingIntentFlags.UpdateCurrent);
+            return PendingIntent.GetActivity(packageContext, 0, intent, global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.M ? PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable : PendingIntentFlags.UpdateCurrent);
         }
     }
 }

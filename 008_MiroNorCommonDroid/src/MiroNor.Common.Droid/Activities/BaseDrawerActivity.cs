@@ -325,7 +325,7 @@ namespace MiroNor.Common.Droid.Activities
       {
         var lastFragment = SupportFragmentManager.Fragments.LastOrDefault(f => f != null);
 
-        transaction = transaction.Detach(lastFragment).Attach(lastFragment);
+        transaction = transaction.Replace(Resource.Id.FragmentContent, fragment);
       }
       else
       {

@@ -61,7 +61,9 @@ namespace MiroNor.Tests.Droid
 
             Assert.True(runtime.Started.Wait(DroidRuntime.Wait));
             Assert.Equal(bool.TrueString, NeverAskAgain.GetString(Manifest.Permission.ReadCalendar, null));
+            Assert.True(DroidRuntime.Eventually(() => AndroidRuntime.CurrentActivity is HomeActivity));
             Assert.True(runtime.Get<IPermissionManager>().TryGrantAll(CancellationToken.None).Wait(DroidRuntime.Wait));
+            DroidRuntime.Idle();
             Assert.IsType<HomeActivity>(AndroidRuntime.CurrentActivity); // no new request
         }
 

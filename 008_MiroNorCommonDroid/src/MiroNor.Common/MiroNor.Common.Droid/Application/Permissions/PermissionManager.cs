@@ -204,7 +204,7 @@ namespace MiroNor.Common.Droid.Application.Permissions
 
         private bool TryGetPermissionsRequest(Guid id, out Tuple<Action<PermissionActivity>, Action<PermissionActivity, bool[]>> action)
         {
-            return _permissionRequests.TryRemove(id, out action);
+            return _permissionRequests.TryGetValue(id, out action);
         }
 
         private Action ChainActions(params Action[] actions)
@@ -327,6 +327,7 @@ namespace MiroNor.Common.Droid.Application.Permissions
             Queue<IGrouping<IPermissionRequest, RequestedPermission>> queue = null;
             RequestedPermission[] permissions = null;
             var requestCode = 0;
+            PermissionActivity currentActivity = null;
 
             void RequestAction(PermissionActivity activity)
             {
@@ -335,6 +336,7 @@ namespace MiroNor.Common.Droid.Application.Permissions
                     tcs.TrySetCanceled();
                 }
 
+                currentActivity = activity;
                 permissions = null;
 
                 IPermissionRequest permissionRequest = null;
@@ -454,7 +456,15 @@ namespace MiroNor.Common.Droid.Application.Permissions
             });
             _context.StartActivity(newIntent);
 
-            return await tcs.Task;
+            try
+            {
+                return await tcs.Task;
+            }
+            finally
+            {
+                _permissionRequests.TryRemove(id, out _);
+                currentActivity?.Finish();
+            }
         }
 
         private void RemoveMarkedNeverAskAgainPermission(string permissionId)

@@ -102,6 +102,11 @@ namespace AndroidX.Core.Content
         public static int GetColor(Context context, int id) => ResourceTable.GetColor(id);
 
         public static Permission CheckSelfPermission(Context context, string permission) => context.CheckSelfPermission(permission);
+
+        /// <summary>Not exported: only the app itself and the system reach the receiver, as every sender on the stand-in phone does.</summary>
+        public const int ReceiverNotExported = 4;
+
+        public static Intent RegisterReceiver(Context context, BroadcastReceiver receiver, IntentFilter filter, int flags) => context.RegisterReceiver(receiver, filter);
     }
 }
 

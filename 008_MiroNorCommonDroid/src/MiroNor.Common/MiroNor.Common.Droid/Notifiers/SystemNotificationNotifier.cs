@@ -23,6 +23,7 @@ namespace MiroNor.Common.Droid.Notifiers {
     using Android.OS;
 
     using AndroidX.Core.App;
+    using AndroidX.Core.Content;
 
     using AppContext = Android.App.Application;
 
@@ -78,6 +79,11 @@ namespace MiroNor.Common.Droid.Notifiers {
         ///     The content press commands bound to notification IDs.
         /// </summary>
         private readonly ConcurrentDictionary<int, string> _notificationContentCommands = new ConcurrentDictionary<int, string>();
+
+        /// <summary>
+        ///     The response callbacks bound to notification IDs.
+        /// </summary>
+        private readonly ConcurrentDictionary<int, Func<Task<bool>>> _notificationResolvers = new ConcurrentDictionary<int, Func<Task<bool>>>();
 
         /// <summary>
         ///     The cache to remember notification IDs by their GUIDs to allow updating notifications
@@ -163,6 +169,7 @@ namespace MiroNor.Common.Droid.Notifiers {
             }
 
             int id = GetNotificationIdFor(notification);
+            _notificationResolvers[id] = resolve;
 
             // Remember this notification for updating
             if (notification.Id != Guid.Empty) {
@@ -345,8 +352,7 @@ namespace MiroNor.Common.Droid.Notifiers {
                     filter.AddAction(actionIntentKey);
                 }
             }
-            _context
-                .RegisterReceiver(customReceiver, filter);
+            ContextCompat.RegisterReceiver(_context, customReceiver, filter, ContextCompat.ReceiverNotExported);
 
             var notificationManager = NotificationManagerCompat.From(_context);
             _logging.Diagnostic($"[SystemNotificationNotifier] Showing notification ({notificationId}) {(resolvable ? "default action," : "")} {(hasActions ? "actions," : "")} title:{notification.Title}");
@@ -429,6 +435,7 @@ namespace MiroNor.Common.Droid.Notifiers {
             }
 
             _notificationContentCommands.TryRemove(notificationId, out _);
+            _notificationResolvers.TryRemove(notificationId, out _);
 
             // Unregister parent receiver
             if (_notificationBroadcastReceivers.TryRemove(notificationId, out var receiver)) {
@@ -597,6 +604,7 @@ namespace MiroNor.Common.Droid.Notifiers {
                 }
 
                 _owner._notificationContentCommands.TryGetValue(_notificationId, out var storedContentCommand);
+                _owner._notificationResolvers.TryGetValue(_notificationId, out var storedResolve);
 
                 try {
                     if (notificationId != 1234) {
@@ -637,6 +645,9 @@ namespace MiroNor.Common.Droid.Notifiers {
                     } else if (_resolvableNotification != null) {
                         _logging.Diagnostic("[SystemNotificationNotifier] Notification was not initiated as an actionable notification, executing resolve on it...");
                         _resolvableNotification.TryResolve();
+                    } else if (storedResolve != null) {
+                        _logging.Diagnostic("[SystemNotificationNotifier] Notification was not initiated as a resolvable notification, executing its response callback...");
+                        storedResolve();
                     } else {
                         _logging.Diagnostic("[SystemNotificationNotifier] Notification was not initiated with any feedback...");
                     }

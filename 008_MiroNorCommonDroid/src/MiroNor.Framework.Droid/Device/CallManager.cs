@@ -81,7 +81,7 @@ namespace MiroNor.Common.Droid.Device
 
       return await _backgroundThread.Run(async () =>
       {
-        await WaitForAnswered();
+        if (!await WaitForAnswered()) return false;
         if (!onSpeaker) return true;
         return await SetSpeakerOn();
       });

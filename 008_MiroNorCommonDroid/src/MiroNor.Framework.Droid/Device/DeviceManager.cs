@@ -60,7 +60,7 @@ namespace MiroNor.Common.Droid.Device
         if (!string.IsNullOrWhiteSpace(macAddress)) return macAddress;
       }
 #pragma warning disable 618
-      return Build.Id;
+      return Settings.Secure.GetString(_context.ContentResolver, Settings.Secure.AndroidId);
 #pragma warning restore 618
     }
 

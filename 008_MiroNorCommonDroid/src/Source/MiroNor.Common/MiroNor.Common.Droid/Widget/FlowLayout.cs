@@ -76,10 +76,11 @@ namespace MiroNor.Common.Droid.Widget
 
                 child.Measure(MeasureSpec.MakeMeasureSpec(width, MeasureSpecMode.AtMost), availableHeightMeasure);
 
-                if (x + child.MeasuredWidth > width)
+                if (x + child.MeasuredWidth > width + PaddingLeft)
                 {
                     x = PaddingLeft;
-                    y += child.MeasuredHeight;
+                    y += maxRowHeight;
+                    maxRowHeight = child.MeasuredHeight;
                 }
                 else
                 {
@@ -93,10 +94,10 @@ namespace MiroNor.Common.Droid.Widget
                 MeasureSpec.GetMode(heightMeasureSpec) == MeasureSpecMode.AtMost &&
                 y < height)
             {
-                height = y + maxRowHeight;
+                height = y + maxRowHeight - PaddingTop;
             }
 
-            SetMeasuredDimension(width, height);
+            SetMeasuredDimension(width + PaddingLeft + PaddingRight, height + PaddingTop + PaddingBottom);
         }
     }
 }

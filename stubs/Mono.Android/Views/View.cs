@@ -247,6 +247,17 @@ namespace Android.Views
             }
         }
 
+        /// <summary>The view's top left corner on the screen: its position summed over its parents.</summary>
+        public void GetLocationOnScreen(int[] location)
+        {
+            location[0] = location[1] = 0;
+            for (View view = this; view != null; view = view.Parent)
+            {
+                location[0] += view.Left;
+                location[1] += view.Top;
+            }
+        }
+
         public void Layout(int l, int t, int r, int b)
         {
             var changed = l != _left || t != _top || r != _right || b != _bottom;

@@ -106,11 +106,13 @@ namespace MiroNor.Common.Droid.Widget
                         break;
 
                     case MotionEventActions.Move:
-                        buttonLeftPosition = (int)(args.Event.RawX - (int)_slideButton.PivotX);
+                        var parentLocation = new int[2];
+                        ((View)view.Parent).GetLocationOnScreen(parentLocation);
+                        buttonLeftPosition = (int)(args.Event.RawX - parentLocation[0] - (int)_slideButton.PivotX);
                         buttonRightPosition = buttonLeftPosition + view.Width;
                         _slideButton.Layout(buttonLeftPosition, view.Top, buttonRightPosition, view.Bottom);
 
-                        if (buttonRightPosition > rootView.Right)
+                        if (buttonRightPosition > rootView.Right && _sliderLayout.Visibility != ViewStates.Gone)
                         {
                             _sliderLayout.Visibility = ViewStates.Gone;
                             OnSlideCompleted?.Invoke();

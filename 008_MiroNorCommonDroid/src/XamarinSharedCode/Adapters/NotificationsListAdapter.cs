@@ -154,7 +154,14 @@ namespace MiroNor.Common.Droid.Adapters
 			drawable.SetColor(color);
 			NotificationResolveIcon.Background = drawable;
 
-			NotificationResolveIcon.Click += (sender, e) => listener(AdapterPosition, ItemView);
+			NotificationResolveIcon.Click += (sender, e) =>
+			{
+				var position = AdapterPosition;
+				if (position != RecyclerView.NoPosition)
+				{
+					listener(position, ItemView);
+				}
+			};
 		}
 
         /// <summary>

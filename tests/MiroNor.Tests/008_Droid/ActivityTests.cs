@@ -70,5 +70,20 @@ namespace MiroNor.Tests.Droid
             Assert.Equal(1, attempts);
             Assert.Equal(0, channel.Count());
         }
+
+        [Fact]
+        public void TheSystemNotificationsPageListsItsNotificationsAgainWhenBackFromAnotherPage()
+        {
+            using var runtime = DroidRuntime.Start();
+            runtime.Get<INotificationsChannel>().Add(new ResolvableNotification { Id = Guid.NewGuid(), Title = "Server unreachable", Description = "Check the address" }, false);
+
+            DroidRuntime.Tap("Notices");
+            DroidRuntime.Shows("Server unreachable");
+            DroidRuntime.Tap("Info");
+            DroidRuntime.Shows("Info page");
+
+            AndroidRuntime.Back(); // the notices page, its view made anew
+            Assert.Contains("1. Server unreachable | Check the address", DroidRuntime.Shows("Server unreachable"));
+        }
     }
 }

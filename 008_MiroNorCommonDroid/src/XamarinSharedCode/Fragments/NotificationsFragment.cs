@@ -115,6 +115,8 @@ namespace MiroNor.Common.Droid.Fragments
         {
             base.OnDestroyView();
             _viewModel.Notifications.CollectionChanged -= CollectionChanged;
+            _recyclerView = null;
+            _swipeRefresh = null;
         }
 
         /// <summary>
@@ -122,7 +124,7 @@ namespace MiroNor.Common.Droid.Fragments
         /// </summary>
         private void CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            Activity?.RunOnUiThread(() => _recyclerView.GetAdapter().NotifyDataSetChanged());
+            Activity?.RunOnUiThread(() => _recyclerView?.GetAdapter().NotifyDataSetChanged());
         }
 
         /// <summary>

@@ -66,7 +66,11 @@ namespace MiroNor.Common.Droid.Dialogs
                                                                       .SetMessage(message)
                                                                       .SetPositiveButton(closeButtonCaption, (sender, args) => { closeButtonAction.Invoke(sender, args); });
 
-            cancellation.Register(() => { dialog?.Dispose(); });
+            cancellation.Register(() =>
+            {
+                dialog?.Cancel();
+                dialog?.Dispose();
+            });
 
             _uiThread.Run(() =>
             {

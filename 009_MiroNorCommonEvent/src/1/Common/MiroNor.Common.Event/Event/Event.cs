@@ -151,7 +151,7 @@ namespace MiroNor.Common.Event
         
         public override int GetHashCode()
         {
-            return Id.GetHashCode();
+            unchecked { return (Name.GetHashCode() * 397) ^ ClientId.GetHashCode(); }
         }
 
         public override string ToString()

@@ -24,7 +24,7 @@ namespace MiroNor.Common.Event
 
 		public bool Matches(TEvent @event)
 		{
-			return Filter.Matches(@event);
+			return Filter == null || Filter.Matches(@event);
 		}
 
 
@@ -74,7 +74,7 @@ namespace MiroNor.Common.Event
 
 			if (left.Filter == null)
 			{
-				return new EventFilter< TEvent >(right);
+				return left;
 			}
 
 			return new EventFilter< TEvent >(left.Filter | right);
@@ -90,7 +90,7 @@ namespace MiroNor.Common.Event
 
 			if (left.Filter == null)
 			{
-				return new EventFilter< TEvent >(right);
+				return new EventFilter< TEvent >(right.Negate());
 			}
 
 			return new EventFilter< TEvent >(left.Filter ^ right);

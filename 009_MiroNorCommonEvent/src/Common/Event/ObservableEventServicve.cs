@@ -54,11 +54,13 @@ namespace MiroNor.Common.Event {
         private sealed class SubscribeHelper : IDisposable {
             private IEventService _eventService;
             private readonly Action<TEvent> _listener;
+            private readonly EventFilter _filter;
             private readonly GcHelper _gcHelper;
 
             public SubscribeHelper(IEventService eventService, EventFilter filter, Action<TEvent> listener) {
                 _eventService = eventService;
                 _listener = listener;
+                _filter = filter;
 
                 _gcHelper = new GcHelper(this);
                 _eventService.Register(filter, _gcHelper.Invoke);
@@ -76,7 +78,7 @@ namespace MiroNor.Common.Event {
                 IEventService eventService = Interlocked.Exchange(ref _eventService, null);
 
                 if (eventService != null) {
-                    eventService.Deregister(null, _gcHelper.Invoke);
+                    eventService.Deregister(_filter, _gcHelper.Invoke);
                 }
 
                 GC.SuppressFinalize(this);

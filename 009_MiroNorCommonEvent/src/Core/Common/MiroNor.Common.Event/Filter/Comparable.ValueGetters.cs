@@ -171,6 +171,8 @@ namespace MiroNor.Common.Event
 
         public override int GetHashCode()
         {
+            var array = _value as object[];
+            if(array != null) { return array.Aggregate(17, (h, o) => unchecked(h * 31 + (o != null ? o.GetHashCode() : 0))); }
             if(_value != null) { return _value.GetHashCode(); }
             return 0;
         }

@@ -302,6 +302,7 @@ namespace MiroNor.Common.Event.WebSocket
                     val = val switch
                     {
                         IDictionary<string, object> dict1 => ToDictionary(dict1),
+                        JArray ja => ToList(ja),
                         JObject jo => ToDictionary(jo),
                         _ => val
                     };

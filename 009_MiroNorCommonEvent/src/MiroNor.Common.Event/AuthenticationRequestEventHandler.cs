@@ -41,7 +41,7 @@ namespace MiroNor.Common.Event
             {
                 credential = are.Credential;
                 result = Authenticate(credential);
-                if (result.Value == null)
+                if (result.IsSuccess && result.Value == null)
                     result = InvalidCredential(credential);
             }
             catch (Exception e)

@@ -497,7 +497,7 @@ namespace MiroNor.Common.Log
             public XElement Serialize()
             {
                 var res = new XElement("summary");
-                res.SetValue(string.Join("\\n", Lines));
+                res.SetValue(string.Join("\n", Lines));
                 return res;
             }
         }

@@ -46,8 +46,10 @@ namespace MiroNor.Common.Log
     [DataContract(Namespace = "")]
     public class DiagnosticMessage : IMessage
     {
+        [DataMember]
         public string FormattedMessage { get; set; }
 
+        [DataMember]
         public int Id { get; set; }
 
         public MessageType Type => MessageType.Diagnostic;

@@ -102,7 +102,7 @@ namespace MiroNor.Common.Net
 
             void Recurse(BasicWcfServiceInfo info, string path = "")
             {
-                var name = path.Length > 0 && !string.IsNullOrWhiteSpace(info.Name) ? $"{path}/{info.Name}" : info.Name;
+                var name = string.IsNullOrEmpty(path) ? info.Name : string.IsNullOrWhiteSpace(info.Name) ? path : $"{path}/{info.Name}";
 
                 if (info.Instance != null)
                 {

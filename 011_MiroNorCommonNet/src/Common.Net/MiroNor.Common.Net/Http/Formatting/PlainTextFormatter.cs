@@ -49,8 +49,8 @@ namespace MiroNor.Common.Net.Http.Formatting
             {
                 try
                 {
-                    parameters[0] = Convert.ChangeType(originalContent, bodyParam.ParameterType);
-                    request.Content = new StringContent((string)parameters[bodyParam.Position]);
+                    var text = Convert.ChangeType(parameters[bodyParam.Position], typeof(string));
+                    request.Content = new StringContent((string)text);
                 }
                 catch
                 {
@@ -160,6 +160,7 @@ namespace MiroNor.Common.Net.Http.Formatting
                 }
             }
 
+            stream.Position = 0;
             return Task.FromResult(stream);
         }
 
@@ -196,7 +197,14 @@ namespace MiroNor.Common.Net.Http.Formatting
                 return new MemoryStream(Convert.FromBase64String(strdata));
             }
 
-            return null;
+            try
+            {
+                return Convert.ChangeType(strdata, targetType);
+            }
+            catch
+            {
+                return null;
+            }
         }
     }
 }

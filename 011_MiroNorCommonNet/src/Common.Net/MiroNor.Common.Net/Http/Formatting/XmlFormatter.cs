@@ -88,13 +88,15 @@ namespace MiroNor.Common.Net.Http.Formatting
             }
             else
             {
+                writer.WriteStartElement(operation.MethodInfo.Name);
+
                 foreach (var parameter in operation.UnreferencedParameters)
                 {
-                    new DataContractSerializer(parameter.ParameterType)
+                    new DataContractSerializer(parameter.ParameterType, parameter.Name, string.Empty)
                         .WriteObject(writer, parameters[parameter.Position]);
                 }
 
-                new DataContractSerializer(typeof(object)).WriteObject(writer, stream);
+                writer.WriteEndElement();
             }
 
             writer.Flush();
@@ -132,13 +134,12 @@ namespace MiroNor.Common.Net.Http.Formatting
                 var root = new XmlDocument();
                 using (var reader = XmlReader.Create(stream))
                 {
-                    reader.Read();
-                    root.LoadXml(new DataContractSerializer(typeof(object)).ReadObject(reader).ToString());
+                    root.Load(reader);
                 }
 
                 foreach (var parameter in operation.UnreferencedParameters)
                 {
-                    var xml = root[parameter.Name];
+                    var xml = root.DocumentElement?[parameter.Name];
 
                     if (xml != null)
                     {
@@ -154,7 +155,8 @@ namespace MiroNor.Common.Net.Http.Formatting
                                 reader.Read();
 
                                 parameters[parameter.Position] =
-                                    new DataContractSerializer(parameter.ParameterType).ReadObject(reader);
+                                    new DataContractSerializer(parameter.ParameterType, parameter.Name, string.Empty)
+                                        .ReadObject(reader);
                             }
                         }
                     }

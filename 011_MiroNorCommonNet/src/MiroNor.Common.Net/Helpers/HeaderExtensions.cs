@@ -90,7 +90,16 @@ namespace MiroNor.Common.Net.Http
                 return new Maybe<TRet>((TRet) (object) result);
             }
 
-            return (TRet)(object)Convert.ChangeType(headerVal, typeof(TRet));
+            var targetType = Nullable.GetUnderlyingType(typeof(TRet)) ?? typeof(TRet);
+
+            try
+            {
+                return (TRet)(object)Convert.ChangeType(headerVal, targetType);
+            }
+            catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
+            {
+                return Maybe<TRet>.Nothing;
+            }
         }
     }
 }

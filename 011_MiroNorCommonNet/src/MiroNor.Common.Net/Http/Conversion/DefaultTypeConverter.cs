@@ -66,7 +66,7 @@ namespace MiroNor.Common.Net.Http.Conversion
                 return TimeSpan.Parse(value, CultureInfo.InvariantCulture);
             }
 
-            return System.Convert.ChangeType(value, destinationType);
+            return System.Convert.ChangeType(value, destinationType, CultureInfo.InvariantCulture);
         }
 
         /// <inheritdoc />
@@ -95,7 +95,7 @@ namespace MiroNor.Common.Net.Http.Conversion
             }
 
             if (result[0] == null) {
-                result[0] = value?.ToString();
+                result[0] = (value as IFormattable)?.ToString(null, CultureInfo.InvariantCulture) ?? value?.ToString();
             }
 
             return result;

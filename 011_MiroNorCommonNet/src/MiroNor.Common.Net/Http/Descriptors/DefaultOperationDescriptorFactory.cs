@@ -214,7 +214,7 @@ namespace MiroNor.Common.Net.Http.Descriptors
             public bool HasRequestBody => this._unreferencedParameters.Count > 0;
 
             /// <inheritdoc />
-            public bool HasResponseBody => this.MethodInfo.ReturnType != typeof(void);
+            public bool HasResponseBody => this.ReturnType != typeof(void);
 
             /// <inheritdoc />
             public bool IsAsync { get; }

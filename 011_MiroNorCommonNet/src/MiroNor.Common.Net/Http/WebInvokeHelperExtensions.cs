@@ -95,12 +95,12 @@ namespace MiroNor.Common.Net.Http
 			{
 				string path = url.Substring(0, indexOf);
 				string query = url.Substring(indexOf);
-				var queryParameters = new Dictionary<string, string>();
+				var queryParameters = new List<KeyValuePair<string, string>>();
 				foreach (Match parameterMatch in Regex.Matches(query, SubstituteQueryParametersRegex))
 				{
-					queryParameters.Add(parameterMatch.Groups[SubstituteQueryParameterNameRegexGroup].Value,
+					queryParameters.Add(new KeyValuePair<string, string>(parameterMatch.Groups[SubstituteQueryParameterNameRegexGroup].Value,
 						Uri.EscapeDataString(
-							parameterMatch.Groups[SubstituteQueryParameterValueRegexGroup].Value));
+							parameterMatch.Groups[SubstituteQueryParameterValueRegexGroup].Value)));
 				}
 
 				result = path + "?" + String.Join("&", queryParameters.Select(kvp => kvp.Key + "=" + kvp.Value));

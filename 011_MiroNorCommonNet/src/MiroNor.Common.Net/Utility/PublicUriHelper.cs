@@ -96,7 +96,11 @@ namespace MiroNor.Common.Net.Utility
                 fragment = "";
             }
 
-            var ub = new UriBuilder(externalRequestUri.Scheme, externalRequestUri.Host, externalRequestUri.Port, targetPath, query) { Fragment = fragment };
+            var ub = new UriBuilder(externalRequestUri.Scheme, externalRequestUri.Host, externalRequestUri.Port, targetPath, query);
+            if (fragment.Length > 0)
+            {
+                ub.Fragment = fragment;
+            }
 
             newTargetUri = ub.Uri;
             return true;

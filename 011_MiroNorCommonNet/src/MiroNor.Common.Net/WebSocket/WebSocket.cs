@@ -92,6 +92,12 @@ namespace MiroNor.Common.Net.WebSocket
                         receivedData.AddRange(responseBuffer.Take(result.Count));
                     } while (!result.EndOfMessage);
 
+                    if (result.MessageType == WebSocketMessageType.Close)
+                    {
+                        Disconnected?.Invoke(new WebSocketException("Connection closed by server"));
+                        break;
+                    }
+
                     MessageReceived?.Invoke(receivedData.ToArray());
                 }
             }

@@ -184,7 +184,7 @@ namespace MiroNor.Common.Net.Http
 
             public string ResponseReasonPhrase
             {
-                get => _context.Response.Headers["X-Nb-Reason"][0];
+                get => _context.Response.Headers["X-Nb-Reason"].ToString();
                 set
                 {
                     _context.Response.Headers.Remove("X-Nb-Reason");

@@ -205,7 +205,11 @@ namespace MiroNor.Common.Net.Http
 
                 case AggregateException _:
                 case HttpRequestException _:
-                    return IsCommunicationException(exception.GetBaseException(), out connectionException);
+                    if (exception.GetBaseException() != exception)
+                    {
+                        return IsCommunicationException(exception.GetBaseException(), out connectionException);
+                    }
+                    break;
             }
 
             connectionException = null;
@@ -230,7 +234,7 @@ namespace MiroNor.Common.Net.Http
                 case WebException webException:
                     return HttpResponse<TResponse>.From(webException, (HttpStatusCode)((webException.Response as HttpWebResponse)?.StatusCode ?? HttpStatusCode.InternalServerError));
 
-                case HttpRequestException wexei:
+                case HttpRequestException wexei when wexei.GetBaseException() != wexei:
                     return HttpResponseFromException<TResponse>(wexei.GetBaseException());
             }
 

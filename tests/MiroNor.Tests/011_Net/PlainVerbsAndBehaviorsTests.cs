@@ -79,6 +79,22 @@ namespace MiroNor.Tests.Net
             Assert.Equal(HttpStatusCode.Unauthorized, refused.StatusCode);
         }
 
+        [Fact]
+        public async Task RequestErrorWithoutInnerExceptionComesBackAsErrorResponse()
+        {
+            var client = new WebApiClient();
+            client.AddRequestBehavior(new OfflineBehavior());
+
+            var response = await client.GetAsync<Item>(_books + "/1");
+
+            Assert.Equal((false, HttpStatusCode.InternalServerError), (response.IsSucceed, response.StatusCode));
+        }
+
+        private sealed class OfflineBehavior : IWebApiRequestBehavior
+        {
+            public Task Apply(WebApiRequestContext context) => throw new HttpRequestException("offline");
+        }
+
         /// <summary>Like the app's OAuth behaviour: on 401 it renews the token and retries, but not for the authorization's own calls.</summary>
         private sealed class RenewBehavior : IWebApiResponseBehavior
         {

@@ -124,7 +124,7 @@ namespace MiroNor.Common.Net.Http.Client
             return context;
         }
 
-        private async Task SendRequestAsync(CancellationToken cancellation, ClientOperationContext context)
+        private async Task SendRequestAsync(CancellationToken cancellation, ClientOperationContext context, int attempt = 0)
         {
             foreach (var processor in GetRequestProcessors())
             {
@@ -136,11 +136,35 @@ namespace MiroNor.Common.Net.Http.Client
             foreach (var processor in GetResponseProcessors(context.IncomingResponse.StatusCode))
             {
                 var result = await processor.ProcessAsync(context);
-                if (result == ResponseProcessorAction.Retry || result == ResponseProcessorAction.Break)
+                if (result == ResponseProcessorAction.Retry && attempt < (context.RequestOptions ?? new RequestOptions()).MaxRetries)
+                {
+                    context.OutgoingRequest = CopyRequest(context.OutgoingRequest);
+                    await SendRequestAsync(cancellation, context, attempt + 1);
+                    break;
+                }
+
+                if (result == ResponseProcessorAction.Break)
                 {
                     break;
                 }
             }
+        }
+
+        // a sent request message cannot be sent again
+        private static HttpRequestMessage CopyRequest(HttpRequestMessage request)
+        {
+            var copy = new HttpRequestMessage(request.Method, request.RequestUri) { Content = request.Content, Version = request.Version };
+            foreach (var header in request.Headers)
+            {
+                copy.Headers.TryAddWithoutValidation(header.Key, header.Value);
+            }
+
+            foreach (var property in request.Properties)
+            {
+                copy.Properties[property.Key] = property.Value;
+            }
+
+            return copy;
         }
 
         public async Task<HttpResponse> PerformRequestAsync(

@@ -31,5 +31,27 @@ namespace MiroNor.Tests.Net
             Assert.Equal(HttpStatusCode.NotFound, missing.FaultInfo.StatusCode);
             Assert.Equal(("KeyNotFoundException", "No item books/9."), (missing.FaultInfo.Error, missing.FaultInfo.Message));
         }
+
+        [Fact]
+        public async Task RetryFromAResponseProcessorSendsTheRequestAgain()
+        {
+            var client = new WebApiClient().WithAddress(new Uri(_server.Host.BaseAddress, "1.0/items").AbsoluteUri);
+            client.AddResponseBehavior(HttpStatusCode.Unauthorized, new RenewProcessor());
+
+            var secret = await client.InvokeAsync<IItemsContract, Item>(c => c.GetAsync("secret", 1, "de")).GetResponseAsync();
+
+            Assert.Equal("Plans", secret.Name);
+        }
+
+        private sealed class RenewProcessor : IResponseProcessor
+        {
+            public ProcessorOrder Order => ProcessorOrder.Normal;
+
+            public Task<ResponseProcessorAction> ProcessAsync(IClientOperationContext operationContext)
+            {
+                operationContext.OutgoingRequest.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", "open");
+                return Task.FromResult(ResponseProcessorAction.Retry);
+            }
+        }
     }
 }

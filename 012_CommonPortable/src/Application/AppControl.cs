@@ -311,7 +311,7 @@ namespace MiroNor.Common.Application
         {
             IsPaused = true;
 
-            return (OnPause?.Invoke() ?? Task.CompletedTask).ContinueWith(_ =>
+            return Task.WhenAll(Array.ConvertAll(OnPause?.GetInvocationList() ?? new Delegate[0], h => ((Func<Task>)h)() ?? Task.CompletedTask)).ContinueWith(_ =>
             {
                 ModuleAssets.ResumeShortcut?.SetActive(true);
                 ModuleAssets.PauseShortcut?.SetActive(false);
@@ -371,7 +371,7 @@ namespace MiroNor.Common.Application
         {
             IsPaused = false;
 
-            return (OnResume?.Invoke() ?? Task.CompletedTask).ContinueWith(_ => SetActiveStateForShortcuts());
+            return Task.WhenAll(Array.ConvertAll(OnResume?.GetInvocationList() ?? new Delegate[0], h => ((Func<Task>)h)() ?? Task.CompletedTask)).ContinueWith(_ => SetActiveStateForShortcuts());
         }
 
         private void SetActiveStateForShortcuts()

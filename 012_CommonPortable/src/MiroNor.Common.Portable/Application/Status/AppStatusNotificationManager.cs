@@ -99,7 +99,7 @@ namespace MiroNor.Common.Application.Status
             var timer = Interlocked.Exchange(ref _updateAppStatusNotificationTimer, null);
             timer?.Dispose();
 
-            var currentNotification = Interlocked.CompareExchange(ref _currentNotification, null, null);
+            var currentNotification = Interlocked.Exchange(ref _currentNotification, null);
             if (currentNotification != null)
             {
                 _systemNotificationsChannel.Remove(currentNotification);

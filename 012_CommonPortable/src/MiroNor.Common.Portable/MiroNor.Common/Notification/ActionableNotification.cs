@@ -17,7 +17,7 @@ namespace MiroNor.Common.Notification
             if (ReferenceEquals(this, other)) return true;
             if (this == null) return false;
             if (other == null) return false;
-            return true;
+            return object.Equals(Template, other.Template);
         }
     }
 }

@@ -64,6 +64,8 @@ namespace MiroNor.Common.Notifiers
                 }
             });
 
+            if (_timers.TryRemove(notification, out ITimer previous))
+                previous.Dispose();
             _timers[notification] = timer;
             timer.Change(interval);
         }

@@ -37,7 +37,7 @@ namespace MiroNor.Configuration.API.Runtime.Settings
             [CanBeNull]
             RequestOptions requestOptions = null,
             bool prependRouteAndVersionPrefix = false)
-            : this(client.WithAddress(relativeOrAbsoluteUri.AbsoluteUri), requestOptions, prependRouteAndVersionPrefix)
+            : this(client.WithAddress(relativeOrAbsoluteUri), requestOptions, prependRouteAndVersionPrefix)
         {
         }
 

@@ -31,7 +31,7 @@ namespace MiroNor.DeviceRegistration.API.Runtime.Registrations
 		}
 
 		public Client([NotNull] IWebApiClient client, [NotNull] Uri relativeOrAbsoluteUri, [CanBeNull] RequestOptions requestOptions = default, bool prependRouteAndVersionPrefix = default)
-			: this(client.WithAddress(relativeOrAbsoluteUri.AbsoluteUri), requestOptions, prependRouteAndVersionPrefix) { }
+			: this(client.WithAddress(relativeOrAbsoluteUri), requestOptions, prependRouteAndVersionPrefix) { }
 
 		public Client([NotNull] IWebApiClient client, [NotNull] ISettings settings, [CanBeNull] RequestOptions requestOptions = default, bool prependRouteAndVersionPrefix = default)
 			: this(client.WithAddress(() => settings.RegistrationUri), requestOptions, prependRouteAndVersionPrefix) { }

@@ -29,7 +29,7 @@ namespace MiroNor.DeviceRegistration.API.Runtime.Device
 		}
 
 		public Client([NotNull] IWebApiClient client, [NotNull] Uri relativeOrAbsoluteUri, [CanBeNull] RequestOptions requestOptions = default, bool prependRouteAndVersionPrefix = default)
-			: this(client.WithAddress(relativeOrAbsoluteUri.AbsoluteUri), requestOptions, prependRouteAndVersionPrefix) { }
+			: this(client.WithAddress(relativeOrAbsoluteUri), requestOptions, prependRouteAndVersionPrefix) { }
 
 		public Client([NotNull] IWebApiClient client, [NotNull] ISettings settings, [CanBeNull] RequestOptions requestOptions = default, bool prependRouteAndVersionPrefix = default)
 			: this(client.WithAddress(() => settings.RegistrationUri), requestOptions, prependRouteAndVersionPrefix) { }

@@ -59,7 +59,7 @@ namespace MiroNor.DeviceRegistration.API.Runtime {
                    Uri relativeOrAbsoluteUri,
                    [CanBeNull]
                    RequestOptions requestOptions = null,
-                   bool prependRouteAndVersionPrefix = false) : this(client.WithAddress((relativeOrAbsoluteUri).AbsoluteUri), requestOptions,
+                   bool prependRouteAndVersionPrefix = false) : this(client.WithAddress(relativeOrAbsoluteUri), requestOptions,
                                                                       prependRouteAndVersionPrefix) {}
 
         public

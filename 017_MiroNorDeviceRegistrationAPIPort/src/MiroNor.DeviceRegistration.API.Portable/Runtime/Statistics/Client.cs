@@ -34,7 +34,7 @@ namespace MiroNor.DeviceRegistration.API.Runtime.Statistics {
                    Uri relativeOrAbsoluteUri,
                    [CanBeNull]
                    RequestOptions requestOptions = null,
-                   bool prependRouteAndVersionPrefix = false) : this(client.WithAddress((relativeOrAbsoluteUri).AbsoluteUri), requestOptions,
+                   bool prependRouteAndVersionPrefix = false) : this(client.WithAddress(relativeOrAbsoluteUri), requestOptions,
                                                                       prependRouteAndVersionPrefix) {}
 
         public

@@ -181,6 +181,7 @@ namespace MiroNor.DeviceRegistration.Portable
 
             if ((state == WifiState.Disconnected) && _settings.ConnectionMonitoring.HasFlag(ConnectionMonitoring.WiFi))
             {
+                _wifiDisconnectionTimer?.Dispose();
                 _wifiDisconnectionTimer = _clock.CreateTimer(() =>
                 {
                     _notificationsChannel.Add(_wifiLostResolvableNotification.Value, show: true);

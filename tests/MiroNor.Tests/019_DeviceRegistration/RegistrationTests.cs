@@ -137,6 +137,22 @@ namespace MiroNor.Tests.DeviceRegistration
             DrRuntime.Eventually(() => rt.Registrations == 3, "the connectivity change registered again");
         }
 
+        // ConnectionMonitor.cs: a second "disconnected" left the first Wi-Fi timer running, and Wi-Fi back could not stop it.
+        [Fact]
+        public async Task Wifi_reported_lost_twice_and_back_in_time_is_not_shown_as_lost()
+        {
+            using var rt = await DrRuntime.StartAsync();
+            rt.StartSender();
+            var handler = Monitor(rt);
+
+            rt.Wifi.Set(WifiState.Disconnected);
+            rt.Wifi.Set(WifiState.Disconnected);
+            rt.Wifi.Set(WifiState.Connected);
+            rt.Clock.FastForward(TimeSpan.FromSeconds(20));
+            Assert.DoesNotContain(rt.Bell.Shown, n => n.Id == NotificationTypes.WiFiLostConnection);
+            Assert.DoesNotContain(ConnectionMonitoringState.Lost, handler.States);
+        }
+
         [Fact]
         public async Task A_ping_push_registers_again()
         {

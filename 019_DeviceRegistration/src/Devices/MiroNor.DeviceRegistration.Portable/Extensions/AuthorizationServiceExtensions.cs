@@ -45,8 +45,8 @@ namespace MiroNor.DeviceRegistration.Portable.Extensions
 
         private class AuthorizationWithRegistration : IAuthorizationService
         {
-            private static IDeviceRegistrar _registrar;
-            private static IAuthorizationService _service;
+            private readonly IDeviceRegistrar _registrar;
+            private readonly IAuthorizationService _service;
             private event Action<string> _signInFailed;
 
             public AuthorizationWithRegistration(IAuthorizationService service,

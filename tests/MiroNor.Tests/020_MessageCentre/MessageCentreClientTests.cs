@@ -85,6 +85,14 @@ namespace MiroNor.Tests.MessageCentre
             Assert.Equal("N001D", (await _client.DequeAsync(AliceDevice)).Notifications.Single());
         }
 
+        // MessageCentreAPI.Client.cs: a relative Uri (a path under the client's address) threw on reading its AbsoluteUri.
+        [Fact]
+        public async Task ARelativeUriIsAPathUnderTheClientsAddress()
+        {
+            var client = new Client(new WebApiClient().WithAddress(_host.BaseAddress.AbsoluteUri), new Uri(MessageCentreServer.Prefix, UriKind.Relative));
+            Assert.Empty((await client.DequeAsync(OtherDevice)).Notifications);
+        }
+
         [Fact]
         public async Task AckOfAnUnknownMessageIsNull()
         {

@@ -33,7 +33,7 @@ namespace MiroNor.MessageCentre.API.Runtime
         /// <param name="requestOptions">Request configuration options (e.g., route and version prefix).</param>
         /// <param name="prependRouteAndVersionPrefix">If set, before sending the request ensures that the final URI is "[absoluteUri]/v[xxx]/[route]" by the prepending all request URIs with the route and version values.</param>
         public Client([NotNull] IWebApiClient client, Uri relativeOrAbsoluteUri, [CanBeNull] RequestOptions requestOptions = null, bool prependRouteAndVersionPrefix = false)
-            : this(client.WithAddress(relativeOrAbsoluteUri.AbsoluteUri), requestOptions, prependRouteAndVersionPrefix)
+            : this(client.WithAddress(relativeOrAbsoluteUri), requestOptions, prependRouteAndVersionPrefix)
         {
         }
 

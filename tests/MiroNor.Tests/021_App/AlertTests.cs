@@ -44,5 +44,24 @@ namespace MiroNor.Tests.App
             app.Phone.WaitFor(_ => app.MessageCentre.GetNotificationAsync(id).Result.ConfirmedWith != null, "the reply on the server");
             Assert.Equal("Not in office", app.MessageCentre.GetNotificationAsync(id).Result.ConfirmedWith);
         }
+
+        [Fact]
+        public void AnExpiredNotificationWithoutButtonsOpensFromTheList()
+        {
+            using var app = AppRuntime.Boot();
+            app.SignIn();
+            app.Send(1, "Fire drill", Body, "", seconds: 2); // no buttons: no default reply
+            app.Phone.WaitFor("Slide to open");
+            app.Phone.Do("swipe");
+            app.Phone.Do("tap Close");
+            app.Phone.Do("tap Ok"); // "The notification is still active"
+            System.Threading.Thread.Sleep(2500);
+
+            app.Phone.Do("swipe #recycler_view"); // the sync completes the expired one with its default button: none
+            app.Phone.WaitFor("Fire drill | Replied with ''");
+            var screen = app.Phone.Do("tap Fire drill");
+            Assert.DoesNotContain("-- crashed", screen);
+            Assert.Contains("TextView#responded_at_text \"Response:  at ", screen);
+        }
     }
 }

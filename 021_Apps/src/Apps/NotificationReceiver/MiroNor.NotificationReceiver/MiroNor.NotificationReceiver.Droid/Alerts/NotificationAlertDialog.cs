@@ -338,7 +338,7 @@ namespace MiroNor.NotificationReceiver.Droid.Alerts
         private void SetResponseText(TextView textView)
         {
             var title = Strings.Caption_Response;
-            var responded = Notification.RepliedWith;
+            var responded = Notification.RepliedWith ?? string.Empty;
             var at = Strings.Caption_At;
             var respondedAt = ConvertDateTimeToString(Notification.RepliedAt ?? DateTime.MinValue);
             var responseAtText = $"{title}: {responded} {at} {respondedAt}";

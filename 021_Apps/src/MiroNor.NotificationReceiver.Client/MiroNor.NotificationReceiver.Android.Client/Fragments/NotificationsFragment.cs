@@ -100,8 +100,11 @@ public class NotificationsFragment : AndroidX.Fragment.App.Fragment
 
                 _swipeRefresh.Refreshing = false;
             }
-            catch
+            catch (System.Exception ex)
             {
+                _logContext.Diagnostic($"Swipe refresh failed: {ex}");
+
+                _swipeRefresh.Refreshing = false;
             }
         };
 

@@ -161,7 +161,7 @@ namespace MiroNor.NotificationReceiver.Portable
                             _logging.Diagnostic($"{LogPrefix} assigned '{receiverList.Count}' receivers");
                             if (t.Result)
                                 await Start();
-                        });
+                        }).Unwrap();
             });
         }
 

@@ -125,6 +125,26 @@ namespace MiroNor.Tests.Linq
             Assert.Equal(new[] { 1, 2, 3, 4, 4 }, concat);
         }
 
+        // ObservableEnumerableSelectMany.cs: a replaced item's new inner list had no node (its edits threw), the old list
+        // kept reporting, and an inner range replace left the index map short.
+        [Fact]
+        public void SelectManyFollowsTheInnerListsOfAReplacedItem()
+        {
+            var first = new ObservableList<int>(new[] { 1, 2 });
+            var second = new ObservableList<int>(new[] { 9 });
+            var replacement = new ObservableList<int>(new[] { 3 });
+            var list = new ObservableList<ObservableList<int>>(new[] { first, second });
+            var flat = list.SelectMany(x => x);
+            Assert.Equal(new[] { 1, 2, 9 }, flat);
+
+            list[0] = replacement;
+            first.Add(5);
+            replacement.ReplaceRange(0, 1, new[] { 4, 4 });
+            second.Add(7);
+
+            Assert.Equal(new[] { 4, 4, 9, 7 }, flat);
+        }
+
         private sealed class Player : INotifyPropertyChanged
         {
             private int _score;

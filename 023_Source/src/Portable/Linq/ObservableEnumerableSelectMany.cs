@@ -55,8 +55,10 @@ namespace MiroNor.Linq
             var newResultEnumerable = _selector(newSourceValue);
             var newResult = newResultEnumerable.ToList();
             _sourceToResultIndex.Set(sourceIndex, newResult.Count);
-            _chunks[sourceIndex].Value =
-                new Chunk(this, newResultEnumerable);
+            _chunks[sourceIndex].Value.Dispose();
+            var chunk = new Chunk(this, newResultEnumerable);
+            chunk.Node = _chunks[sourceIndex];
+            _chunks[sourceIndex].Value = chunk;
             ReplaceRange(resultInfo.Index, resultInfo.Count, newResult);
         }
 
@@ -151,6 +153,7 @@ namespace MiroNor.Linq
             {
                 var index = Node.GetIndex();
                 var resultIndex = _this._sourceToResultIndex[index].Index;
+                _this._sourceToResultIndex.Increment(index, newCount - oldCount);
                 _this.ReplaceRange(resultIndex + chunkIndex, oldCount, newChunkValues.ToList());
             }
 

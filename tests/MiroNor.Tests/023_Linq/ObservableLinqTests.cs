@@ -145,6 +145,20 @@ namespace MiroNor.Tests.Linq
             Assert.Equal(new[] { 4, 4, 9, 7 }, flat);
         }
 
+        // ObservableEnumerableSkipTake.cs: a Skip past an earlier Take made the take negative (a negative Count, then items on edits).
+        [Fact]
+        public void SkipPastAnEarlierTakeStaysEmpty()
+        {
+            var list = new ObservableList<int>(new[] { 1, 2, 3, 4, 5, 6, 7, 8 });
+            var none = list.Take(3).Skip(5);
+            Assert.Equal(0, none.Count);
+            Assert.Empty(none);
+
+            list.Insert(0, 9);
+            list.RemoveAt(0);
+            Assert.Empty(none);
+        }
+
         private sealed class Player : INotifyPropertyChanged
         {
             private int _score;

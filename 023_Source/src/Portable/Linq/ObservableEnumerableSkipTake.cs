@@ -24,7 +24,7 @@ namespace MiroNor.Linq
             var other = source as ObservableEnumerableSkipTake<T>;
             if (other != null)
             {
-                take = Math.Min(other._take - skip, take);
+                take = Math.Max(0, Math.Min(other._take - skip, take));
                 skip += other._skip;
                 source = other.Source;
             }
@@ -57,7 +57,7 @@ namespace MiroNor.Linq
         protected override void OnSourceAdd(int sourceIndex, T newValue)
         {
             var index = sourceIndex - _skip;
-            if (index >= _take)
+            if (index >= _take || _take == 0)
                 return;
             if (index < 0)
             {
@@ -83,7 +83,7 @@ namespace MiroNor.Linq
         protected override void OnSourceRemove(int sourceIndex)
         {
             var index = sourceIndex - _skip;
-            if (index >= _take)
+            if (index >= _take || _take == 0)
                 return;
             if (index < 0)
             {

@@ -67,6 +67,10 @@ namespace Android.Content
             return null;
         }
 
+        /// <summary>Registers a receiver that only senders holding <paramref name="broadcastPermission" /> reach; on the stand-in
+        /// phone the one outside sender, the push service the phone plays, holds it.</summary>
+        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter, string broadcastPermission, Android.OS.Handler scheduler) => RegisterReceiver(receiver, filter);
+
         public virtual void UnregisterReceiver(BroadcastReceiver receiver) => AndroidRuntime.Broadcasts.Unregister(receiver);
 
         public virtual void SendBroadcast(Intent intent) => AndroidRuntime.Broadcasts.Send(this, intent, null);

@@ -52,7 +52,7 @@ namespace MiroNor.Sense.PushNotification.Droid
 				return;
 			}
 
-			application.RegisterReceiver(new PnsReceiver.MessageReceiver(Receiver), new IntentFilter(PnsReceiver.ActionReceive));
+			application.RegisterReceiver(new PnsReceiver.MessageReceiver(Receiver), new IntentFilter(PnsReceiver.ActionReceive), PnsReceiver.PermissionSend, null);
 		}
 	}
 }

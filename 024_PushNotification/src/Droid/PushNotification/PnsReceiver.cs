@@ -17,6 +17,7 @@ namespace MiroNor.Sense.PushNotification.Droid
 	public sealed class PnsReceiver : PushNotification.PnsReceiver
 	{
 		public const string ActionReceive = "com.google.android.c2dm.intent.RECEIVE";
+		public const string PermissionSend = "com.google.android.c2dm.permission.SEND";
 		public const string ExtraPayload = "payload";
 		private const string Tag = nameof(PnsReceiver);
 

@@ -37,7 +37,14 @@ namespace MiroNor.UI.Common.Drawing
             field = value;
         }
 
-        IGeometry IGeometry.Clone() => new PredefinedGeometry(GeometryId, false);
+        IGeometry IGeometry.Clone() => new PredefinedGeometry(GeometryId, false)
+        {
+            _pen = _pen,
+            _foregroundColor = _foregroundColor,
+            _fill = _fill,
+            _stretch = _stretch,
+            _background = _background
+        };
 
         Maybe<double> IGeometry.Width => 16d;
         Maybe<double> IGeometry.Height => 16d;

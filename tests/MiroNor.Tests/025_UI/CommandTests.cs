@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using MiroNor.Common.Parameters;
@@ -109,11 +110,11 @@ namespace MiroNor.Tests.UI
 
         // CommandBase.cs: ICommand.Execute waited for the task only with FireAndForget (inverted).
         [Fact]
-        public void ExecuteWaitsForTheCommandUnlessFireAndForget()
+        public async Task ExecuteWaitsForTheCommandUnlessFireAndForget()
         {
             var finished = false;
             var waited = DelegatedCommand.WithFunc(async () => { await Task.Delay(30).ConfigureAwait(false); finished = true; });
-            ((ICommand)waited).Execute(null);
+            await Task.Run(() => ((ICommand)waited).Execute(null)); // off a UI thread, where a wait cannot block the command
             Assert.True(finished);
 
             var gate = new TaskCompletionSource<bool>();
@@ -127,6 +128,26 @@ namespace MiroNor.Tests.UI
             {
                 gate.SetResult(true);
             }
+        }
+
+        // CommandBase.cs: on a UI thread, ICommand.Execute blocked the thread that the command's await posts back to.
+        [Fact]
+        public void ExecuteOnAUiThreadDoesNotWaitForTheCommand()
+        {
+            var command = DelegatedCommand.WithFunc(async () => await Task.Delay(30));
+            var ui = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new BlockedUiContext());
+                ((ICommand)command).Execute(null);
+            }) { IsBackground = true };
+            ui.Start();
+            Assert.True(ui.Join(TimeSpan.FromSeconds(5)));
+        }
+
+        // A UI thread's context: what is posted runs only when the thread is free again (here, not in the test).
+        private sealed class BlockedUiContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) { }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using MiroNor.Common.Annotations;
@@ -19,6 +20,11 @@ namespace MiroNor.UI.Common.Command
         public virtual bool CanExecute()
         {
             return true;
+        }
+
+        public override bool CanExecute( object parameter )
+        {
+            return CanExecute();
         }
     }
 
@@ -61,7 +67,7 @@ namespace MiroNor.UI.Common.Command
             try
             {
                 var task = ExecuteAsync( (TParameter)parameter );
-                if( !FireAndForget )
+                if( !FireAndForget && SynchronizationContext.Current == null )
                     task.Wait();
             }
             catch( Exception )

@@ -58,5 +58,17 @@ namespace MiroNor.Tests.UI
             starting.OnStarted();
             Assert.Equal(("wide", "item 3"), (layout.Value, selection.Value));
         }
+
+        // ApplicationStateFeature.cs: a persisting service not created yet (no instance) made the capture at the end throw.
+        [Fact]
+        public void AServiceNotCreatedYetIsLeftOutOfTheStateCapturedAtTheEnd()
+        {
+            var settings = new Settings();
+            IApplicationLifecycleHandler ending = new StateFeature(new SimpleServiceLocator().Register<IApplicationStateSettings>(settings)
+                .Register(new Layout { Value = "wide" }).RegisterFactory(() => LifeTimeInstance.Never<Selection>()));
+            Assert.True(ending.OnEnding());
+            ending.OnEnded();
+            Assert.Equal(("wide", null), (settings.Stored.Element("Layout")?.Value, settings.Stored.Element("Selection")));
+        }
     }
 }

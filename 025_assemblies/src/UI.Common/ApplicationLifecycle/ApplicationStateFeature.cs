@@ -129,7 +129,7 @@ namespace MiroNor.UI.Common.ApplicationLifecycle
 
         public IDictionary<string, XElement> GenerateApplicationState()
         {
-            return _services.GetServicesOfType<ISupportStatePersisting>().ToDictionary(
+            return _services.GetServicesOfType<ISupportStatePersisting>().Where(item => item.Instance is not null).ToDictionary(
                 item => item.Instance.GetType().Name, item => item.Instance.GetState());
         }
 

@@ -16,6 +16,7 @@ namespace MiroNor.UI.Common.Command
         {
             Command    = command;
             Parameter  = parameter;
+            CanExecute = Command.CanExecute(Parameter);
             ReturnType = returnType;
             Command.CanExecuteChanged += (_, _) => CanExecute = Command.CanExecute(Parameter);
         }

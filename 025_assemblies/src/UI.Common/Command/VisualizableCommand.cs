@@ -25,6 +25,7 @@ namespace MiroNor.UI.Common.Command
             Parameter  = parameter;
             ReturnType = returnType;
             Command.CanExecuteChanged += (_, _) => CanExecute = Command.CanExecute(Parameter);
+            CanExecute = Command.CanExecute(Parameter);
         }
 
         public VisualizableCommand([NotNull] ICommand command, [CanBeNull] TParameterType? parameter = default,

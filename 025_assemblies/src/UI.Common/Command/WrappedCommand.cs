@@ -67,18 +67,22 @@ namespace MiroNor.UI.Common.Command
 
         public event EventHandler? CanExecuteChanged;
 
-        public Task ExecuteAsync(object? parameter)
+        public async Task ExecuteAsync(object? parameter)
         {
             if (_forceDisabled)
             {
-                return Task.CompletedTask;
+                return;
             }
 
             BeforeExecute?.Invoke();
-            var task = Command.ExecuteAsync(parameter);
-            task.ContinueWith(_ => AfterExecute?.Invoke());
-
-            return task;
+            try
+            {
+                await Command.ExecuteAsync(parameter);
+            }
+            finally
+            {
+                AfterExecute?.Invoke();
+            }
         }
 
         public event Action? BeforeExecute;

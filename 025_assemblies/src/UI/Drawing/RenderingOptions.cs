@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Drawing.Drawing2D;
 
 namespace MiroNor.UI.Common.Drawing
 {
@@ -19,7 +20,8 @@ namespace MiroNor.UI.Common.Drawing
 
         public static bool IsCurrentColor(this Pen @this)
         {
-            return @this.Brush == CurrentColorBrush;
+            return @this.PenType == PenType.SolidColor
+                && @this.Color.ToArgb() == ((SolidBrush)CurrentColorBrush).Color.ToArgb();
         }
 
         #endregion

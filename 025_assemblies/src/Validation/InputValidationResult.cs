@@ -130,6 +130,7 @@ namespace MiroNor.UI.Common.Validation
             RaisePropertyChanged(nameof(IsIncorrect));
             RaisePropertyChanged(nameof(Messages));
             RaisePropertyChanged(nameof(HasMessages));
+            RaiseValidationStateChanged();
         }
 
         public static IInputValidationResult<TStorageType> For(TStorageType previousValue=default(TStorageType), TStorageType newValue=default(TStorageType), IEnumerable<ValidationMessage> messages=null, IEqualityComparer<TStorageType> comparer=null)

@@ -111,6 +111,8 @@ namespace MiroNor.UI.Common.ViewModel
         {
             if (string.IsNullOrWhiteSpace(TextTemplate))
             {
+                TemplateFields = new List<KeyValuePair<string, object>>();
+                OnPropertyChanged(nameof(TemplateFields));
                 return null;
             }
 

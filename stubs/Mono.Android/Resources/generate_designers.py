@@ -29,13 +29,13 @@ MODULES = [
         'res': '008_MiroNorCommonDroid/src/Source/MiroNor.Common/MiroNor.Common.Droid/Resources',
         'namespace': 'MiroNor.Common.Droid',
         'designers': ['008_MiroNorCommonDroid/src/Source/MiroNor.Common/MiroNor.Common.Droid/Resources/Resource.Designer.cs',
-                      '008_MiroNorCommonDroid/src/Old/MiroNor.Common.Droid/Resources/Resource.designer.cs'],
+                      '008_MiroNorCommonDroid/src/Old/MiroNor.Common.Droid/Resources/Resource.Style.designer.cs'],
     },
     {
         'res': '026_MiroNorUIDroid/src/MiroNor.UI.Droid/Resources',
         'namespace': 'MiroNor.UI.Droid',
         'designers': ['026_MiroNorUIDroid/src/MiroNor.UI.Droid/Resource.designer.cs',
-                      '026_MiroNorUIDroid/src/MiroNor.UI.Droid/Resources/Resource.designer.cs'],
+                      '026_MiroNorUIDroid/src/MiroNor.UI.Droid/Resources/Resource.Style.designer.cs'],
     },
     {
         'res': '021_Apps/src/MiroNor.Authorization.Droid/Resources',

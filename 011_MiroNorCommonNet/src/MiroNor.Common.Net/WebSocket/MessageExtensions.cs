@@ -10,7 +10,7 @@ using MiroNor.Common.Annotations;
 
 namespace MiroNor.Common.Net.WebSocket
 {
-    public static class MessageExtensions
+    public static partial class MessageExtensions
     {
         public static T FromMessage<T>([NotNull] this Message message, WebMessageFormat type)
         {

@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 
 namespace MiroNor.Common.Net.WebSocket
 {
-  public static class MessageExtensions2
+  public static partial class MessageExtensions
   {
     public static byte[] Serialize(this IMessage message, WebMessageFormat format)
     {

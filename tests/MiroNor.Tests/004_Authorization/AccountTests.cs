@@ -11,7 +11,7 @@ using Xunit;
 
 namespace MiroNor.Tests.Authorization
 {
-    /// <summary>The account (A4), clearing the sign-in info, the PIN guard and the terms, through 004's view models and services.</summary>
+    /// <summary>The account, clearing the sign-in info, the PIN guard and the terms, through 004's view models and services.</summary>
     [Collection(RuntimeCollection.Name)]
     public class AccountTests
     {

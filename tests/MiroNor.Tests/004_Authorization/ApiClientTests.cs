@@ -17,7 +17,7 @@ using TokenClient = MiroNor.Authorization.API.Runtime.Token.Client;
 
 namespace MiroNor.Tests.Authorization
 {
-    /// <summary>The 002 clients and the 002/003 service-side pieces against the stand-in authorization server (F14).</summary>
+    /// <summary>The 002 clients and the 002/003 service-side pieces against the stand-in authorization server.</summary>
     public class ApiClientTests : IDisposable
     {
         private readonly StandIns _servers = new StandIns();

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace MiroNor.Tests.Authorization
 {
-    /// <summary>004's ADAL pre-authentication policy (A17), with the token source the platform would give it.</summary>
+    /// <summary>004's ADAL pre-authentication policy, with the token source the platform would give it.</summary>
     [Collection(RuntimeCollection.Name)]
     public class PreAuthenticationTests
     {

@@ -12,7 +12,7 @@ using DRSettings = MiroNor.DeviceRegistration.Portable.Settings;
 
 namespace MiroNor.Tests.Authorization
 {
-    /// <summary>Signing in by name (A2) and staying signed in (A3): 004's AuthorizationService and view model against the stand-in servers.</summary>
+    /// <summary>Signing in by name and staying signed in: 004's AuthorizationService and view model against the stand-in servers.</summary>
     [Collection(RuntimeCollection.Name)]
     public class SignInTests
     {

@@ -75,7 +75,7 @@ namespace MiroNor.Tests.Common
             }
         }
 
-        // Mend: OnUp without its OnDown called the ambiguous OnAction(null); (Action)null drops the sequence at once.
+        // OnUp without its OnDown called the ambiguous OnAction(null); (Action)null drops the sequence at once.
         [Fact]
         public void AnUpWithoutItsDownDropsThePendingSequence()
         {

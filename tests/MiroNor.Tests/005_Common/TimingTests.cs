@@ -158,7 +158,7 @@ namespace MiroNor.Tests.Common
             Assert.Equal(unchecked(3_000_000_000u * 2), doubled.Ticks);
         }
 
-        // Mend: HighResTickSource's tick duration was TicksPerSecond / Stopwatch.Frequency, 0 where the frequency is 1e9.
+        // HighResTickSource's tick duration was TicksPerSecond / Stopwatch.Frequency, 0 where the frequency is 1e9.
         [Fact]
         public void TickSourceClockOnHighResTicksAdvances()
         {

@@ -62,7 +62,7 @@ namespace MiroNor.Tests.Event
             On("not (window or b)", !(EventFilter.ForName("window") | EventFilter.ForClientId(b)));
             On("not door", !EventFilter.ForName("door.*"));
             On("b", b);
-            On("not a", !EventFilter.ForClientId(a)); // mend: the client-id collection took it for "a"
+            On("not a", !EventFilter.ForClientId(a)); // the client-id collection took it for "a"
             foreach (var (name, client) in new[] { ("door.open", a), ("door.close", b), ("window", a), ("window", b) })
                 service.SendEvent(new Event(name, client));
             service.Deregister(EventFilter.Everything, handlers["everything"]);
@@ -156,7 +156,7 @@ namespace MiroNor.Tests.Event
             Assert.False(EventBuilder.TryParse<ReadingEvent>(ev).IsSuccess);
         }
 
-        /// <summary>Mend: Create() without a log factory passed null to EventService, which always threw.</summary>
+        /// <summary>Create() without a log factory passed null to EventService, which always threw.</summary>
         [Fact]
         public void FactoryWithoutALogFactoryGivesAWorkingService()
         {

@@ -67,7 +67,7 @@ namespace MiroNor.Tests.Event
             Assert.Equal(("door.*", "true", "true"), (query["NameFilter"], query["Promiscuous"], query["Bidirectional"]));
             Assert.True(received.TryTake(out var ev, Bound));
             Assert.Equal(((Guid)envelopes[0]["content"]["Id"], "door.open", clientId, 3L), (ev.Id, ev.Name, ev.ClientId, ev.Data["count"]));
-            // mend: nested values were left as JValue, so "who.name" never matched and lists held JSON tokens
+            // nested values were left as JValue, so "who.name" never matched and lists held JSON tokens
             Assert.Equal(new object[] { 1L, 2L }, ((IDictionary<string, object>)ev.Data["who"])["keys"]);
             Assert.True(SpinWait.SpinUntil(() => acks.Count == 2 && client.Statistics.SentEvents == 1, Bound));
             Assert.Equal(envelopes.Select(e => (Guid)e["id"]), acks);

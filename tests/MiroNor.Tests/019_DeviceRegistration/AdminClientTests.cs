@@ -19,7 +19,7 @@ using Statistics = MiroNor.DeviceRegistration.API.Common.Statistics;
 
 namespace MiroNor.Tests.DeviceRegistration
 {
-    /// <summary>F15: the 017 clients of the admin (registrations, statistics) and the device, against the server.</summary>
+    /// <summary>The 017 clients of the admin (registrations, statistics) and the device, against the server.</summary>
     public class AdminClientTests
     {
         [Fact]

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace MiroNor.Tests.DeviceRegistration
 {
-    /// <summary>A14: settings and log files uploaded to the device registration server.</summary>
+    /// <summary>Settings and log files uploaded to the device registration server.</summary>
     [Collection(RuntimeCollection.Name)]
     public class DiagnosticsTests
     {

@@ -19,7 +19,7 @@ using Strings = MiroNor.DeviceRegistration.Portable.Resources.Strings;
 
 namespace MiroNor.Tests.DeviceRegistration
 {
-    /// <summary>A6/A16: the device's heartbeat against the device registration server, as 019 joins it.</summary>
+    /// <summary>The device's heartbeat against the device registration server, as 019 joins it.</summary>
     [Collection(RuntimeCollection.Name)]
     public class RegistrationTests
     {

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace MiroNor.Tests.MessageCentre
 {
-    /// <summary>F16: 020's MessageCentre client (admin and device routes) against the MessageCentre server.</summary>
+    /// <summary>020's MessageCentre client (admin and device routes) against the MessageCentre server.</summary>
     public sealed class MessageCentreClientTests : IDisposable
     {
         private static readonly Guid Alice = Guid.NewGuid(), Bob = Guid.NewGuid();

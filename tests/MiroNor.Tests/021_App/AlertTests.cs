@@ -3,7 +3,7 @@ using Xunit;
 
 namespace MiroNor.Tests.App
 {
-    /// <summary>Notifications sent through the MessageCentre's admin route, shown as alerts and replied to on the stand-in phone (A7, A9).</summary>
+    /// <summary>Notifications sent through the MessageCentre's admin route, shown as alerts and replied to on the stand-in phone.</summary>
     [Collection(RuntimeCollection.Name)]
     public sealed class AlertTests
     {

@@ -10,7 +10,7 @@ using Notification = MiroNor.NotificationReceiver.Portable.Data.Notification;
 
 namespace MiroNor.Tests.App
 {
-    /// <summary>The notifications list, the system notifications (bell and list) and the status-bar notifications on the stand-in phone (A10, A12).</summary>
+    /// <summary>The notifications list, the system notifications (bell and list) and the status-bar notifications on the stand-in phone.</summary>
     [Collection(RuntimeCollection.Name)]
     public sealed class ListAndSystemNotificationTests
     {

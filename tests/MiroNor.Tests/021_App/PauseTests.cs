@@ -7,7 +7,7 @@ using Xunit;
 namespace MiroNor.Tests.App
 {
     /// <summary>
-    /// Pause and resume (A13) on the stand-in phone: by the launcher shortcut, the app status notification's action or the
+    /// Pause and resume on the stand-in phone: by the launcher shortcut, the app status notification's action or the
     /// charger, each with its confirmation; the paused screen, kept over a restart, resumed by a tap. The framework's
     /// texts are Polish (FrameworkStrings): Wstrzymaj = Pause, Tak/Nie = Yes/No.
     /// </summary>

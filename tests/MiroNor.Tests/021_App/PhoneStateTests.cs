@@ -12,7 +12,7 @@ using Stream = Android.Media.Stream;
 namespace MiroNor.Tests.App
 {
     /// <summary>
-    /// What the phone's state does to the app, and what the servers ask of it (A14-A17): diagnostics on request, volume
+    /// What the phone's state does to the app, and what the servers ask of it: diagnostics on request, volume
     /// and calls, Wi-Fi lost and back, policies from the settings.
     /// </summary>
     [Collection(RuntimeCollection.Name)]

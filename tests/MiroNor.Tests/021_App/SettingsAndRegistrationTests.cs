@@ -17,7 +17,7 @@ namespace MiroNor.Tests.App
 {
     /// <summary>
     /// Settings from the configuration server, the device registration, the socket receiver and the settings screen on the
-    /// stand-in phone (A5, A6, A8, A11).
+    /// stand-in phone.
     /// </summary>
     [Collection(RuntimeCollection.Name)]
     public sealed class SettingsAndRegistrationTests

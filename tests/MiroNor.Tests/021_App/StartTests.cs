@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MiroNor.Tests.App
 {
-    /// <summary>The app's start, sign-in, restart and account on the stand-in phone against the stand-in servers (A1-A4).</summary>
+    /// <summary>The app's start, sign-in, restart and account on the stand-in phone against the stand-in servers.</summary>
     [Collection(RuntimeCollection.Name)]
     public sealed class StartTests
     {

@@ -23,7 +23,7 @@ using Strings = MiroNor.NotificationReceiver.Portable.Resources.Strings;
 
 namespace MiroNor.Tests.MessageCentre
 {
-    /// <summary>A1, A6, A10-A12, A14: the app's BackgroundService in the started and signed-in app, against the stand-in servers.</summary>
+    /// <summary>The app's BackgroundService in the started and signed-in app, against the stand-in servers.</summary>
     [Collection(RuntimeCollection.Name)]
     public class AppRuntimeTests
     {

@@ -16,7 +16,7 @@ using ReceiverSettings = MiroNor.NotificationReceiver.Portable.Settings.Settings
 
 namespace MiroNor.Tests.MessageCentre
 {
-    /// <summary>A9/A11: 022's NotificationManager queues the popups of the notifications it is asked to open.</summary>
+    /// <summary>022's NotificationManager queues the popups of the notifications it is asked to open.</summary>
     public class NotificationManagerTests
     {
         [Fact]

@@ -15,7 +15,7 @@ using SentNotification = MiroNor.MessageCentre.API.Common.Notification;
 
 namespace MiroNor.Tests.MessageCentre
 {
-    /// <summary>A8-A10: what the app's NotificationProvider does with stored notifications: expiry, resending, the list.</summary>
+    /// <summary>What the app's NotificationProvider does with stored notifications: expiry, resending, the list.</summary>
     public class ProviderTests
     {
         private static SentNotification Alert(string subject, int priority = Priority.High, int timeSpan = 600) =>

@@ -13,7 +13,7 @@ using SentNotification = MiroNor.MessageCentre.API.Common.Notification;
 
 namespace MiroNor.Tests.MessageCentre
 {
-    /// <summary>A7-A9: notifications sent through the MessageCentre's admin route reach the app's NotificationProvider and its replies reach the MessageCentre.</summary>
+    /// <summary>Notifications sent through the MessageCentre's admin route reach the app's NotificationProvider and its replies reach the MessageCentre.</summary>
     public class ReceiveAndReplyTests
     {
         private static SentNotification Alert() =>

@@ -25,7 +25,7 @@ namespace MiroNor.Tests.MessageCentre
     /// <summary>
     /// The MessageCentre server on a free port, and the app's notification side as 022's set-up registers it
     /// (NotificationReceiver.Portable.Application.Setup(): data provider, MessageCentre client, notification service,
-    /// settings, channels, provider) in a container with only the services these jobs need (a full start needs the
+    /// settings, channels, provider) in a container with only the services these tests need (a full start needs the
     /// Android platform); SQLite on a temp file; a clock 20 times faster than real time (the provider handles one
     /// message per second). Started as the BackgroundService starts it: channels' receivers and senders, then Start.
     /// </summary>

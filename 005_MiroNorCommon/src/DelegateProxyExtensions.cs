@@ -25,15 +25,15 @@ namespace MiroNor.Common.Proxy
     }
 
     [Pure, NotNull]
-    public static RetryDelegateProxy<T> ForAtLeast<T> ([NotNull] this RetryDelegateProxy<T> retryDelegateProxy, TimeSpan retryTimout)
+    public static RetryDelegateProxy<T> ForAtLeast<T> ([NotNull] this RetryDelegateProxy<T> retryDelegateProxy, TimeSpan retryTimeout)
     {
-      return retryDelegateProxy.ButWith (new TimeoutRetryStrategy (retryTimout));
+      return retryDelegateProxy.ButWith (new TimeoutRetryStrategy (retryTimeout));
     }
 
     [Pure, NotNull]
-    public static RetryDelegateProxy<T> ForAtLeast<T>([NotNull] this RetryDelegateProxy<T> retryDelegateProxy, TimeSpan retryTimout, [NotNull] Timing.IClock clock)
+    public static RetryDelegateProxy<T> ForAtLeast<T>([NotNull] this RetryDelegateProxy<T> retryDelegateProxy, TimeSpan retryTimeout, [NotNull] Timing.IClock clock)
     {
-      return retryDelegateProxy.ButWith(new TimeoutRetryStrategy(retryTimout, clock));
+      return retryDelegateProxy.ButWith(new TimeoutRetryStrategy(retryTimeout, clock));
     }
 
     [Pure, NotNull]

@@ -98,7 +98,7 @@ namespace MiroNor.Common.Configuration
             return result;
         }
 
-        private void ClearPendingsUpdates(Type type = default)
+        private void ClearPendingUpdates(Type type = default)
         {
             if (type != null)
             {
@@ -111,23 +111,23 @@ namespace MiroNor.Common.Configuration
 
         private void PersistChanges(Type type = default)
         {
-            foreach (IGrouping<Type, Tuple<Type, IDictionary<string, object>>> pendingsUpdates in GetPendingUpdates(type))
+            foreach (IGrouping<Type, Tuple<Type, IDictionary<string, object>>> pendingUpdates in GetPendingUpdates(type))
             {
-                var appSettingsType = pendingsUpdates.Key;
+                var appSettingsType = pendingUpdates.Key;
 
                 var observableCurrType = typeof(IObservableValue<>).MakeGenericType(appSettingsType);
                 var currentSettings = _settings.FirstOrDefault(kvp => kvp.Key == observableCurrType).Value?.Value;
 
                 var clone = currentSettings?.Clone() ?? (IAppSettings)Activator.CreateInstance(appSettingsType);
 
-                foreach (KeyValuePair<string, object> item in pendingsUpdates.SelectMany(x => x.Item2))
+                foreach (KeyValuePair<string, object> item in pendingUpdates.SelectMany(x => x.Item2))
                     appSettingsType.GetRuntimeProperty(item.Key)?.SetValue(clone, item.Value);
 
                 var applyUpdateMethod = GetType().GetTypeInfo().GetDeclaredMethod(nameof(ApplyUpdate))?.MakeGenericMethod(appSettingsType);
                 applyUpdateMethod?.Invoke(this, new object[] { clone });
             }
 
-            ClearPendingsUpdates(type);
+            ClearPendingUpdates(type);
         }
 
         object IMergePolicy.GetMergedValue(System.Reflection.PropertyInfo property, object leftHandValue, object rightHandValue)

@@ -26,7 +26,7 @@ namespace MiroNor.Common.Log
         }
       }
 
-      public bool IsFormatable(IDictionary<string, object> parameters)
+      public bool IsFormattable(IDictionary<string, object> parameters)
       {
         return false;
       }
@@ -56,7 +56,7 @@ namespace MiroNor.Common.Log
         }
       }
 
-      public bool IsFormatable(IDictionary<string, object> parameters)
+      public bool IsFormattable(IDictionary<string, object> parameters)
       {
         return true;
       }

@@ -226,7 +226,7 @@ namespace MiroNor.Common.Text
                 }
             }
 
-            private UriParts DownsteamDetectedParts
+            private UriParts DownstreamDetectedParts
             {
                 get
                 {
@@ -244,11 +244,11 @@ namespace MiroNor.Common.Text
             {
                 get
                 {
-                    var downstreamHighest = DownsteamDetectedParts.Highest();
+                    var downstreamHighest = DownstreamDetectedParts.Highest();
                     var upstreamLowest = UpstreamDetectedParts.Lowest();
 
                     var lower = UriParts.None;
-                    if (DownsteamDetectedParts != UriParts.None)
+                    if (DownstreamDetectedParts != UriParts.None)
                     {
                         lower = downstreamHighest.ManyOccurrencesAllowed()
                             ? downstreamHighest.LowerParts()

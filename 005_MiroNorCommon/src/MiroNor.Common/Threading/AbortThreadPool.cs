@@ -8,7 +8,7 @@ namespace MiroNor.Common.Threading
     {
         private readonly IThreadPool _inner;
 
-        private readonly ConditionalWeakTable<Action, CancellationTokenSource> _actionCancellactions =
+        private readonly ConditionalWeakTable<Action, CancellationTokenSource> _actionCancellations =
             new ConditionalWeakTable<Action, CancellationTokenSource>();
 
         public AbortThreadPool(IThreadPool innerThreadPool)
@@ -50,7 +50,7 @@ namespace MiroNor.Common.Threading
 
         private CancellationTokenSource GetCancellationSource(Action action)
         {
-            return _actionCancellactions.GetValue(action, _ => new CancellationTokenSource());
+            return _actionCancellations.GetValue(action, _ => new CancellationTokenSource());
         }
 
         private Action PrepareForAbort(Action action)

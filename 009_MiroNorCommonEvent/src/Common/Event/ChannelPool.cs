@@ -63,7 +63,7 @@ namespace MiroNor.Common.Event {
             WcfChannel.Destroy(channel as IChannel);
             Interlocked.Decrement(ref _outstandingChannels);
 
-            DetroyChannelFactoryIfComplete();
+            DestroyChannelFactoryIfComplete();
         }
 
         public void Take(ChannelAction channelAction, Action noChannelAction) {
@@ -101,10 +101,10 @@ namespace MiroNor.Common.Event {
                 return;
 
             ChangeStatus(stat => stat.ChangeState(CommunicationState.Closed));
-            DetroyChannelFactoryIfComplete();
+            DestroyChannelFactoryIfComplete();
         }
 
-        private void DetroyChannelFactoryIfComplete() {
+        private void DestroyChannelFactoryIfComplete() {
             if (_isDisposed && Volatile.Read(ref _outstandingChannels) <= 0) {
                 WcfChannel.Destroy(_channelFactory);
             }

@@ -45,10 +45,10 @@ namespace MiroNor.Common.Event
 
 			foreach (EventFilter filter in filters)
 			{
-				var asGroping = filter as GroupingEventFilter;
-				if (asGroping != null && asGroping.Grouping == grouping)
+				var asGrouping = filter as GroupingEventFilter;
+				if (asGrouping != null && asGrouping.Grouping == grouping)
 				{
-					newFilters.AddRange(asGroping.Filters);
+					newFilters.AddRange(asGrouping.Filters);
 				}
 				else
 				{

@@ -15,7 +15,7 @@ namespace MiroNor.Common.Log
 
       IEnumerable<string> ExpectedParameters { get; }
 
-      bool IsFormatable(IDictionary<string, object> parameters);
+      bool IsFormattable(IDictionary<string, object> parameters);
 
       string Format(IDictionary<string, object> parameters);
    }

@@ -24,7 +24,7 @@ namespace MiroNor.Common.Net.Http
 
         Task<HttpResponse> PerformRequestAsync(WebApiRequest request);
 
-        Task<HttpResponse<TRespose>> PerformRequestAsync<TRespose>(WebApiRequest request);
+        Task<HttpResponse<TResponse>> PerformRequestAsync<TResponse>(WebApiRequest request);
 
         void AddResponseBehavior(HttpStatusCode statusCode, IWebApiResponseBehavior behavior);
 

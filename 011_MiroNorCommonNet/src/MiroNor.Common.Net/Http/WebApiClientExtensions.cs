@@ -678,7 +678,7 @@ namespace MiroNor.Common.Net.Http
 			#region - Implementation of IWebApiClient by invocation -
 
 			public Task<HttpResponse>              PerformRequestAsync(WebApiRequest request)           => Wrapped.PerformRequestAsync(request);
-			public Task<HttpResponse<TRespose>>    PerformRequestAsync<TRespose>(WebApiRequest request) => Wrapped.PerformRequestAsync<TRespose>(request);
+			public Task<HttpResponse<TResponse>>    PerformRequestAsync<TResponse>(WebApiRequest request) => Wrapped.PerformRequestAsync<TResponse>(request);
 
 			#endregion
 
@@ -770,10 +770,10 @@ namespace MiroNor.Common.Net.Http
 				return Wrapped.PerformRequestAsync(request);
 			}
 
-			public Task<HttpResponse<TRespose>> PerformRequestAsync<TRespose>(WebApiRequest request)
+			public Task<HttpResponse<TResponse>> PerformRequestAsync<TResponse>(WebApiRequest request)
 			{
 				ApplyUserData(request);
-				return Wrapped.PerformRequestAsync<TRespose>(request);
+				return Wrapped.PerformRequestAsync<TResponse>(request);
 			}
 
 			#endregion

@@ -32,13 +32,13 @@ namespace MiroNor.Common.Net.Http
 			result = Regex.Replace(template, @"{(?<argName>[^}]+)}", m =>
 			{
 				string argName = m.Groups["argName"].Value;
-				if (arguments.TryGetValue(argName, out object argVale))
+				if (arguments.TryGetValue(argName, out object argValue))
 				{
 					remainingArguments.Remove(argName);
-					return argVale switch
+					return argValue switch
 					{
 						DateTime dt => dt.ToString("O"),
-						_ => argVale?.ToString() ?? String.Empty
+						_ => argValue?.ToString() ?? String.Empty
 					};
 				}
 

@@ -78,9 +78,9 @@ namespace MiroNor.Common.Extensions
             {
                 if (policiesSetting == null)
                     continue;
-                foreach (string polizyItem in policiesSetting.Policies.GetDeserializedPolicies())
+                foreach (string policyItem in policiesSetting.Policies.GetDeserializedPolicies())
                 {
-                    policies.Add(polizyItem);
+                    policies.Add(policyItem);
                 }
 
                 foreach (var policyMetadataItem in policiesSetting.PoliciesMetadata.GetDeserializedPoliciesMetadata())

@@ -66,7 +66,7 @@ namespace MiroNor.NotificationReceiver.Portable.ViewModels
         private ConfirmationDialogOptions GetClearCompletedConfirmationDialogOptions()
         {
             var title = Resources.Strings.Caption_DeleteAllCompletedNotificationsConfirmation;
-            var confirmationActuon = FrameworkStrings.Caption_Yes;
+            var confirmationAction = FrameworkStrings.Caption_Yes;
             Func<Task> yesAction = () =>
             {
                 var task = _notificationProvider.ClearCompletedAsync();
@@ -84,7 +84,7 @@ namespace MiroNor.NotificationReceiver.Portable.ViewModels
             var refusalAction = FrameworkStrings.Caption_No;
             Func<Task> noAction = () => Task.CompletedTask;
 
-            return new ConfirmationDialogOptions(title, confirmationActuon, yesAction, refusalAction, noAction);
+            return new ConfirmationDialogOptions(title, confirmationAction, yesAction, refusalAction, noAction);
         }
     }
 }

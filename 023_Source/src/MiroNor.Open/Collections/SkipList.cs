@@ -7,7 +7,7 @@ using MiroNor.Test;
 
 namespace MiroNor.Collections {
 	public sealed class SkipList<T>: IEnumerable<T>, IHasInvariants {
-		#region Fileds
+		#region Fields
 
 		private static readonly XorshiftRandom Random = new XorshiftRandom();
 		internal const int MaxHeight = 16;
@@ -18,7 +18,7 @@ namespace MiroNor.Collections {
 		#endregion
 
 		public SkipList() {
-			_head = SkipListNode<T>.CreatHead(this);
+			_head = SkipListNode<T>.CreateHead(this);
 		}
 
 		void IHasInvariants.CheckInvariants(Invariant invariant) {
@@ -53,7 +53,7 @@ namespace MiroNor.Collections {
 			return GetIndex(link.NextNode) - link.Distance;
 		}
 
-		#region Public mehtod
+		#region Public methods
 		public SkipListNode<T> BinarySearch(Finder finder, out int index) {
 			if (finder == null) {
 				throw new ArgumentNullException(nameof(finder));
@@ -236,7 +236,7 @@ namespace MiroNor.Collections {
 
 	}
 	public sealed class SkipListNode<T> {
-		#region Fileds
+		#region Fields
 		internal readonly SkipList<T>.Link[] Links;
 		private SkipList<T> _list;
 		private T _value;
@@ -290,7 +290,7 @@ namespace MiroNor.Collections {
 		}
 		internal static readonly SkipListNode<T> Tail =
 			new SkipListNode<T>(Enumerable.Repeat(new SkipList<T>.Link(null, int.MaxValue), SkipList<T>.MaxHeight).ToArray());
-		internal static SkipListNode<T> CreatHead(SkipList<T> list) {
+		internal static SkipListNode<T> CreateHead(SkipList<T> list) {
 			return new SkipListNode<T>(list, Enumerable.Repeat(SkipList<T>.Link.ToTail, SkipList<T>.MaxHeight).ToArray(), default(T));
 		}
 	}

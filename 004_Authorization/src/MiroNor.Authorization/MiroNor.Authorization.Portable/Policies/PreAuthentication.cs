@@ -96,7 +96,7 @@ namespace MiroNor.Authorization.Portable.Policies
                 {
                     try
                     {
-                        SetRequireExplicitLoginOnProxyBasedOnSingInAttempt();
+                        SetRequireExplicitLoginOnProxyBasedOnSignInAttempt();
                         if (_requestBehavior != null)
                         {
                             // checking whether configuration really changed
@@ -136,7 +136,7 @@ namespace MiroNor.Authorization.Portable.Policies
 
         private bool TryReset()
         {
-            SetRequireExplicitLoginOnProxyBasedOnSingInAttempt();
+            SetRequireExplicitLoginOnProxyBasedOnSignInAttempt();
 
             if (!IsSet())
             {
@@ -178,7 +178,7 @@ namespace MiroNor.Authorization.Portable.Policies
             return !string.Equals(currentSignInUserName, attemptUserName, StringComparison.InvariantCultureIgnoreCase);
         }
 
-        private void SetRequireExplicitLoginOnProxyBasedOnSingInAttempt()
+        private void SetRequireExplicitLoginOnProxyBasedOnSignInAttempt()
         {
             var requiredValue = IsAppSignInAttemptRequiresExplicitLoginOnProxy();
             if (RequireExplicitLoginOnProxy != requiredValue)

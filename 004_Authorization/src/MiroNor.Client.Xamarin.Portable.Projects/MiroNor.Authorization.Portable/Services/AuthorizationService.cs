@@ -183,7 +183,7 @@ namespace MiroNor.Authorization.Portable.Services
                     return result.Task;
                 }                
 
-                RenewAcessTokenInBackground(renewTcs, getNewToken);
+                RenewAccessTokenInBackground(renewTcs, getNewToken);
             }
             else
             {
@@ -192,11 +192,11 @@ namespace MiroNor.Authorization.Portable.Services
 
                 if (existing != null)
                 {
-                    existing.Task.ContinueWith(t => RenewAcessTokenInBackground(renewTcs, getNewToken));
+                    existing.Task.ContinueWith(t => RenewAccessTokenInBackground(renewTcs, getNewToken));
                 }
                 else
                 {
-                    RenewAcessTokenInBackground(renewTcs, getNewToken);
+                    RenewAccessTokenInBackground(renewTcs, getNewToken);
                 }
             }
 
@@ -217,7 +217,7 @@ namespace MiroNor.Authorization.Portable.Services
             return renewTcs.Task;
         }
 
-        private void RenewAcessTokenInBackground(TaskCompletionSource<bool> renewTcs, bool getNewToken)
+        private void RenewAccessTokenInBackground(TaskCompletionSource<bool> renewTcs, bool getNewToken)
         {
             _backgroundThread.Run(
                 async () =>

@@ -91,7 +91,7 @@ namespace MiroNor.Common.Configuration
 
         
 
-#region Private & Internal Memebers
+#region Private & Internal Members
 
         private void UpdateAppSettings<TAppSettings>(TAppSettings settings)
             where TAppSettings : class, IAppSettings, new()
@@ -129,7 +129,7 @@ namespace MiroNor.Common.Configuration
             return updates;
         }
 
-        private void ClearPendingsUpdates(Type type = null)
+        private void ClearPendingUpdates(Type type = null)
         {
             if (type != null)
             {
@@ -152,7 +152,7 @@ namespace MiroNor.Common.Configuration
                     .Invoke(this, new object[] { channel, updates.SelectMany(x => x.Item2).ToList() });
             }
 
-            ClearPendingsUpdates(type);
+            ClearPendingUpdates(type);
         }
 
         public IObservableValue<TAppSettings> Get<TAppSettings>()

@@ -418,7 +418,7 @@ namespace MiroNor.Common.Droid.Application.Permissions
                 {
                     return Settings.CanDrawOverlays(context);
                 }
-                for (int attemps = 0; attemps < 10; attemps++)
+                for (int attempts = 0; attempts < 10; attempts++)
                 {
                     Thread.Sleep(10);
                     if (Settings.CanDrawOverlays(context))

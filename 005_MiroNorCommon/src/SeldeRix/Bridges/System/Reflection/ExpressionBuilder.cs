@@ -111,11 +111,11 @@ namespace MiroNor.Common.Reflection
 
 		private static Expression ValueOrDefault(this Expression expression, Type expectedType, object fallbackValue)
 		{
-			Expression emptyContstant;
+			Expression emptyConstant;
 			if (fallbackValue == null)
-				emptyContstant = Expression.Default(expectedType);
+				emptyConstant = Expression.Default(expectedType);
 			else if (expectedType.IsInstanceOfType(fallbackValue))
-				emptyContstant = Expression.Constant(fallbackValue, expectedType);
+				emptyConstant = Expression.Constant(fallbackValue, expectedType);
 			else
 				throw new ArgumentException("Fallback value is invalid, should be null or an instance of <expectedType>", nameof(fallbackValue));
 			
@@ -123,7 +123,7 @@ namespace MiroNor.Common.Reflection
 			{
 				if (!expression.Type.IsValueType)
 				{
-					return Expression.Coalesce(expression, emptyContstant);
+					return Expression.Coalesce(expression, emptyConstant);
 				} else
 					return expression;
 			} else if (expectedType == typeof(object))
@@ -132,19 +132,19 @@ namespace MiroNor.Common.Reflection
 				if (expression.Type.IsValueType)
 					return Expression.Convert(expression, expectedType);
 				else
-					return Expression.Coalesce(expression, emptyContstant);
+					return Expression.Coalesce(expression, emptyConstant);
 			} else if (expectedType.IsAssignableFrom(expression.Type))
 			{
 				// C# cast, only valid with reference types
-				return Expression.Coalesce(Expression.Convert(expression, expectedType), emptyContstant);
+				return Expression.Coalesce(Expression.Convert(expression, expectedType), emptyConstant);
 			} else if (expectedType == typeof(string))
 			{
 				// every object should implement the ToString() method, it is defined on System.Object.
-				// ToString() will return null for myObj == null, so we don't need to take into account the coalesce on empty contstant.
-				return Expression.Coalesce(expression.InvokeMethod("ToString"), emptyContstant);
+				// ToString() will return null for myObj == null, so we don't need to take into account the coalesce on empty constant.
+				return Expression.Coalesce(expression.InvokeMethod("ToString"), emptyConstant);
 			} else
 			{
-				return emptyContstant;
+				return emptyConstant;
 			}
 		}
 

@@ -50,7 +50,7 @@ namespace MiroNor.Common.Droid.Device
 
         public async Task<IEnumerable<WifiNetworkInfo>> GetAvailableNetworks(TimeSpan timeout)
         {
-            var scanResult = await new WifiScaner(_context!, _wifiManager!).GetScanResult(timeout);
+            var scanResult = await new WifiScanner(_context!, _wifiManager!).GetScanResult(timeout);
             return scanResult.Select(r => new WifiNetworkInfo
             {
                 SSID = r.Ssid!,
@@ -96,12 +96,12 @@ namespace MiroNor.Common.Droid.Device
             return Math.Min(Math.Max(2 * (dBm + 100) / 100d, 0), 1);
         }
 
-        private class WifiScaner : BroadcastReceiver
+        private class WifiScanner : BroadcastReceiver
         {
             private readonly Context _context;
             private readonly global::Android.Net.Wifi.WifiManager _wifiManager;
             private IList<ScanResult>? _scanResult;
-            public WifiScaner(Context context, global::Android.Net.Wifi.WifiManager wifiManager)
+            public WifiScanner(Context context, global::Android.Net.Wifi.WifiManager wifiManager)
             {
                 _context = context;
                 _wifiManager = wifiManager;

@@ -7,12 +7,12 @@ namespace MiroNor.Common.Droid.Application.Permissions
     public class SpecialPermission : NormalPermission
     {
         private readonly Func<Context, Intent> _getIntent;
-        private readonly Func<Context, bool> _isGrnated;
+        private readonly Func<Context, bool> _isGranted;
 
-        internal SpecialPermission([NotNull] string id, [NotNull] string name, [NotNull] Func<Context, Intent> getIntent, [NotNull] Func<Context, bool> isGrnated) : base(id, name)
+        internal SpecialPermission([NotNull] string id, [NotNull] string name, [NotNull] Func<Context, Intent> getIntent, [NotNull] Func<Context, bool> isGranted) : base(id, name)
         {
             _getIntent = getIntent ?? throw new ArgumentNullException(nameof(getIntent));
-            _isGrnated = isGrnated ?? throw new ArgumentNullException(nameof(isGrnated));
+            _isGranted = isGranted ?? throw new ArgumentNullException(nameof(isGranted));
         }
 
         public Intent GetIntent(Context context)
@@ -22,7 +22,7 @@ namespace MiroNor.Common.Droid.Application.Permissions
 
         public bool IsGranted(Context context)
         {
-            return _isGrnated(context);
+            return _isGranted(context);
         }
     }
 }

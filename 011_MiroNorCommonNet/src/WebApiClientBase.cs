@@ -234,8 +234,8 @@ namespace MiroNor.Common.Net.Http
                 case WebException webException:
                     return HttpResponse<TResponse>.From(webException, (HttpStatusCode)((webException.Response as HttpWebResponse)?.StatusCode ?? HttpStatusCode.InternalServerError));
 
-                case HttpRequestException wexei when wexei.GetBaseException() != wexei:
-                    return HttpResponseFromException<TResponse>(wexei.GetBaseException());
+                case HttpRequestException requestException when requestException.GetBaseException() != requestException:
+                    return HttpResponseFromException<TResponse>(requestException.GetBaseException());
             }
 
             return HttpResponse<TResponse>.From(ex, HttpStatusCode.InternalServerError);

@@ -247,8 +247,8 @@ namespace MiroNor.Common.Config
             if (_hasDefault)
             {
                 var raw = tryGetRaw(dictionary);
-                if (raw.HasValue && TryConvert(raw.Value, out var result1))
-                    return result1;
+                if (raw.HasValue && TryConvert(raw.Value, out var converted))
+                    return converted;
                 return _default;
             }
 

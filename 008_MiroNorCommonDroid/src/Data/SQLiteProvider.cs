@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Java.Lang;
-using JavaEnvironment = System.Environment;
 using MiroNor.Common.SQLite;
 using MiroNor.Common.Annotations;
 
@@ -43,7 +42,7 @@ namespace MiroNor.Common.Droid.Data
 		/// <returns>The <see cref="string"/>.</returns>
 		public string GetDatabasePath()
 		{
-			return Path.Combine(JavaEnvironment.GetFolderPath(JavaEnvironment.SpecialFolder.Personal), _databaseName);
+			return Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), _databaseName);
 		}
 	}
 }

@@ -195,8 +195,7 @@ namespace MiroNor.Common.Net
                 // inject the route name as a new container name
                 var inject = Clone();
                 inject.Name = name;
-                var result1 = NewContainer(Name, inject);
-                return result1;
+                return NewContainer(Name, inject);
             }
 
             if (string.IsNullOrEmpty(Name))

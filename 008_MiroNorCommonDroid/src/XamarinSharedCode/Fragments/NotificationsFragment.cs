@@ -52,14 +52,14 @@ namespace MiroNor.Common.Droid.Fragments
 
             IServiceLocator locator = ServiceLocator.Instance;
             using (ILifeTimeInstance<ILogging> lti = locator.GetService<ILogging>())
-            using (ILifeTimeInstance<INotificationsChannel> ltn = locator.GetService<INotificationsChannel>())
-            using (ILifeTimeInstance<ISnackBarNotifier> ltsbn = locator.GetService<ISnackBarNotifier>())
-            using (ILifeTimeInstance<NotificationsListViewModel> ltvm = locator.GetService<NotificationsListViewModel>())
+            using (ILifeTimeInstance<INotificationsChannel> channel = locator.GetService<INotificationsChannel>())
+            using (ILifeTimeInstance<ISnackBarNotifier> snackBarNotifier = locator.GetService<ISnackBarNotifier>())
+            using (ILifeTimeInstance<NotificationsListViewModel> viewModel = locator.GetService<NotificationsListViewModel>())
             {
                 _logContext = lti.Instance;
-                _notificationsChannel = ltn.Instance;
-                _snackBar = ltsbn.Instance;
-                _viewModel = ltvm.Instance;
+                _notificationsChannel = channel.Instance;
+                _snackBar = snackBarNotifier.Instance;
+                _viewModel = viewModel.Instance;
             }
 
             ConfigureView();

@@ -28,16 +28,16 @@ namespace MiroNor.Common.Application
 
             var start = CreateTransition(States.Idle, States.Restoring);
             AddTransition(nameof(Transitions.Start), start);
-            var actived = CreateTransition(States.Restoring, States.Active);
-            var activeing = CreateTransition(States.Activating, States.Active);
-            AddTransition(nameof(Transitions.UnPaused), actived, activeing);
+            var restoringToActive = CreateTransition(States.Restoring, States.Active);
+            var activatingToActive = CreateTransition(States.Activating, States.Active);
+            AddTransition(nameof(Transitions.UnPaused), restoringToActive, activatingToActive);
             var paused = CreateTransition(States.Restoring, States.Paused);
             var pausedEx = CreateTransition(States.Pausing, States.Paused);
             AddTransition(nameof(Transitions.Paused), paused, pausedEx);
             var pause = CreateTransition(States.Active, States.Pausing);
             AddTransition(nameof(Transitions.Pause), pause);
-            var activing = CreateTransition(States.Paused, States.Activating);
-            AddTransition(nameof(Transitions.UnPause), activing);
+            var pausedToActivating = CreateTransition(States.Paused, States.Activating);
+            AddTransition(nameof(Transitions.UnPause), pausedToActivating);
             var stop1 = CreateTransition(States.Idle, States.Idle);
             var stop2 = CreateTransition(States.Restoring, States.Idle);
             var stop3 = CreateTransition(States.Activating, States.Idle);

@@ -19,9 +19,9 @@ namespace MiroNor.Common.Event.WebSocket
                 ? nameFilter
                 : "*";
             Promiscuous = parameters.TryGetValue("Promiscuous", out var promiscuous)
-                          && bool.TryParse(promiscuous, out var prmcs) && prmcs;
+                          && bool.TryParse(promiscuous, out var isPromiscuous) && isPromiscuous;
             Bidirectional = parameters.TryGetValue("Bidirectional", out var bidirectional)
-                            && bool.TryParse(bidirectional, out var bidir) && bidir;
+                            && bool.TryParse(bidirectional, out var isBidirectional) && isBidirectional;
         }
 
         public string NameFilter { get; set; }

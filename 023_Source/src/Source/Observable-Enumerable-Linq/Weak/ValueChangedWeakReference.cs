@@ -4,22 +4,22 @@ namespace MiroNor.Linq
 {
 	internal sealed partial class ValueChangedWeakReference : IDisposable
 	{
-		private readonly EventHandler<ValueChangedEventArgs> _vceh;
+		private readonly EventHandler<ValueChangedEventArgs> _handler;
 		private readonly Registration _registration;
 
-		public ValueChangedWeakReference(IObservableValue value, EventHandler<ValueChangedEventArgs> vceh)
+		public ValueChangedWeakReference(IObservableValue value, EventHandler<ValueChangedEventArgs> handler)
 		{
 			if (value == null)
 			{
 				throw new ArgumentNullException(nameof(value));
 			}
 
-			if (vceh == null)
+			if (handler == null)
 			{
-				throw new ArgumentNullException(nameof(vceh));
+				throw new ArgumentNullException(nameof(handler));
 			}
 
-			_vceh = vceh;
+			_handler = handler;
 
 			_registration = new Registration(this, value);
 		}
@@ -53,7 +53,7 @@ namespace MiroNor.Linq
 					Deregister();
 					return;
 				}
-				target._vceh(sender, e);
+				target._handler(sender, e);
 			}
 
 			public void Deregister()

@@ -42,7 +42,7 @@ namespace MiroNor.Common.Droid.Extensions
         {
             if (service == null) return;
 
-            StartAsForeground(service, 1234, launcherType, icon, title, text, channelId);
+            StartAsForeground(service, MiroNor.Common.Droid.Application.BaseApplication.AppStatusNotificationId, launcherType, icon, title, text, channelId);
         }
 
         /// <summary>

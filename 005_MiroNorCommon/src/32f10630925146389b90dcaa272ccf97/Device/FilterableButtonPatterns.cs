@@ -55,8 +55,7 @@ namespace MiroNor.Common.Device
             Log($"Handling `{button}`({(int)holdingTime.TotalMilliseconds} ms). The action is: `{action}`.");
             Apply(() =>
             {
-                var current = new ButtonPatternAction(button, _sequenceLength++, action);
-                return current;
+                return new ButtonPatternAction(button, _sequenceLength++, action);
             });
         }
 

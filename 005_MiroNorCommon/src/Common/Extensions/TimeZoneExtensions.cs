@@ -22,8 +22,7 @@ namespace MiroNor.Common.Extensions
                 {
                     try
                     {
-                        var result = TimeZoneInfo.FindSystemTimeZoneById(tz);
-                        return result;
+                        return TimeZoneInfo.FindSystemTimeZoneById(tz);
                     }
                     catch (TimeZoneNotFoundException)
                     {

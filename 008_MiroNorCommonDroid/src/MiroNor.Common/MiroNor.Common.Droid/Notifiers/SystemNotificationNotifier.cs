@@ -198,7 +198,7 @@ namespace MiroNor.Common.Droid.Notifiers {
                 var id = Interlocked.Increment(ref _nextId);
 
                 // Base service notification ID is 1234, avoid colliding with that...
-                if (id == 1234) {
+                if (id == BaseApplication.AppStatusNotificationId) {
                     return GetNextNotificationId();
                 }
 
@@ -607,7 +607,7 @@ namespace MiroNor.Common.Droid.Notifiers {
                 _owner._notificationResolvers.TryGetValue(_notificationId, out var storedResolve);
 
                 try {
-                    if (notificationId != 1234) {
+                    if (notificationId != BaseApplication.AppStatusNotificationId) {
                         _owner.DismissNotification(notificationId);
                     }
 

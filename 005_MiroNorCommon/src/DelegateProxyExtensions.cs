@@ -21,7 +21,7 @@ namespace MiroNor.Common.Proxy
     [Pure, NotNull, Obsolete ("Putting a retry around a retry is probably not as intended.", true)]
     public static RetryDelegateProxy<T> Retry<T>([NotNull] this RetryDelegateProxy<T> innerProxy)
     {
-      return new RetryDelegateProxy<T>((IDelegateProxy<T>) innerProxy);
+      return new RetryDelegateProxy<T>(innerProxy);
     }
 
     [Pure, NotNull]

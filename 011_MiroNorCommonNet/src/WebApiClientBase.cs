@@ -232,7 +232,7 @@ namespace MiroNor.Common.Net.Http
                     return HttpResponse<TResponse>.From(new Exception(Strings.WebApiClient_ConnectionTimeout), HttpStatusCode.RequestTimeout);
 
                 case WebException webException:
-                    return HttpResponse<TResponse>.From(webException, (HttpStatusCode)((webException.Response as HttpWebResponse)?.StatusCode ?? HttpStatusCode.InternalServerError));
+                    return HttpResponse<TResponse>.From(webException, (webException.Response as HttpWebResponse)?.StatusCode ?? HttpStatusCode.InternalServerError);
 
                 case HttpRequestException requestException when requestException.GetBaseException() != requestException:
                     return HttpResponseFromException<TResponse>(requestException.GetBaseException());

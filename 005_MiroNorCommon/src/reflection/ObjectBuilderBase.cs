@@ -232,13 +232,13 @@ namespace MiroNor.Common.Reflection
       if (raw is T) return raw;
       if (raw is string s)
       {
-        if (tryParse(s, out var parsed)) return (object)parsed;
+        if (tryParse(s, out var parsed)) return parsed;
         return (MethodResult<object>)ConvertException(raw, typeof(T));
       }
 
       if (raw == null || convert == null) return (MethodResult<object>)ConvertException(raw, typeof(T));
 
-      try { return (object)convert(raw); }
+      try { return convert(raw); }
       catch (Exception e) { return (MethodResult<object>)ConvertException(raw, typeof(T), e); }
     }
 
@@ -435,7 +435,7 @@ namespace MiroNor.Common.Reflection
     {
       if (!maybe.HasValue) return (MethodResult<object>)new KeyNotFoundException();
       var value = maybe.Value;
-      if (value is string s && Enum.TryParse<TEnum>(s, true, out var r1)) return (object)r1;
+      if (value is string s && Enum.TryParse<TEnum>(s, true, out var r1)) return r1;
       if (value != null && !(value is string))
       {
         try

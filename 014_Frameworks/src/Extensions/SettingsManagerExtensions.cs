@@ -49,7 +49,7 @@ namespace MiroNor.Configuration.API.Runtime
 		/// <param name="this">The <see cref="ISettingsManager"/>.</param>
 		[CanBeNull]
 		public static string GetRemoteSettingsHash([NotNull] this ISettingsManager @this)
-			=> @this.GetOrDefault<string>(RemoteSettingsHashKey, (string) null);
+			=> @this.GetOrDefault<string>(RemoteSettingsHashKey, null);
 
 		/// <summary>
 		/// Sets the remote settings hash.

@@ -21,7 +21,7 @@ namespace MiroNor.Authorization.API.Runtime.Domains
 
         public async Task<IEnumerable<DomainInfo>> GetAsync(OptionalArguments optionalArguments = null, CancellationToken cancellationToken = default)
         {
-            Guid userDomain = ((IDomain)MiroNor.Authorization.Common.Domain.Current).Huid;
+            Guid userDomain = MiroNor.Authorization.Common.Domain.Current.Huid;
 
             return (await GetDomainsAsync(cancellationToken)).Where(d => ((Huid)d.Huid).IsDescendantOrSelfOf(RootVisibleDomain) || d.Huid == userDomain).ToList();
         }
@@ -43,7 +43,7 @@ namespace MiroNor.Authorization.API.Runtime.Domains
             if(!((Huid)domain.ParentId.Value).IsDescendantOrSelfOf(RootVisibleDomain))
                 throw new WebApiException(Strings.Error_AddingNewChildDomainsIsNotAllowed, HttpStatusCode.Forbidden);
 
-            var userDomain = (Huid)((IDomain)MiroNor.Authorization.Common.Domain.Current).Huid;
+            var userDomain = (Huid)MiroNor.Authorization.Common.Domain.Current.Huid;
 
             var parentHuid = (Huid)(domain.ParentId ?? (Guid)(userDomain.IsDescendantOrSelfOf(RootVisibleDomain) ? userDomain : RootVisibleDomain));
 

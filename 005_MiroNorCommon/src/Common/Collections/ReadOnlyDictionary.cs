@@ -120,7 +120,7 @@ namespace MiroNor.Common.Collections
                 return;
             }
 
-            ((ICollection)Source.ToArray()).CopyTo(array, index);
+            Source.ToArray().CopyTo(array, index);
         }
 
         IDictionaryEnumerator IDictionary.GetEnumerator()

@@ -68,7 +68,7 @@ namespace MiroNor.Common.Timing
             else if (@this.Frequency % frequency != 0)
                 throw new InvalidOperationException(string.Format("Frequency {0} is not an exact multiple of {1}", frequency, @this.Frequency));
 
-            return new FrequencyAdaptedTickSource(@this, (double)frequency / (double)@this.Frequency);
+            return new FrequencyAdaptedTickSource(@this, (double)frequency / @this.Frequency);
         }
 
         private class FrequencyAdaptedTickSource : ITickSource

@@ -20,7 +20,7 @@ namespace MiroNor.Common.Configuration
         public static void RegisterConfiguration<TAppSettings>(this IServiceContainer @this, Configuration config) where TAppSettings : class, IAppSettings, new()
         {
             var observableSettings = config.Get<TAppSettings>();
-            ((IServiceContainerBuilder)@this).RegisterService<TAppSettings>(() => LifeTimeInstance.Observable<TAppSettings>(observableSettings));
+            @this.RegisterService<TAppSettings>(() => LifeTimeInstance.Observable<TAppSettings>(observableSettings));
         }
     }
 }

@@ -106,7 +106,7 @@ namespace MiroNor.Common.Droid.Activities
           : base(activity, drawerLayout, toolbar, openDrawerContentDescRes, closeDrawerContentDescRes)
       {
         _activity = activity;
-        _inputMethodManager = (InputMethodManager)((Context)_activity).GetSystemService(InputMethodService);
+        _inputMethodManager = (InputMethodManager)_activity.GetSystemService(InputMethodService);
       }
 
       public override void OnDrawerOpened(View drawerView)

@@ -94,7 +94,7 @@ namespace MiroNor.Common.Net.Http
 
             try
             {
-                return (TRet)(object)Convert.ChangeType(headerVal, targetType);
+                return (TRet)Convert.ChangeType(headerVal, targetType);
             }
             catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
             {

@@ -36,7 +36,7 @@ namespace MiroNor.DeviceRegistration.Portable.Diagnostic
 
 			try
 			{
-				await LoadingOverlay.Current.ShowFor(async () => await _registrationService.SendSettingsAsync((IDictionary<string, IDictionary<string, object>>)settings).ConfigureAwait(false)).ConfigureAwait(false);
+				await LoadingOverlay.Current.ShowFor(async () => await _registrationService.SendSettingsAsync(settings).ConfigureAwait(false)).ConfigureAwait(false);
 				_notificationsChannel.NotifyWithMessage(Strings.SendSettingsSucceeded);
 			}
 			catch (Exception ex)

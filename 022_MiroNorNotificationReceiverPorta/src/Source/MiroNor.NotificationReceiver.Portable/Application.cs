@@ -312,7 +312,7 @@ namespace MiroNor.NotificationReceiver.Portable
 
 				foreach (var request in requests)
 				{
-					permissionManager.Register((IPermissionRequest)request);
+					permissionManager.Register(request);
 				}
 			}
 

@@ -181,7 +181,7 @@ namespace MiroNor.Linq
         {
             if (source == null) throw new ArgumentNullException(nameof(source));
             if (excludes == null) throw new ArgumentNullException(nameof(excludes));
-            return excludes.Length == 0 ? source : new ObservableEnumerableExcept<T>(source, ((IList<T>)excludes).AsObservableEnumerable(), null);
+            return excludes.Length == 0 ? source : new ObservableEnumerableExcept<T>(source, excludes.AsObservableEnumerable(), null);
         }
 
         public static IObservableValue<T> FirstOrDefault<T>(this IObservableEnumerable<T> source, T defaultValue = default(T))

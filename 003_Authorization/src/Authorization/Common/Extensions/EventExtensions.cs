@@ -116,20 +116,20 @@ namespace MiroNor.Authorization.Common.Extensions
         [NotNull]
         public static Event WithUserInfo([NotNull] this EventPrototype @this, [NotNull] PrincipalIdentity identity)
         {
-            ((IDictionary<string, object>)@this.Data)[UserInfoKey] = new Dictionary<string, object>(StringComparer.InvariantCultureIgnoreCase)
+            @this.Data[UserInfoKey] = new Dictionary<string, object>(StringComparer.InvariantCultureIgnoreCase)
                 {
                     { EventDataIdKey, identity.GetUserOrPrincipalId() },
                     { EventDataNameKey, identity.Name }
                 };
 
-            ((IDictionary<string, object>)@this.Data)[SessionInfoKey] = new Dictionary<string, object>(StringComparer.InvariantCultureIgnoreCase)
+            @this.Data[SessionInfoKey] = new Dictionary<string, object>(StringComparer.InvariantCultureIgnoreCase)
                 {
                     { EventDataIdKey, identity.GetSecurityContextId() },
                     { EventDataPrincipalIdKey, identity.Id }
                 };
 
             if (identity.Domain != null)
-                ((IDictionary<string, object>)@this.Data)[DomainInfoKey] = new Dictionary<string, object>(StringComparer.InvariantCultureIgnoreCase)
+                @this.Data[DomainInfoKey] = new Dictionary<string, object>(StringComparer.InvariantCultureIgnoreCase)
                 {
                     { EventDataIdKey, identity.Domain.Huid },
                     { EventDataNameKey, identity.Domain.Name }

@@ -67,7 +67,7 @@ namespace MiroNor.Common.Dependencies
         {
             if (_overlappedLocator.Supports(serviceType))
                 return true;
-            return _baseInquiry != null && ((IServiceLocatorInquiryNonGeneric)_baseInquiry).Supports(serviceType);
+            return _baseInquiry != null && _baseInquiry.Supports(serviceType);
         }
 
         #endregion        

@@ -241,7 +241,7 @@ namespace MiroNor.Common.Parameters
 		/// <returns>
 		/// A <see cref="T:System.Collections.Generic.IEnumerator`1"/> that can be used to iterate through the collection.
 		/// </returns>
-		public IEnumerator<object> GetEnumerator() => (IEnumerator<object>)_items.GetEnumerator();
+		public IEnumerator<object> GetEnumerator() => _items.GetEnumerator();
 
 		/// <summary>
 		/// Determines whether the specified object is equal to the current object.

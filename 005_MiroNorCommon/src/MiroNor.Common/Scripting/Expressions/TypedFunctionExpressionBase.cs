@@ -31,7 +31,7 @@ namespace MiroNor.Common.Scripting.Expressions
         /// Create a new TypedFunctionExpressionBase out of a FunctionExpression
         /// </summary>
         /// <param name="source"></param>
-        protected internal TypedFunctionExpressionBase(FunctionExpression source) : base((FunctionExpressionBase)source)
+        protected internal TypedFunctionExpressionBase(FunctionExpression source) : base(source)
         {
             _functionImpl = source.GetDelegate();
         }

@@ -509,7 +509,7 @@ namespace MiroNor.Common.Droid.Notifiers {
                 Description = description!,
                 CollapseKey = collapseKey!
             };
-            Notify((IActionableNotification)actionNotification);
+            Notify(actionNotification);
         }
 
         /// <summary>

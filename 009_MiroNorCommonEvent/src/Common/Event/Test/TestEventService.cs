@@ -88,7 +88,7 @@ namespace MiroNor.Common.Event.Test
         public IEnumerable<TEvent> GetSentEvents<TEvent>([NotNull] Func<TEvent, bool> predicate = null)
             where TEvent : EventPrototype, new()
         {
-            var filter = (EventFilter)(EventFilterWrapper)EventMetaData<TEvent>.Filter;
+            var filter = (EventFilter)EventMetaData<TEvent>.Filter;
             if (predicate == null)
             {
                 predicate = _ => true;

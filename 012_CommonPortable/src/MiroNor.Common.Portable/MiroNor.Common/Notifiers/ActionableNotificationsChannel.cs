@@ -26,7 +26,7 @@ namespace MiroNor.Common.Notifiers
         void INotificationsChannel.Add(IResolvableNotification notification, bool show)
         {
             _channel.Add(notification, false, null);
-            if (show) ((IResolvableNotifier)_notifier).Notify(notification);
+            if (show) _notifier.Notify(notification);
         }
 
         public void Add(IActionableNotification notification, bool show, DateTime? scheduledTime)
@@ -43,7 +43,7 @@ namespace MiroNor.Common.Notifiers
         void INotificationsChannel.Add(IResolvableNotification notification, bool show, DateTime? scheduledTime)
         {
             _channel.Add(notification, false, scheduledTime);
-            if (show) ((IResolvableNotifier)_notifier).Notify(notification, scheduledTime);
+            if (show) _notifier.Notify(notification, scheduledTime);
         }
 
         public void Add(IResolvableNotification notification, bool show, TimeSpan interval) =>

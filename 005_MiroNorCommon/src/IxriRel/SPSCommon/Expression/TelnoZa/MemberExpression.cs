@@ -93,7 +93,7 @@ namespace MiroNor.Common.Scripting.Expressions
         {
             if (_memberInfo != null) return;
             var memberType = sourceValue?.GetType() ?? ValueTypeInfo.For(Source.ValueType).StorageType;
-            _memberInfo = memberType.GetProperty(MemberName) as MemberInfo;
+            _memberInfo = memberType.GetProperty(MemberName);
             _memberInfo = _memberInfo ?? memberType.GetField(MemberName);
             switch (_memberInfo)
             {

@@ -26,24 +26,24 @@ ROOT = os.path.abspath(os.path.join(os.path.dirname(__file__), '..', '..', '..')
 
 MODULES = [
     {
-        'res': '008_MiroNorCommonDroid/src/Source/MiroNor.Common/MiroNor.Common.Droid/Resources',
+        'res': 'src/MiroNor/Common/Droid/Resources',
         'namespace': 'MiroNor.Common.Droid',
-        'designers': ['008_MiroNorCommonDroid/src/Source/MiroNor.Common/MiroNor.Common.Droid/Resources/Resource.Designer.cs',
-                      '008_MiroNorCommonDroid/src/Old/MiroNor.Common.Droid/Resources/Resource.Style.designer.cs'],
+        'designers': ['src/MiroNor/Common/Droid/Resource.Designer.cs',
+                      'src/MiroNor/Common/Droid/Resource.Style.designer.cs'],
     },
     {
-        'res': '026_MiroNorUIDroid/src/MiroNor.UI.Droid/Resources',
+        'res': 'src/MiroNor/UI/Droid/Resources',
         'namespace': 'MiroNor.UI.Droid',
-        'designers': ['026_MiroNorUIDroid/src/MiroNor.UI.Droid/Resource.designer.cs',
-                      '026_MiroNorUIDroid/src/MiroNor.UI.Droid/Resources/Resource.Style.designer.cs'],
+        'designers': ['src/MiroNor/UI/Droid/Resource.designer.cs',
+                      'src/MiroNor/UI/Droid/Resource.Style.designer.cs'],
     },
     {
-        'res': '021_Apps/src/MiroNor.Authorization.Droid/Resources',
+        'res': 'src/MiroNor/Authorization/Droid/Resources',
         'namespace': 'MiroNor.Authorization.Droid',
         'designers': [],
     },
     {
-        'res': '021_Apps/src/Droid/Resources',
+        'res': 'src/MiroNor/NotificationReceiver/Resources',
         'namespace': 'MiroNor.NotificationReceiver',
         'designers': [],
     },
@@ -221,7 +221,7 @@ def write_designer(module, ids, arrays, case, existing, sealed):
             out.append('')
         out += ['        public partial class %s' % name, '        {'] + ['            ' + m for m in members] + ['        }']
     out += ['    }', '}', '']
-    path = os.path.join(ROOT, module['res'], 'Resource.Aapt.cs')
+    path = os.path.join(ROOT, os.path.dirname(module['res']), 'Resource.Aapt.cs')
     open(path, 'w', encoding='utf-8').write('\n'.join(out))
     print('wrote', os.path.relpath(path, ROOT))
 

@@ -109,7 +109,7 @@ namespace Android.App
                 throw new ActivityNotFoundException("No Activity found to handle " + intent);
             }
 
-            if (resultTo != null && requestCode >= 0) Post(() => resultTo.PerformActivityResult(requestCode, result, null));
+            if (resultTo != null && requestCode >= 0) Post(() => { if (AndroidRuntime.Tasks.Contains(resultTo)) resultTo.PerformActivityResult(requestCode, result, null); });
         }
 
         private void Launch(Type type, Intent intent, Activity resultTo, int requestCode)

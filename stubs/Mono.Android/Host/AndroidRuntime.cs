@@ -132,7 +132,7 @@ namespace Android.App
             Run(app.OnTerminate);
         }
 
-        /// <summary>A new process starts: nothing of an earlier app is left (activities, services, receivers, alarms, notifications, sounds, dialogs).</summary>
+        /// <summary>A new process starts: nothing of an earlier app is left (activities, services, receivers, alarms, notifications, sounds, dialogs, crash handlers).</summary>
         private static void NewProcess() => Run(() =>
         {
             Tasks.Clear();
@@ -143,6 +143,7 @@ namespace Android.App
             Media.MediaPlayer.StopAll();
             Dialog.DropAll();
             SharedPreferences.Forget();
+            Runtime.AndroidEnvironment.Reset();
             LastCrash = null;
         });
 

@@ -50,6 +50,9 @@ namespace Android.Runtime
             UnhandledExceptionRaiser?.Invoke(null, args);
             return args.Handled;
         }
+
+        /// <summary>A new process: the handlers of the last one are gone.</summary>
+        internal static void Reset() => UnhandledExceptionRaiser = null;
     }
 
     /// <summary>Updates the values of the Resource designers; the ids here are final when compiled.</summary>

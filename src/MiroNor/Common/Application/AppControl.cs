@@ -311,7 +311,7 @@ namespace MiroNor.Common.Application
         {
             IsPaused = true;
 
-            return Task.WhenAll(Array.ConvertAll(OnPause?.GetInvocationList() ?? new Delegate[0], h => ((Func<Task>)h)() ?? Task.CompletedTask)).ContinueWith(_ =>
+            return InvokeAll(OnPause).ContinueWith(_ =>
             {
                 ModuleAssets.ResumeShortcut?.SetActive(true);
                 ModuleAssets.PauseShortcut?.SetActive(false);
@@ -371,7 +371,12 @@ namespace MiroNor.Common.Application
         {
             IsPaused = false;
 
-            return Task.WhenAll(Array.ConvertAll(OnResume?.GetInvocationList() ?? new Delegate[0], h => ((Func<Task>)h)() ?? Task.CompletedTask)).ContinueWith(_ => SetActiveStateForShortcuts());
+            return InvokeAll(OnResume).ContinueWith(_ => SetActiveStateForShortcuts());
+        }
+
+        private static Task InvokeAll(Func<Task> handlers)
+        {
+            return Task.WhenAll(Array.ConvertAll(handlers?.GetInvocationList() ?? new Delegate[0], h => ((Func<Task>)h)() ?? Task.CompletedTask));
         }
 
         private void SetActiveStateForShortcuts()

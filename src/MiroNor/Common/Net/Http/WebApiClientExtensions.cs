@@ -677,8 +677,8 @@ namespace MiroNor.Common.Net.Http
 
 			#region - Implementation of IWebApiClient by invocation -
 
-			public Task<HttpResponse>              PerformRequestAsync(WebApiRequest request)           => Wrapped.PerformRequestAsync(request);
-			public Task<HttpResponse<TResponse>>    PerformRequestAsync<TResponse>(WebApiRequest request) => Wrapped.PerformRequestAsync<TResponse>(request);
+			public Task<HttpResponse>              PerformRequestAsync(WebApiRequest request)            => Wrapped.PerformRequestAsync(request);
+			public Task<HttpResponse<TResponse>>   PerformRequestAsync<TResponse>(WebApiRequest request) => Wrapped.PerformRequestAsync<TResponse>(request);
 
 			#endregion
 

@@ -39,8 +39,8 @@ namespace MiroNor.Common.Event
             Action<T> action;
             if ((action = Interlocked.Exchange(ref _cleanup, null)) == null)
                 throw ObjectDisposedException();
-            action(_value);
             GC.SuppressFinalize(this);
+            action(_value);
         }
 
         private Exception ObjectDisposedException()

@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -100,6 +103,10 @@ namespace MiroNor.Tests.Event
 
             var only = Assert.Single(received);
             Assert.Equal((b, 3, "hello", Level.High), (only.ClientId, only.Count, only.Text, only.Level));
+
+            var everything = new EventFilter<ReadingEvent>();
+            Assert.True(everything.Matches(only));
+            Assert.False((!everything).Matches(only)); // the negation of everything matches nothing
         }
 
         [Theory]
@@ -167,6 +174,34 @@ namespace MiroNor.Tests.Event
             service.SendEvent(new Event("factory.ping", Guid.Empty));
 
             Assert.True(got.Task.Wait(Bound));
+        }
+
+        /// <summary>A cleanup that threw left the finalizer armed: it disposed again and threw on the finalizer thread.</summary>
+        [Fact]
+        public void AUsageWhoseCleanupThrowsIsNotFinalizedAgain()
+        {
+            var traced = new StringWriter();
+            var listener = new TextWriterTraceListener(traced);
+            Trace.Listeners.Add(listener);
+            try
+            {
+                DisposeThrowing();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                listener.Flush();
+                Assert.DoesNotContain("Usage<System.Version> was not disposed", traced.ToString());
+            }
+            finally
+            {
+                Trace.Listeners.Remove(listener);
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            static void DisposeThrowing()
+            {
+                var usage = new Usage<Version>(new Version(1, 0), _ => throw new InvalidOperationException("cleanup failed"));
+                Assert.Throws<InvalidOperationException>(() => usage.Dispose());
+            }
         }
     }
 }

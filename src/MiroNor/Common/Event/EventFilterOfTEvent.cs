@@ -107,7 +107,7 @@ namespace MiroNor.Common.Event
 		public EventFilter< TEvent > Negate()
 		{
 			if (Filter == null)
-				return this;
+				return new EventFilter< TEvent >(EventFilter.Nothing);
 
 			return new EventFilter< TEvent >(Filter.Negate());
 		}

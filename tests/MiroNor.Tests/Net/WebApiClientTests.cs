@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using MiroNor.Common.Interfaces;
 using MiroNor.Common.Net;
@@ -56,6 +58,26 @@ namespace MiroNor.Tests.Net
                 Assert.IsType<UnauthorizedAccessException>(response.Exception);
             else
                 Assert.Equal(message, ((IHasDisplayMessage)response.Exception).Message);
+        }
+
+        [Fact]
+        public async Task CancellingTheTokenEndsAnInvocationThatWaitsForTheServer()
+        {
+            var silent = new TcpListener(IPAddress.Loopback, 0); // takes the connection, never answers
+            silent.Start();
+            try
+            {
+                var client = new WebApiClient().WithAddress($"http://localhost:{((IPEndPoint)silent.LocalEndpoint).Port}/");
+                using var cancellation = new CancellationTokenSource(TimeSpan.FromMilliseconds(200));
+                var call = client.InvokeAsync<IItemsContract, Item>(c => c.GetAsync("books", 1, null), ItemsServer.Options(), cancellation.Token);
+
+                await Task.WhenAny(call, Task.Delay(TimeSpan.FromSeconds(10)));
+                Assert.True(call.IsCanceled);
+            }
+            finally
+            {
+                silent.Stop();
+            }
         }
 
         [Fact]

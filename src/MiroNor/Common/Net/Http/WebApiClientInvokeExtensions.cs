@@ -28,7 +28,7 @@ namespace MiroNor.Common.Net.Http
 		                                                               Expression<Action<TService>> callExpression, 
 		                                                               RequestOptions options = null, 
 		                                                               CancellationToken cancellation = default)
-			=> client.Invoke(callExpression.Body as MethodCallExpression, options);
+			=> client.Invoke(callExpression.Body as MethodCallExpression, options).WaitAsync(cancellation);
 
 		/// <summary>
 		/// Perform an <b>asynchronous</b> web-request based on an method expression.
@@ -48,7 +48,7 @@ namespace MiroNor.Common.Net.Http
 		                                                               Expression<Func<TService, Task>> callExpression, 
 		                                                               RequestOptions options = null,
 		                                                               CancellationToken cancellation = default)
-			=> client.Invoke(callExpression.Body as MethodCallExpression, options);
+			=> client.Invoke(callExpression.Body as MethodCallExpression, options).WaitAsync(cancellation);
 
 		/// <summary>
 		/// Perform an <b>asynchronous</b> web-request based on an method expression.
@@ -68,7 +68,7 @@ namespace MiroNor.Common.Net.Http
 		                                                               Expression<Func<TService, TRet>> callExpression, 
 		                                                               RequestOptions options = null,
 		                                                               CancellationToken cancellation = default)
-			=> client.Invoke<TRet>(callExpression.Body as MethodCallExpression, options);
+			=> client.Invoke<TRet>(callExpression.Body as MethodCallExpression, options).WaitAsync(cancellation);
 
 		/// <summary>
 		/// Perform an <b>asynchronous</b> web-request based on an method expression.
@@ -88,6 +88,6 @@ namespace MiroNor.Common.Net.Http
 		                                                 Expression<Func<TService, Task<TRet>>> callExpression, 
 		                                                 RequestOptions options = null,
 		                                                 CancellationToken cancellation = default)
-			=> client.Invoke<TRet>(callExpression.Body as MethodCallExpression, options);
+			=> client.Invoke<TRet>(callExpression.Body as MethodCallExpression, options).WaitAsync(cancellation);
 	}
 }

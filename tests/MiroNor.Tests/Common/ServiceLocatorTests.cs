@@ -68,6 +68,11 @@ namespace MiroNor.Tests.Common
             // extending a resolved service decorates it once more, not the earlier decorators again
             container.ExtendService<IGreeter>((locator, greeter) => new LoudGreeter(greeter));
             Assert.Equal("HELLO!!", container.GetService<IGreeter>().Instance.Greet());
+
+            container = new SimpleServiceLocator();
+            container.RegisterService<IGreeter>(() => LifeTimeInstance.Constant<IGreeter>(new Greeter())); // a lifetime factory
+            Assert.True(container.ExtendService<IGreeter>((locator, greeter) => new LoudGreeter(greeter)));
+            Assert.Equal("HELLO!", container.GetService<IGreeter>().Instance.Greet());
         }
 
         [Fact]

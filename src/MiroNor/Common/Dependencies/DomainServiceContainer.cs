@@ -198,7 +198,7 @@ namespace MiroNor.Common.Dependencies
         }
 
 
-        private class ConvertingLifeTimeInstance<TService> : ILifeTimeInstance<TService> where TService : class
+        internal class ConvertingLifeTimeInstance<TService> : ILifeTimeInstance<TService> where TService : class
         {
             private readonly ILifeTimeInstance<TService> _wrapped;
             private readonly Func<TService, TService> _conversion;

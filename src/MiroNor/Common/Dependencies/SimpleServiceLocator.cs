@@ -91,7 +91,8 @@ namespace MiroNor.Common.Dependencies
                 switch (serviceFactory.Factory)
                 {
                     case Func<ILifeTimeInstance<TService>> func:
-                        return func();
+                        var extension = serviceFactory.GetExtensionFactory<TService>();
+                        return extension == null ? func() : new DomainServiceContainer.ConvertingLifeTimeInstance<TService>(func(), service => extension(this, service));
                     case Func<IServiceLocator, TService> func:
                         TService instance = func(this);
                         var extFunc = serviceFactory.GetExtensionFactory<TService>();

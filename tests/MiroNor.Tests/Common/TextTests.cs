@@ -74,6 +74,11 @@ namespace MiroNor.Tests.Common
 
             var flag = LinqExpression.Parameter(typeof(bool), "flag");
             Assert.Equal("flag=True", TextExpression.Literal("flag=").AppendFormat(flag, null).Compile(flag)(new Dictionary<string, object> { { "flag", true } }));
+
+            // a branch that is a plain expression is appended like a text branch; a lambda condition is tested by its body
+            var answer = TextExpression.Literal("x=").AppendConditional(flag, LinqExpression.Constant("yes"), TextExpression.Literal("no")).Compile(flag);
+            Assert.Equal(("x=yes", "x=no"), (answer(new Dictionary<string, object> { { "flag", true } }), answer(new Dictionary<string, object> { { "flag", false } })));
+            Assert.Equal("x=no", TextExpression.Literal("x=").AppendConditional(() => n == null, TextExpression.Literal("yes"), LinqExpression.Constant("no")).Compile()());
         }
 
         [Fact]

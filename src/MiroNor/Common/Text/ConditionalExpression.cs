@@ -26,18 +26,18 @@ namespace MiroNor.Common.Text
             {
                 whenTrue = whenTrueExpression.ReduceAndAppend(result);
             }
-            else if (whenTrue.CanReduce)
+            else
             {
-                whenTrue = whenTrue.Reduce();
+                whenTrue = MakeStringBuilderAppend(result, whenTrue.CanReduce ? whenTrue.Reduce() : whenTrue);
             }
 
             if (_whenFalse is TextExpression whenFalseExpression)
             {
                 whenFalse = whenFalseExpression.ReduceAndAppend(result);
             }
-            else if (whenFalse.CanReduce)
+            else
             {
-                whenFalse = whenFalse.Reduce();
+                whenFalse = MakeStringBuilderAppend(result, whenFalse.CanReduce ? whenFalse.Reduce() : whenFalse);
             }
 
             return Expression.Condition(condition, whenTrue, whenFalse);

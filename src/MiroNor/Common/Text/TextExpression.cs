@@ -149,7 +149,7 @@ namespace MiroNor.Common.Text
 
         public TextExpression AppendConditional(Expression<Func<bool>> func, Expression whenTrue, Expression whenFalse)
         {
-            return AppendConditional((Expression)func, whenTrue, whenFalse);
+            return AppendConditional(func.Body, whenTrue, whenFalse);
         }
 
         public TextExpression AppendConditional(Expression func, Expression whenTrue, Expression whenFalse)

@@ -69,6 +69,36 @@ namespace MiroNor.Tests.Net
             Assert.False(client.IsOpen);
         }
 
+        /// <summary>Sends still queued when the socket stopped being open were never completed: their callers waited for ever.</summary>
+        [Fact]
+        public async Task SendsQueuedWhenTheServerClosesAreCompleted()
+        {
+            await using var server = LocalKestrel.Start(app =>
+            {
+                app.UseWebSockets();
+                app.Map("/events", async context =>
+                {
+                    using var socket = await context.WebSockets.AcceptWebSocketAsync();
+                    await socket.CloseOutputAsync(System.Net.WebSockets.WebSocketCloseStatus.NormalClosure, "bye", CancellationToken.None);
+                    try { while (await ReceiveAsync(socket) != null) { } } catch (System.Net.WebSockets.WebSocketException) { }
+                });
+            });
+            using var socket = new WebSocket();
+            var sends = new List<Task>();
+            socket.Disconnected += _ =>
+            {
+                sends.Add(socket.SendAsync(new byte[] { 1 }, CancellationToken.None));
+                sends.Add(socket.SendAsync(new byte[] { 2 }, CancellationToken.None));
+            };
+
+            await socket.ConnectAsync(new Uri($"ws://{server.Address().Authority}/events"), new WebSocketClientOptions(), CancellationToken.None);
+
+            Assert.True(SpinWait.SpinUntil(() => sends.Count == 2, Bound));
+            var all = Task.WhenAll(sends);
+            await Task.WhenAny(all, Task.Delay(Bound));
+            Assert.True(all.IsCompleted);
+        }
+
         /// <summary>011's WebSocket whose connecting ends only after the first message has been handled (a server that pushes at once).</summary>
         private sealed class SlowToConnect : IWebSocket
         {

@@ -116,6 +116,8 @@ namespace MiroNor.Common.Net.WebSocket
                 }
             }
             _sendOperations.CompleteAdding();
+            while (_sendOperations.TryTake(out var operation))
+                await operation.Send(_client);
         }
 
         private async void StartSending()

@@ -168,6 +168,9 @@ namespace MiroNor.Tests.Common
             Thread.Sleep(30);
 
             Assert.True(clock.UtcNow - before >= TimeSpan.FromMilliseconds(20));
+
+            var millisecondTicks = new HighResTickSource(TimeSpan.FromMilliseconds(1)); // ticks and frequency follow the given duration
+            Assert.Equal((1000u, TimeSpan.FromMilliseconds(1)), (millisecondTicks.Frequency, millisecondTicks.TickDuration));
         }
 
         [Fact]

@@ -9,6 +9,7 @@ namespace MiroNor.Common.Timing
         private static readonly long Divisor = Math.Max(1, Stopwatch.Frequency / TimeSpan.TicksPerSecond);
 
         private readonly TimeSpan _tickDuration;
+        private readonly long _divisor = Divisor;
 
         private ITimer _ticksChangedTimer;
 
@@ -21,7 +22,7 @@ namespace MiroNor.Common.Timing
         public HighResTickSource(TimeSpan tickDuration, int ticksChangedUpdateInterval = 10)
         {
             TicksChangedUpdateInterval = TimeSpan.FromMilliseconds(ticksChangedUpdateInterval);
-            _tickDuration= TimeSpan.FromTicks(TimeSpan.TicksPerSecond * Divisor / Stopwatch.Frequency);
+            _divisor = Math.Max(1, tickDuration.Ticks * Stopwatch.Frequency / TimeSpan.TicksPerSecond);
             _tickDuration = tickDuration;
         }
 
@@ -34,12 +35,12 @@ namespace MiroNor.Common.Timing
 
         public uint Frequency
         {
-            get { return (uint)(Stopwatch.Frequency / Divisor); }
+            get { return (uint)(Stopwatch.Frequency / _divisor); }
         }
 
         public uint Ticks
         {
-            get { return (uint) (Stopwatch.GetTimestamp() / Divisor); }
+            get { return (uint) (Stopwatch.GetTimestamp() / _divisor); }
         }
 
         private event EventHandler InternalTicksChanged;

@@ -139,6 +139,9 @@ namespace MiroNor.Tests.App
             Assert.Contains("16. Show notifications | Enable or disable receiving pop-ups | on", screen);
             Assert.Contains("17. Vibration | Enable or disable vibration | off", screen);
             Eventually(() => App<Settings>().PriorityLowShowNotifications.IsAllowed(), "the saved preference");
+
+            app.Phone.Do("tap [16]"); // and off again: a user's Off is not allowed
+            Eventually(() => !App<Settings>().PriorityLowShowNotifications.IsAllowed(), "the preference saved as off");
         }
 
         internal static T App<T>() where T : class

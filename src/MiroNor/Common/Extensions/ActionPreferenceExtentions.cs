@@ -16,7 +16,6 @@ namespace MiroNor.Common.Extensions
             {
                 case ActionPreference.On:
                 case ActionPreference.On | ActionPreference.UserPreference:
-                case ActionPreference.Off | ActionPreference.UserPreference:
                 case ActionPreference.OnDisabled:
                     return true;
                 default:
